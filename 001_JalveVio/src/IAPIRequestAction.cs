@@ -1,0 +1,9 @@
+using JalveVio.Json.Bottango;
+
+/// <summary>
+/// A single request action run by Excecute.
+/// </summary>
+public interface IAPIRequestAction
+{
+    void Excecute();
+}
