@@ -1,7 +1,6 @@
 using JalveVio.Bottango;
 using JalveVio.Bottango.Articulation;
 using System.Collections.Generic;
-using JalveVio.Bottango.Core;
 using JalveVio.Bottango.UI;
 using BotTangoSerial;
 using UnityEngine;

@@ -3,7 +3,6 @@ using JalveVio.Bottango;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
-using JalveVio.Core.HashTable;
 using JalveVio.Core.Transitionable;
 using JalveVio.Core.UI;
 using UnityEngine;

@@ -376,7 +376,7 @@ public class AnimationKeyframeHandleSelector : MonoBehaviour, IEventResponder
                 // the affected tracks refresh.
                 if (StudioUndo.CommandStateIsOrContainsType<KeyframeHandleTypeChangedCommandState>(eventSubType.commandState))
                 {
-                    if (eventSubType.stackChangeType != StudioUndo.StackChangeType.None)
+                    if (eventSubType.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Register)
                     {
                         UpdateSelectionState();
 

@@ -176,7 +176,7 @@ public class AnimationKeyframeView : MonoBehaviour, IBeginDragHandler, IDragHand
                                         || StudioUndo.CommandStateIsOrContainsType<AnimationTracksIndexesChangedCommandState>(undoStackChangedEvent.commandState))
             {
                 // The changedTo stack change is excluded. Only other change types recolour here.
-                if (undoStackChangedEvent.stackChangeType != EventUpdate.StackChangeType.changedTo)
+                if (undoStackChangedEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Register)
                 {
                     UpdateColor();
                 }

@@ -1,7 +1,6 @@
 using DG.Tweening;
 using JalveVio.Bottango;
 using JalveVio.Bottango.Articulation;
-using JalveVio.Bottango.Studio;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using UnityEngine;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Core.Events;
 using JalveVio.Bottango.UI;
-using JalveVioStudioApp;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
@@ -112,7 +111,7 @@ public class AnimationKeyframesView_Graph : AnimationKeyframesView
             UIEvent_UndoStackChanged realEvent = baseEvent as UIEvent_UndoStackChanged;
             // NewCommand is skipped because the change that made the command has already redrawn
             // the view; only undo and redo need it here.
-            if (StudioUndo.CommandStateIsOrContainsType<KeyframeEditedCommandState>(realEvent.commandState) && realEvent.stackChangeType != UIEvent_UndoStackChanged.UndoStackChangeType.NewCommand)
+            if (StudioUndo.CommandStateIsOrContainsType<KeyframeEditedCommandState>(realEvent.commandState) && realEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Register)
             {
                 List<BotAnimationTrack> tracksToBeRedrawn = new List<BotAnimationTrack>();
                 // One undo entry may hold several edited keyframes on the same track, so each
@@ -148,7 +147,7 @@ public class AnimationKeyframesView_Graph : AnimationKeyframesView
             }
             // Removed or re-added keyframes can change any handle's neighbours, so all handles are
             // refreshed, not only those of these tracks.
-            if (StudioUndo.CommandStateIsOrContainsType<KeyframesRemovedCommandState>(realEvent.commandState) && realEvent.stackChangeType != UIEvent_UndoStackChanged.UndoStackChangeType.NewCommand)
+            if (StudioUndo.CommandStateIsOrContainsType<KeyframesRemovedCommandState>(realEvent.commandState) && realEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Register)
             {
                 List<BotAnimationTrack> tracksToBeRedrawn = new List<BotAnimationTrack>();
                 List<KeyframesRemovedCommandState> keyframeEvents = StudioUndo.GetCommandStates<KeyframesRemovedCommandState>(realEvent.commandState);
@@ -165,7 +164,7 @@ public class AnimationKeyframesView_Graph : AnimationKeyframesView
                 RedrawTrackLines(tracksToBeRedrawn);
                 UpdateAllHandles();
             }
-            if (StudioUndo.CommandStateIsOrContainsType<KeyframesAddedCommandState>(realEvent.commandState) && realEvent.stackChangeType != UIEvent_UndoStackChanged.UndoStackChangeType.NewCommand)
+            if (StudioUndo.CommandStateIsOrContainsType<KeyframesAddedCommandState>(realEvent.commandState) && realEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Register)
             {
                 List<BotAnimationTrack> tracksToBeRedrawn = new List<BotAnimationTrack>();
                 List<KeyframesAddedCommandState> keyframeEvents = StudioUndo.GetCommandStates<KeyframesAddedCommandState>(realEvent.commandState);

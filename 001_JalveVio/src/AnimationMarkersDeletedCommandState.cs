@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Core.Events;
-using JalveVio.Bottango.Events;
 using JalveVio.Bottango;
 
 /// <summary>

@@ -129,7 +129,7 @@ public class AnimationMasterKeyframesView : MonoBehaviour, IEventResponder {
                     // already reported through the keyframe events, so rebuilding for it would
                     // repeat the work.
                     if (StudioUndo.CommandStateIsOrContainsType<KeyframeEditedCommandState>(e.commandState)) {
-                        if (e.stackChangeType != StudioUndo.StackChangeType.CommandAdded) {
+                        if (e.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Register) {
                             List<KeyframeEditedCommandState> allCommands = StudioUndo.GetCommandStates<KeyframeEditedCommandState>(e.commandState);
                             List<BotAnimationTrack> updatedTracks = new List<BotAnimationTrack>();
                             // One command can hold several keyframes on the same track. Each track

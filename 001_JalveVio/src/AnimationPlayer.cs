@@ -1,10 +1,10 @@
+using BotTangoSerial;
 using System;
 using System.Collections.Generic;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using UnityEngine;
-using static KinematicChainPart;
 using static MovementManager;
 
 /// <summary>

@@ -3,6 +3,7 @@ using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using JalveVio.Core.UI;
+using JalveVio.Ixdevia.UI;
 using UnityEngine;
 using UnityEngine.UI;
 

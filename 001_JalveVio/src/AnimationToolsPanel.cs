@@ -1,6 +1,3 @@
-using Bottango;
-using Bottango.Configuration;
-using Bottango.Util;
 using DG.Tweening;
 using System.Collections.Generic;
 using System;
@@ -8,7 +5,6 @@ using TMPro;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
-using JalveVio.Core.Settings.SettingKeys;
 using JalveVio.Core.UI;
 using UnityEngine;
 using UnityEngine.UI;

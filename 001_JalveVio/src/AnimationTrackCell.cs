@@ -200,7 +200,7 @@ public class AnimationTrackCell : TonicTreeViewItemView, IEventResponder, ISelec
         {
             if (playTweener)
             {
-                expandTweener.Play(false);
+                expandTweener.Play(false, null);
             }
             isExpanded = false;
             headerImage.sprite = unExpandedHeaderImage;
@@ -209,7 +209,7 @@ public class AnimationTrackCell : TonicTreeViewItemView, IEventResponder, ISelec
         {
             if (playTweener)
             {
-                expandTweener.Play(true);
+                expandTweener.Play(true, null);
             }
             isExpanded = true;
             headerImage.sprite = expandedHeaderImage;
@@ -282,7 +282,7 @@ public class AnimationTrackCell : TonicTreeViewItemView, IEventResponder, ISelec
             // removed/created events handle that case.
             if ((StudioUndo.CommandStateIsOrContainsType<AnimationTracksRemovedCommandState>(undoStackChanged.commandState) ||
              StudioUndo.CommandStateIsOrContainsType<AnimationTrackAddedCommandState>(undoStackChanged.commandState)) &&
-             undoStackChanged.stackChangeType != BaseCommandState.StateChangeType.NEW)
+             undoStackChanged.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Register)
             {
                 UpdateColors();
             }

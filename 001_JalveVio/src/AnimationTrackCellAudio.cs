@@ -25,7 +25,7 @@ public class AnimationTrackCellAudio : AnimationTrackCell
 
         // Assumes the animatable is a BotAudioEffector and the track is an AudioAnimationTrack;
         // the cast results are used without null checks.
-        trackName.text = (animationTrack.animatable as BotAudioEffector).mediaPath.GetName();
+        trackName.text = (animationTrack.animatable as BotAudioEffector).mediaPath.GetName(false);
         layoutElement.minHeight = startSize;
         muteToggle.SetState(!(animationTrack as AudioAnimationTrack).muted, false);
     }

@@ -29,8 +29,8 @@ public class AnimationTrackScrollPasser : MonoBehaviour, IScrollHandler, IEventR
 
     public void Configure(ActiveAnimationView activeAnimationView)
     {
-        // None maps to the dope-sheet view; any view other than None or Graph maps to simulate.
-        if (activeAnimationView == ActiveAnimationView.None)
+        // Dope maps to the dope-sheet view; any view other than Dope or Graph maps to simulate.
+        if (activeAnimationView == ActiveAnimationView.Dope)
         {
             targetScrollRect = indopeScrollRect;
         }

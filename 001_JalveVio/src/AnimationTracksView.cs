@@ -5,6 +5,7 @@ using System.Linq;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
+using JalveVio.Ixdevia.UI;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,7 +1,6 @@
 using JalveVio.Core.Events;
 using JalveVio.Bottango;
 using JalveVio.Bottango.UI;
-using JalveVio.Bottango.Events;
 
 /// <summary>
 /// Undo record for turning play-on-hardware on or off for an audio track.

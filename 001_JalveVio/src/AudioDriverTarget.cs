@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using JalveVio.Bottango;
+using JalveVio.Bottango.Articulation;
 using UnityEngine;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using JalveVio.Bottango.Articulation;
 using JalveVio.Core.Events;
-using JalveVio.Bottango.Events;
 using JalveVio.Bottango;
 using UnityEngine;
 /// <summary>

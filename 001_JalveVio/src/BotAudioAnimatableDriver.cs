@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using JalveVio.Bottango.Articulation;
 using UnityEngine;
 
 /// <summary>

@@ -42,7 +42,7 @@ public class JointOffsetGizmo : ObjectTransformGizmo
 
         foreach(IKChain chain in PartDepot.Instance.GetParts<IKChain>())
         {
-            if(chain.animLocked && chain.cachedErrorState == IKChain.IKChainError.None && chain.GetAllJointsFromRootToTip().Contains(joint))
+            if(chain.animLocked && chain.cachedErrorState == IKChain.ErrorState.None && chain.GetAllJointsFromRootToTip().Contains(joint))
             {
                 IKEquivilent ikEq = IKManager.Instance.GetIKEquivilent(chain);
                 ikEq.SetSyncronizeWithParts(false);

@@ -1,19 +1,8 @@
 using System;
 using System.Collections.Generic;
 using JalveVio.Bottango.UI;
-using JalveVio.Bottango.Utility;
 using JalveVio.Core.Events;
 using JalveVio.Core.Utility;
-using JalveVio.Core.Utility.Locale;
-using JalveVio.Core.Utility.Math;
-using JalveVio.Core.Windows.DialogSystem;
-using JalveVio.Core.Windows.FileSystem.WindowsDialogs;
-using JalveVio.Core.Windows.FileSystemManagement;
-using JalveVio.Core.Windows.FileSystemManagement.Json;
-using JalveVio.Core.Windows.FileSystemManagement.Locations;
-using JalveVio.Core.Windows.UserSettings;
-using JalveVio.Core.Windows.UserSettings.DefaultSettings;
-using JalveVio.Newtonsoft.Json;
 using TriLib;
 using UnityEngine;
 
@@ -129,7 +118,7 @@ public class CustomModelLoader
                 loadedGameObject = child;
 
                 ///apply a nice name
-                loadedGameObject.name = customModelMedia.mediaPath.GetName(removeFileExtention: false);
+                loadedGameObject.name = customModelMedia.mediaPath.GetName(includeExtension: true);
 
                 //crawl the object and set it to be on the custom model layer
                 CustomModelHolder rootCustomModelHolder = new CustomModelHolder(null, 0, loadedGameObject);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using BotTangoSerial;
 using JalveVio.Bottango.Articulation;
 
 /// <summary>

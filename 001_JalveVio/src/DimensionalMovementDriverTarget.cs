@@ -12,7 +12,7 @@ public class DimensionalMovementDriverTarget : IAnimatableDriverTarget
     public float? targetMovementY = null;
     public float? targetMovementZ = null;
 
-    public DimensionalMovementDriverTarget(IAnimatableDriver animatableDriver, float? targetMovementX, float? targetMovementY, float? targetMovementZ)
+    public DimensionalMovementDriverTarget(IAnimatableDriver animatableDriver, float? targetMovementX, float? targetMovementY, float? targetMovementZ = null)
     {
         this.animatableDriver = animatableDriver;
         this.targetMovementX = targetMovementX;

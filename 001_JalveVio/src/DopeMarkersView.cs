@@ -156,7 +156,7 @@ public class DopeMarkersView : MonoBehaviour, IEventResponder {
                     // As with keyframes, only undo or redo of a marker edit needs a redraw here.
                     // The edit itself was already reported.
                     if (StudioUndo.CommandStateIsOrContainsType<AnimationMakerEditedCommandState>(e.commandState)) {
-                        if (e.stackChangeType != StudioUndo.StackChangeType.CommandAdded) {
+                        if (e.stackChangeType != JalveVio.Bottango.UI.UIEvent_UndoStackChanged.StackChangeType.Register) {
                             UpdateAllMarkerPositions();
                         }
                     }

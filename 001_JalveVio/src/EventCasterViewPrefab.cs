@@ -1,5 +1,6 @@
 using RTG;
 using System.Collections.Generic;
+using JalveVio.Bottango;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;

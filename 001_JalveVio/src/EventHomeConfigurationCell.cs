@@ -104,7 +104,7 @@ public class EventHomeConfigurationCell : BaseMenu
 
         if (baseEvent is UIEvent_UndoStackChanged undoEvent)
         {
-            if (StudioUndo.CommandStateIsOrContainsType<OnOffEventCasterHomeOnCommandState>(undoEvent.commandState) && undoEvent.stackChangeType != StackChangeType.Push)
+            if (StudioUndo.CommandStateIsOrContainsType<OnOffEventCasterHomeOnCommandState>(undoEvent.commandState) && undoEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Register)
             {
                 // Redraws the toggle from the restored value after an undo or redo. Pushes are
                 // skipped because the toggle already shows the change.

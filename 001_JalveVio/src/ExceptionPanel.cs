@@ -1,7 +1,6 @@
 using DG.Tweening;
 using TMPro;
 using JalveVio.Bottango.UI;
-using JalveVio.Core.HashTable;
 using JalveVio.Core.UI;
 using UnityEngine;
 

@@ -35,7 +35,7 @@ public class ExportAnimationStage_SelectEffectors : MonoBehaviour
                     // Effector parts are blocked unless their go-live check works; audio effectors
                     // are blocked if they do not play on hardware or cannot go live.
                     if (effector is EffectorPart &&
-                        (effector as EffectorPart).GetCouldGoLiveResult().result != CouldGoLiveResult.Works)
+                        (effector as EffectorPart).GetCouldGoLiveResult().result != EffectorPart.CouldGoLiveResult.Result.CouldGoLive)
                         hotEffectorNames.Add(effector.GetName());
 
                     else if (effector is BotAudioEffector &&

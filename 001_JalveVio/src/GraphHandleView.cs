@@ -1,5 +1,4 @@
 using JalveVio.Bottango.Articulation;
-using JalveVio.Bottango.Util;
 using UnityEngine;
 using JalveVio.Bottango.UI;
 using UnityEngine.UI.Extensions;

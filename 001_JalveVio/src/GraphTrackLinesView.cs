@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using JalveVio.Bottango.Articulation;
-using JalveVio.Bottango.Util;
 using UnityEngine;
 using JalveVio.Bottango.UI;
 using UnityEngine.UI.Extensions;
-using JalveVio.Bottango.Studio;
 
 /// <summary>
 /// Draws a track's bezier curves across several UILineRenderers. Each renderer holds a chunk of

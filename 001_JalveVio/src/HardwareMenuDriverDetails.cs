@@ -1,6 +1,8 @@
 #region Usings
 
+using BotTangoSerial;
 using System.Collections.Generic;
+using JalveVio.Bottango;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.CoreAnimation;
 using JalveVio.Core.Events;
@@ -65,10 +67,10 @@ public class HardwareMenuDriverDetails : MonoBehaviour, IEventResponder, IAnimat
         // new one.
         nameInputField.Clear();
         nameInputField.Configure(
-            readProperty: () => selectedMetaData.Name,
-            writeProperty: x => selectedMetaData.Name = x,
-            getStateFull: () => new SerialControllerNameChangedCommandState(selectedController),
-            modifyStateCertain: (x, s) => (x as SerialControllerNameChangedCommandState).newName = s
+            getString: () => selectedMetaData.Name,
+            setPreviewString: x => selectedMetaData.Name = x,
+            getStateToUndo: () => new SerialControllerNameChangedCommandState(selectedController),
+            applyUndoValueToInputOrEvent: (x, s) => (x as SerialControllerNameChangedCommandState).newName = s
             );
         // OnFocusEnd is added to on every Configure call, and Configure runs on each enable and
         // refresh, so handlers from earlier calls stay subscribed unless Clear removes them.
@@ -83,10 +85,10 @@ public class HardwareMenuDriverDetails : MonoBehaviour, IEventResponder, IAnimat
 
         baudRateInputField.Clear();
         baudRateInputField.Configure(
-            readProperty: () => selectedMetaData.BaudRate,
-            writeProperty: x => selectedMetaData.BaudRate = x,
-            getStateFull: () => new ControllerBaudRateChangedComandState(selectedController),
-            modifyStateCertain: (x, i) => (x as ControllerBaudRateChangedComandState).newRate = i
+            getInt: () => selectedMetaData.BaudRate,
+            setPreviewInt: x => selectedMetaData.BaudRate = x,
+            getStateToUndo: () => new ControllerBaudRateChangedComandState(selectedController),
+            applyUndoValueToInputOrEvent: (x, i) => (x as ControllerBaudRateChangedComandState).newRate = i
             );
         // Ending the edit stops the controller so a new connection can use the new baud rate.
         baudRateInputField.OnFocusEnd += () => SerialCommsManager.Instance.StopController(selectedController);
@@ -101,8 +103,8 @@ public class HardwareMenuDriverDetails : MonoBehaviour, IEventResponder, IAnimat
 
         queryInput.Clear();
         queryInput.Configure(
-            readProperty: () => selectedMetaData.SearchQuery,
-            writeProperty: x => {
+            getString: () => selectedMetaData.SearchQuery,
+            setPreviewString: x => {
                 // The driver is paused while the query is being typed, so it does not search for
                 // ports on partial text; OnFocusEnd unpauses it.
                 selectedMetaData.Paused = true;
@@ -113,8 +115,8 @@ public class HardwareMenuDriverDetails : MonoBehaviour, IEventResponder, IAnimat
                     searchDescriptionText.text = "While live but disconnected, this driver will search for a port to connect to that <u><b><i>contains</b></i></U> the text '" + x + "' in its name.";
                 }
             },
-            getStateFull: () => new ControllerSearchQueryChangedCommandState(selectedController),
-            modifyStateCertain: (x, s) => (x as ControllerSearchQueryChangedCommandState).newQuery = s
+            getStateToUndo: () => new ControllerSearchQueryChangedCommandState(selectedController),
+            applyUndoValueToInputOrEvent: (x, s) => (x as ControllerSearchQueryChangedCommandState).newQuery = s
             );
         // Stopping after the unpause lets the driver search again with the finished query.
         queryInput.OnFocusEnd += () => { selectedMetaData.Paused = false; SerialCommsManager.Instance.StopController(selectedController); };

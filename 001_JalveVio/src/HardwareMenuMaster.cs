@@ -1,6 +1,7 @@
 #region Usings
 
 using BotTangoSerial;
+using JalveVio.Bottango;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using JalveVio.Core.UI;
@@ -51,8 +52,8 @@ public class HardwareMenuMaster : MonoBehaviour, IEventResponder
 
         // Shown without animation on enable; later changes from events use the animated update.
         masterStatusIndicator.UpdateStatusNonAnimated(SerialCommsManager.Instance.live
-                                                  ? StatusIndicatiorColor.green
-                                                  : StatusIndicatiorColor.red);
+                                                  ? StatusIndicatiorColor.Green
+                                                  : StatusIndicatiorColor.Red);
 
     }
 
@@ -82,8 +83,8 @@ public class HardwareMenuMaster : MonoBehaviour, IEventResponder
             // being used.
             masterToggle.SetState(masterStatusEvent.isLive, true);
             masterStatusIndicator.UpdateStatus(masterStatusEvent.isLive
-                                           ? StatusIndicatiorColor.green
-                                           : StatusIndicatiorColor.red);
+                                           ? StatusIndicatiorColor.Green
+                                           : StatusIndicatiorColor.Red);
         }
         else if ((undoStackEvent = baseEvent as UIEvent_UndoStackChanged) != null)
         {

@@ -1,4 +1,3 @@
-using JalveVio.Json.Bottango;
 
 /// <summary>
 /// A single request action run by Excecute.

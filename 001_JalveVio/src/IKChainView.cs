@@ -7,12 +7,11 @@ using UnityEngine.UI;
 using DG.Tweening; 
 using HighlightPlus;
 using JalveVio.Bottango;
+using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.ArticulationView;
 using JalveVio.Bottango.UI; 
 using JalveVio.Core.Events; 
 using JalveVio.Core.Utility; 
-using JalveVio.Core.Json; 
-using BottangoOnlineBrowser;
 
 /// <summary>
 /// Scene view for an IK chain's target: a sphere-picked marker that follows the chain tip and

@@ -26,7 +26,7 @@ public class IKManager : MonoBehaviour
     /// </summary>
     public void BuildChainEquivilent(IKChain iKChain)
     {
-        if (iKChain.ValidateChain() != IKChain.ChainValidState.Valid)
+        if (iKChain.ValidateChain() != IKChain.ErrorState.None)
         {
             return;
         }

@@ -1,6 +1,5 @@
 using BotTangoSerial;
 using JalveVio.Bottango.Articulation;
-using JalveVio.Json.Bottango;
 
 /// <summary>
 /// Links a part to the physics chain and chain configuration it belongs to.

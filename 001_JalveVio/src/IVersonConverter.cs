@@ -1,6 +1,5 @@
 using Newtonsoft.Json.Linq;
 using JalveVio.Bottango.Articulation;
-using JalveVio.Json.Bottango.Articulation;
 
 /// <summary>
 /// One step in a chain that upgrades project JSON, each converter leading to the next.

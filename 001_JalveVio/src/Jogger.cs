@@ -1,7 +1,6 @@
 using BotTangoSerial;
 using System;
 using System.Collections.Generic;
-using JalveVio.Bottango.Maestro;
 using UnityEngine;
 
 /// <summary>

@@ -263,8 +263,8 @@ public class JointConflictResoltionChanged : JointCommandState
     public override void Revert()
     {
         // Undo sets the opposite of newStrategy, e.g. a change to UseMotorHome reverts to
-        // UseArticulatorHome.
-        articulationJoint.motorLink.conflictResolutionStrategy = newStrategy == MotorJointLink.ConflictResolutionStrategy.UseMotorHome ? MotorJointLink.ConflictResolutionStrategy.UseArticulatorHome : MotorJointLink.ConflictResolutionStrategy.UseMotorHome;
+        // UsePrimaryJointHome.
+        articulationJoint.motorLink.conflictResolutionStrategy = newStrategy == MotorJointLink.ConflictResolutionStrategy.UseMotorHome ? MotorJointLink.ConflictResolutionStrategy.UsePrimaryJointHome : MotorJointLink.ConflictResolutionStrategy.UseMotorHome;
         EventsManager.Instance.SendEvent(new UIEvent_MotorLinkConflictResolutionStrategyChanged(articulationJoint.motorLink));
     }
 

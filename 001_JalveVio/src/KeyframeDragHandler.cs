@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using JalveVio.Bottango.Articulation;
-using JalveVio.Core.Storage;
 using JalveVio.Core.Events;
 using JalveVio.Bottango.UI;
 
@@ -309,13 +308,13 @@ public class KeyframeDragHandler : MonoBehaviour, IEventResponder
             List<MovementKeyframe> recapList = new List<MovementKeyframe>();
             foreach (BotKeyframe key in selectedFrames)
             {
-                if(key is MovementKeyframe && (key as MovementKeyframe).HandleType == MovementKeyframeHandleType.Linear && !recapList.Contains(key as MovementKeyframe)) recapList.Add(key as MovementKeyframe);
+                if(key is MovementKeyframe && (key as MovementKeyframe).HandleType == MovementKeyframe.KeyframeHandleType.LinearBoth && !recapList.Contains(key as MovementKeyframe)) recapList.Add(key as MovementKeyframe);
 
                 BotKeyframe keyBefore = key.animationTrack.GetKeyframeBeforeKeyframe(key);
-                if (keyBefore != null && keyBefore is MovementKeyframe && (keyBefore as MovementKeyframe).HandleType == MovementKeyframeHandleType.Linear && !recapList.Contains(keyBefore as MovementKeyframe)) recapList.Add(keyBefore as MovementKeyframe);
+                if (keyBefore != null && keyBefore is MovementKeyframe && (keyBefore as MovementKeyframe).HandleType == MovementKeyframe.KeyframeHandleType.LinearBoth && !recapList.Contains(keyBefore as MovementKeyframe)) recapList.Add(keyBefore as MovementKeyframe);
 
                 BotKeyframe keyAfter = key.animationTrack.GetKeyframeAfterKeyframe(key);
-                if (keyAfter != null && keyAfter is MovementKeyframe && (keyAfter as MovementKeyframe).HandleType == MovementKeyframeHandleType.Linear && !recapList.Contains(keyAfter as MovementKeyframe)) recapList.Add(keyAfter as MovementKeyframe);
+                if (keyAfter != null && keyAfter is MovementKeyframe && (keyAfter as MovementKeyframe).HandleType == MovementKeyframe.KeyframeHandleType.LinearBoth && !recapList.Contains(keyAfter as MovementKeyframe)) recapList.Add(keyAfter as MovementKeyframe);
             }
 
             //execute the drag
@@ -438,10 +437,10 @@ public class KeyframeDragHandler : MonoBehaviour, IEventResponder
             foreach (BotKeyframe selectedKeyframe in selectedFrames)
             {
                 BotKeyframe previousKeyframeTrack = selectedKeyframe.animationTrack.GetKeyframeBeforeKeyframe(selectedKeyframe);
-                if(previousKeyframeTrack != null && previousKeyframeTrack is MovementKeyframe && (previousKeyframeTrack as MovementKeyframe).HandleType == MovementKeyframeHandleType.Linear && !recapList.Contains(previousKeyframeTrack as MovementKeyframe)) recapList.Add(previousKeyframeTrack as MovementKeyframe);
+                if(previousKeyframeTrack != null && previousKeyframeTrack is MovementKeyframe && (previousKeyframeTrack as MovementKeyframe).HandleType == MovementKeyframe.KeyframeHandleType.LinearBoth && !recapList.Contains(previousKeyframeTrack as MovementKeyframe)) recapList.Add(previousKeyframeTrack as MovementKeyframe);
 
                 BotKeyframe nextKeyframeTrack = selectedKeyframe.animationTrack.GetKeyframeAfterKeyframe(selectedKeyframe);
-                if (nextKeyframeTrack != null && nextKeyframeTrack is MovementKeyframe && (nextKeyframeTrack as MovementKeyframe).HandleType == MovementKeyframeHandleType.Linear && !recapList.Contains(nextKeyframeTrack as MovementKeyframe)) recapList.Add(nextKeyframeTrack as MovementKeyframe);
+                if (nextKeyframeTrack != null && nextKeyframeTrack is MovementKeyframe && (nextKeyframeTrack as MovementKeyframe).HandleType == MovementKeyframe.KeyframeHandleType.LinearBoth && !recapList.Contains(nextKeyframeTrack as MovementKeyframe)) recapList.Add(nextKeyframeTrack as MovementKeyframe);
             }
 
             //send out edited events for any selected movement handles to recapture their handle distance
@@ -478,7 +477,7 @@ public class KeyframeDragHandler : MonoBehaviour, IEventResponder
             }
             // The player jogs to the current playtime so the preview reflects the new key
             // positions.
-            AnimationManager.Instance.animationPlayer.JogToCurrentPlaytime(true);
+            AnimationManager.Instance.animationPlayer.JogToCurrentPlaytime(true, false);
         }
         else if (changedMovement)
         {
@@ -488,7 +487,7 @@ public class KeyframeDragHandler : MonoBehaviour, IEventResponder
                 EventsManager.Instance.SendEvent(new UIEvent_AnimationKeyframesChanged(pair.Key, pair.Value, false));
             }
         }
-        if(changedFrame || changedMovement)AnimationManager.Instance.animationPlayer.JogToCurrentPlaytime(true);
+        if(changedFrame || changedMovement)AnimationManager.Instance.animationPlayer.JogToCurrentPlaytime(true, false);
     }
 
 

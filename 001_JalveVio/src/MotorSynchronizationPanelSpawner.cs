@@ -1,3 +1,4 @@
+using BotTangoSerial;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;

@@ -3,7 +3,6 @@ using TMPro;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.ArticulationView;
 using JalveVio.Bottango.UI;
-using JalveVio.Bottango.Utilities;
 using JalveVio.Core.Events;
 using UnityEngine;
 using UnityEngine.UI;

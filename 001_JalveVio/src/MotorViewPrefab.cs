@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using JalveVio.Bottango.Articulation;
-using JalveVio.Bottango.Utilities;
 using JalveVio.Bottango.UI;
 using UnityEngine;
 using UnityEngine.UI;

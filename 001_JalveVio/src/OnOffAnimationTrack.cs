@@ -28,12 +28,12 @@ public class OnOffAnimationTrack : BotAnimationTrack
 
         switch (timeframePosition.useType)
         {
-            case TimeframePosition.UseType.PreFirstKeyframe:
+            case TimeframePosition.UseType.UseHome:
                 {
                     return driver.GetHomeTarget();
                 }
-            case TimeframePosition.UseType.KeyframeToKeyframe:
-            case TimeframePosition.UseType.PostLastKeyframe:
+            case TimeframePosition.UseType.UseNormalizedPositon:
+            case TimeframePosition.UseType.UseKey1:
                 {
                     return new OnOffDriverTarget(driver, (timeframePosition.botKeyframe1 as OnOffKeyframe).on);
                 }

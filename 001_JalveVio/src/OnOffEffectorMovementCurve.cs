@@ -1,7 +1,5 @@
 using BotTangoSerial;
 using System.Collections.Generic;
-using JalveVio.Bottango.Dictionaries;
-using JalveVio.Core.HardwareCommunications;
 using UnityEngine;
 
 

@@ -189,7 +189,7 @@ public class PartSelectionCommandState : PartCommandState
     {
         // In Setup and Animate, selection steps undo in any domain; otherwise they belong to
         // Configure.
-        if(StudioUndo.Instance.currentDomain == CommandStateDomain.Setup || StudioUndo.Instance.currentDomain == CommandStateDomain.Animate)
+        if(StudioUndo.Instance.currentDomain == CommandStateDomain.Configure || StudioUndo.Instance.currentDomain == CommandStateDomain.Animate)
         {
             return CommandStateDomain.Any;
         }

@@ -344,21 +344,21 @@ public class PhysicsChainRootConfigCell : BaseMenu
 			// the view; only undo and redo need a refresh here.
 			if (StudioUndo.CommandStateIsOrContainsType<PhysicsChainJointsAdded>(stackChangedEvent.commandState))
 			{
-				if (stackChangedEvent.stackChangeType != StudioUndo.StackChangeType.Record)
+				if (stackChangedEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Register)
 				{
 					UpdateRemoveJointsButton();
 				}
 			}
 			else if (StudioUndo.CommandStateIsOrContainsType<PhysicsChainJointsRemoved>(stackChangedEvent.commandState))
 			{
-				if (stackChangedEvent.stackChangeType != StudioUndo.StackChangeType.Record)
+				if (stackChangedEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Register)
 				{
 					UpdateRemoveJointsButton();
 				}
 			}
 			else if (StudioUndo.CommandStateIsOrContainsType<PhysicsChainNodeConfigurationChanged>(stackChangedEvent.commandState))
 			{
-				if (stackChangedEvent.stackChangeType != StudioUndo.StackChangeType.Record)
+				if (stackChangedEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Register)
 				{
 					UpdateSlider();
 					UpdateDetails();
@@ -366,7 +366,7 @@ public class PhysicsChainRootConfigCell : BaseMenu
 			}
 			else if (StudioUndo.CommandStateIsOrContainsType<PhysicsChainConfigurationTypeChanged>(stackChangedEvent.commandState))
 			{
-				if (stackChangedEvent.stackChangeType != StudioUndo.StackChangeType.Record)
+				if (stackChangedEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Register)
 				{
 					UpdateView();
 				}

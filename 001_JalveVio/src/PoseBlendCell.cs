@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using JalveVio.Bottango;
+using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core;
 using JalveVio.Core.Events;
@@ -54,7 +55,7 @@ public class PoseBlendCell : BaseMenu, ITreeViewViewProvider
 
         // SetValueWithoutNotify stops the dropdown from calling ChangeDimensions and registering
         // an undo step just by showing the current value.
-        dimensionsDropdown.SetValueWithoutNotify((poseBlend.blendDimensions == PoseBlend.BlendDimensions.SingleAxis) ? 0 : 1);
+        dimensionsDropdown.SetValueWithoutNotify((poseBlend.blendDimensions == PoseBlend.BlendDimensions.OneDimension) ? 0 : 1);
     }
 
     public TonicTreeViewItemView CreateViewForItem(ITreeViewItemData item)
@@ -135,7 +136,7 @@ public class PoseBlendCell : BaseMenu, ITreeViewViewProvider
 
     public void ChangeDimensions(int val)
     {
-        poseBlend.blendDimensions = (val == 0) ? PoseBlend.BlendDimensions.SingleAxis : PoseBlend.BlendDimensions.TwoAxis;
+        poseBlend.blendDimensions = (val == 0) ? PoseBlend.BlendDimensions.OneDimension : PoseBlend.BlendDimensions.TwoDimension;
 
         EventsManager.Instance.SendEvent(new UIEvent_PoseBlendChangedDimensions(poseBlend));
 
@@ -231,7 +232,7 @@ public class PoseBlendCell : BaseMenu, ITreeViewViewProvider
         UIEvent_PoseBlendChangedDimensions dimensionsChangesEvent = baseEvent as UIEvent_PoseBlendChangedDimensions;
         if (dimensionsChangesEvent != null && dimensionsChangesEvent.poseBlend == poseBlend)
         {
-            dimensionsDropdown.SetValueWithoutNotify(dimensionsChangesEvent.poseBlend.blendDimensions == PoseBlend.BlendDimensions.SingleAxis ? 0 : 1);
+            dimensionsDropdown.SetValueWithoutNotify(dimensionsChangesEvent.poseBlend.blendDimensions == PoseBlend.BlendDimensions.OneDimension ? 0 : 1);
         }
 
         base.HandleEvent(baseEvent);

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System;
 using UnityEngine;
 using UnityEngine.Events;
+using JalveVio.Bottango;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
@@ -183,7 +184,7 @@ public class PoseBlendSubcell : TonicTreeViewItemView, IEventResponder, ISelecta
 	private void UpdateDimensionsVisability()
 	{
 		// A one-dimensional blend only uses Y, so the X field is hidden.
-		if(poseBlend.blendDimensions == PoseBlend.PoseBlendDimensions.One)
+		if(poseBlend.blendDimensions == PoseBlend.BlendDimensions.OneDimension)
 		{
 			labels1D.SetActive(true);
 			labels2D.SetActive(false);

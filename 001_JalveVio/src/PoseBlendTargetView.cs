@@ -59,20 +59,20 @@ public class PoseBlendTargetView : MonoBehaviour, IPointerDownHandler, IPointerU
             StudioSelectionManager.Instance.BlendTargetSelectionSet.RegisterSelectableView(weightPoint, this);
             if(StudioSelectionManager.Instance.BlendTargetSelectionSet.itemIsSelected(weightPoint))
             {
-                selectionTween.Show(showInstantly: false);
+                selectionTween.Show(animated: true);
             }
             else
             {
                 // Hiding without this would deactivate the selection visual, presumably before it
                 // can be shown again.
                 selectionTween.IgnoreNextSetInactive();
-                selectionTween.Hide(hideInstantly: false);
+                selectionTween.Hide(animated: true);
             }
         }
         else
         {
             selectionTween.IgnoreNextSetInactive();
-            selectionTween.Hide(hideInstantly: false);
+            selectionTween.Hide(animated: true);
         }
     }
 
@@ -89,7 +89,7 @@ public class PoseBlendTargetView : MonoBehaviour, IPointerDownHandler, IPointerU
     public void UpdatePosition()
     {
         Vector2 pos = transformRT.anchoredPosition;
-        if(poseBlend.blendDimensions == PoseBlend.BlendDimensions.OneD)
+        if(poseBlend.blendDimensions == PoseBlend.BlendDimensions.OneDimension)
         {
             // A 1D blend only moves along y; x keeps whatever the layout gave it.
             pos.y = Mathf.Lerp((blendView.pos1D0.transform as RectTransform).anchoredPosition.y, (blendView.pos1D1.transform as RectTransform).anchoredPosition.y, weightPoint.position.y);

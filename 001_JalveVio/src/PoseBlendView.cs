@@ -124,7 +124,7 @@ public class PoseBlendView : PartView
 
     private void UpdateColliderSize()
     {
-        if ((part as PoseBlend).blendDimensions == PoseBlend.BlendDimensions.OneD)
+        if ((part as PoseBlend).blendDimensions == PoseBlend.BlendDimensions.OneDimension)
         {
             // Collider size is the local size before the model parent's scale is applied.
             boxCollider.size = oneDColliderSize;

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using System.Collections;
 using System.Collections.Generic;
-using JalveVio.Bottango.Configs;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using JalveVio.Bottango.Articulation;
-using JalveVio.Bottango.ConfigTypes;
 using UnityEngine;
 
 public class ProjectHolder

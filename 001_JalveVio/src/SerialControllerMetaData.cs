@@ -1,3 +1,4 @@
+using BotTangoSerial;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using JalveVio.Bottango.Articulation;

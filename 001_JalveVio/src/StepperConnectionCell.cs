@@ -484,7 +484,7 @@ public class StepperConnectionCell : BaseMenu
         {
             // Pushes are skipped because the cell has already shown its own edit. Undo and redo
             // rebuild the view from the restored configuration.
-            if (StudioUndo.CommandStateIsOrContainsType<MotorHardwareConfigurationChangedCommandState>(undoEvent.commandState) && undoEvent.stackChangeType != StackChangeType.Push)
+            if (StudioUndo.CommandStateIsOrContainsType<MotorHardwareConfigurationChangedCommandState>(undoEvent.commandState) && undoEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Register)
             {
                 ClearAll();
                 SetView();

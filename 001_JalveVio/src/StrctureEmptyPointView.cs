@@ -10,7 +10,7 @@ using JalveVio.Bottango.Articulation;
 public class StrctureEmptyPointView : JalveVio.Bottango.ArticulationView.StructureView
 {
 
-    public override void Configure(JalveVio.Bottango.ArticulationView.PartSpawnArguments arguments)
+    public override void Configure(PartSpawnArguments arguments)
     {
         // The collider list is set to an empty list before base.Configure runs.
         partColliders = new List<Collider>();

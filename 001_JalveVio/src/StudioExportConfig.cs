@@ -1,3 +1,4 @@
+using BotTangoSerial;
 using System;
 using System.Collections.Generic;
 using JalveVio.Bottango.Articulation;

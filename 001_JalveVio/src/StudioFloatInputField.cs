@@ -38,12 +38,12 @@ public class StudioFloatInputField : MonoBehaviour
 	private Action<ICommandState, float> UpdateCommandState;
 	private Func<Color> GetTargetColor;
 
-	public void Configure(Func<float> GetTargetFloat, Action<float> SetTargetFloat, Func<ICommandState> GetCommandState, Action<ICommandState, float> UpdateCommandState, Func<Color> GetTargetColor = null)
+	public void Configure(Func<float> getFloat, Action<float> setPreviewFloat, Func<ICommandState> getStateToUndo, Action<ICommandState, float> applyUndoValueToInputOrEvent, Func<Color> GetTargetColor = null)
 	{
-		this.GetTargetFloat = GetTargetFloat;
-		this.SetTargetFloat = SetTargetFloat;
-		this.GetCommandState = GetCommandState;
-		this.UpdateCommandState = UpdateCommandState;
+		this.GetTargetFloat = getFloat;
+		this.SetTargetFloat = setPreviewFloat;
+		this.GetCommandState = getStateToUndo;
+		this.UpdateCommandState = applyUndoValueToInputOrEvent;
 		this.GetTargetColor = GetTargetColor;
 
 		initialized = true;

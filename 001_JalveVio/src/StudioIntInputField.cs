@@ -34,12 +34,12 @@ public class StudioIntInputField : MonoBehaviour
 	private Action<ICommandState, int> UpdateCommandState;
 	private Func<Color> GetTargetColor;
 
-	public void Configure(Func<int> GetTargetInt, Action<int> SetTargetInt, Func<ICommandState> GetCommandState, Action<ICommandState, int> UpdateCommandState, Func<Color> GetTargetColor = null)
+	public void Configure(Func<int> getInt, Action<int> setPreviewInt, Func<ICommandState> getStateToUndo, Action<ICommandState, int> applyUndoValueToInputOrEvent, Func<Color> GetTargetColor = null)
 	{
-		this.GetTargetInt = GetTargetInt;
-		this.SetTargetInt = SetTargetInt;
-		this.GetCommandState = GetCommandState;
-		this.UpdateCommandState = UpdateCommandState;
+		this.GetTargetInt = getInt;
+		this.SetTargetInt = setPreviewInt;
+		this.GetCommandState = getStateToUndo;
+		this.UpdateCommandState = applyUndoValueToInputOrEvent;
 		this.GetTargetColor = GetTargetColor;
 
 		initialized = true;

@@ -31,12 +31,12 @@ public class StudioStringInputField : MonoBehaviour
 
 	public bool Focused => focusStarted;
 
-	public void Configure(Func<string> GetTargetString, Action<string> SetTargetString, Func<ICommandState> GetCommandState, Action<ICommandState, string> UpdateCommandState, Func<Color> GetTargetColor = null)
+	public void Configure(Func<string> getString, Action<string> setPreviewString, Func<ICommandState> getStateToUndo, Action<ICommandState, string> applyUndoValueToInputOrEvent, Func<Color> GetTargetColor = null)
 	{
-		this.GetTargetString = GetTargetString;
-		this.SetTargetString = SetTargetString;
-		this.GetCommandState = GetCommandState;
-		this.UpdateCommandState = UpdateCommandState;
+		this.GetTargetString = getString;
+		this.SetTargetString = setPreviewString;
+		this.GetCommandState = getStateToUndo;
+		this.UpdateCommandState = applyUndoValueToInputOrEvent;
 		this.GetTargetColor = GetTargetColor;
 
 		initialized = true;

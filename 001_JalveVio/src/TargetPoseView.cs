@@ -20,7 +20,7 @@ public class TargetPoseView : JalveVio.Bottango.ArticulationView.PartView
 
     BlendTargetViewSelectableView blendTargetViewSelectable;
 
-    public override void Configure(JalveVio.Bottango.ArticulationView.PartSpawnArguments arguments)
+    public override void Configure(PartSpawnArguments arguments)
     {
         targetPose = arguments.part as TargetPose;
         viewObject = GameObject.Instantiate(partSerializationDepot.targetPosePrefab, modelParent.transform);

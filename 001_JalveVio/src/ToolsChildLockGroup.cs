@@ -1,6 +1,7 @@
 using UnityEngine;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
+using JalveVio.Ixdevia.UI;
 
 /// <summary>
 /// Single-toggle tool group mirroring ToolsManager's child lock state.

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using JalveVio.Bottango.Shared;
 using JalveVio.Bottango.Articulation;
 /// <summary>
 /// Enables duplicate only when parts are selected and none of them are locked.

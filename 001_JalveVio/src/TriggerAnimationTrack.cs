@@ -25,12 +25,12 @@ public class TriggerAnimationTrack : BotAnimationTrack
         float time;
         switch (timeframePosition.useType)
         {
-            case TimeframePosition.UseType.PreFirstKeyframe:
+            case TimeframePosition.UseType.UseHome:
                 {
                     return driver.GetHomeTarget();
                 }
-            case TimeframePosition.UseType.KeyframeToKeyframe:
-            case TimeframePosition.UseType.PostLastKeyframe:
+            case TimeframePosition.UseType.UseNormalizedPositon:
+            case TimeframePosition.UseType.UseKey1:
                 {
                     // Time elapsed since the latest key. The trigger fires only within one frame
                     // of it; at 30 FPS a key at frame 30 fires from 1.0 s up to 1.0333 s.

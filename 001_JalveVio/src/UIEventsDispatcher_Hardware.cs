@@ -1,7 +1,6 @@
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
-using JalveVio.Core.Math;
 using UnityEngine;
 
 /// <summary>

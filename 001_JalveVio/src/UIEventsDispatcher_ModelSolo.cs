@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
-using JalveVio.Core.Math;
 using UnityEngine;
 
 public class UIEventsDispatcher_ModelSolo : UIEventsDispatcher

@@ -25,7 +25,7 @@ public class fk2Scratch : MonoBehaviour
         {
             // Each press adds another component; earlier ones are not removed.
             HybridInverseKinematicsNode hybridNode = ikParent.AddComponent<HybridInverseKinematicsNode>();
-            hybridNode.mode = IKMode.PointAlign;
+            hybridNode.mode = HybridInverseKinematicsNode.IKMode.PointAlign;
             hybridNode.jointLimitStrength = 1f;
             hybridNode.useStrictLimits = true;
             hybridNode.rootNode = root.transform;

@@ -56,7 +56,7 @@ namespace BotTangoSerial {
   }
 
   public interface ISerialHardwareConfiguration {
-    Command GetRegisterCommand(SerialController controller);
+    Command GetRegisterCommand(SerialController controller = null);
     Command GetDeregisterCommand(SerialController controller);
     string GetDescription();
     string GetIdentifier();

@@ -32,7 +32,7 @@ namespace JalveVio.Core.CoreAnimation
         protected LoopType loopType;
         protected Tweener currentTweener;
         public abstract void SkipTo(bool end);
-        public virtual void Play(bool forward, TweenCallback onComplete, bool enforceStart = true)
+        public virtual void Play(bool forward, TweenCallback onComplete = null, bool enforceStart = true)
         {
             if (currentTweener != null)
             {

@@ -30,7 +30,7 @@ namespace JalveVio.Core.Events
         /// <summary>
         /// register true adds the responder and false removes it; duplicate adds are ignored.
         /// </summary>
-        public void RegisterResponder(IEventResponder eventResponder, bool register)
+        public void RegisterResponder(IEventResponder eventResponder, bool register = true)
         {
             if(register && !eventResponders.Contains(eventResponder))
             {

@@ -5,7 +5,7 @@ namespace JalveVio.Bottango
     using UnityEngine;
     using JalveVio.Core.Events;
     using JalveVio.Bottango.UI;
-    using static JalveVio.Bottango.PoseBlend;
+    using static PoseBlend;
 
     /// <summary>
     /// Base for pose blend steps. They always dirty the save state and belong to the Configure
@@ -192,7 +192,7 @@ namespace JalveVio.Bottango
         {
             // The old value is derived by flipping: Two reverts to One, and any other value
             // reverts to Two. This holds only while these are the sole two values.
-            poseBlend.blendDimensions = newDimensions == BlendDimensions.Two ? BlendDimensions.One : BlendDimensions.Two;
+            poseBlend.blendDimensions = newDimensions == BlendDimensions.TwoDimension ? BlendDimensions.OneDimension : BlendDimensions.TwoDimension;
             EventsManager.Instance.SendEvent(new UIEvent_PoseBlendChangedDimensions(poseBlend));
             poseBlend.InitializePose(poseBlend.GetAnimatableDriver().GetCurrentTarget() as DimensionalMovementDriverTarget, true, false);
         }

@@ -210,14 +210,14 @@ namespace JalveVio.Bottango.Articulation
                 if (playOnComplete)
                 {
                     // Playback starts in the callback whatever value completed carries.
-                    animationPlayer.JogToCurrentPlaytime(callEvents: true, completeCallback: (bool completed) =>
+                    animationPlayer.JogToCurrentPlaytime(false, true, (bool completed) =>
                     {
                         animationPlayer.StartPlay();
                     });
                 }
                 else
                 {
-                    animationPlayer.JogToCurrentPlaytime(callEvents: true);
+                    animationPlayer.JogToCurrentPlaytime(false, true);
                 }
             }
         }
@@ -241,7 +241,7 @@ namespace JalveVio.Bottango.Articulation
                 if (EventsDispatcherManager.Instance.GetCurrentMode() == EventsDispatcherManager.Mode.Animate)
                 {
                     // Outside Animate mode the scene is left as it is.
-                    animationPlayer.JogToCurrentPlaytime(callEvents: true);
+                    animationPlayer.JogToCurrentPlaytime(false, true);
                 }
             }
         }
@@ -263,7 +263,7 @@ namespace JalveVio.Bottango.Articulation
             StudioSelectionManager.Instance.AnimationTrackSelectionSet.DeregisterSelectables(tracksAsBaseTypes);
             EventsManager.Instance.SendEvent(new UIEvent_AnimationTracksRemoved(animationTracksToDelete));
             soloTracks.RemoveSoloTracks(animationTracksToDelete);//cull from solo
-            animationPlayer.JogToCurrentPlaytime(callEvents: true);
+            animationPlayer.JogToCurrentPlaytime(false, true);
         }
 
         /// <summary>
@@ -331,7 +331,7 @@ namespace JalveVio.Bottango.Articulation
         {
             if (baseEvent is UIEvent_AnimationKeyframesAddedToTrack)
             {
-                animationPlayer.JogToCurrentPlaytime(callEvents: true);
+                animationPlayer.JogToCurrentPlaytime(false, true);
             }
             else if (baseEvent is UIEvent_UndoStackChanged)
             {
@@ -339,9 +339,9 @@ namespace JalveVio.Bottango.Articulation
                 // Jogging happens for any change except Undo of a state that is or contains a
                 // keyframe edit.
                 if (StudioUndo.CommandStateIsOrContainsType<KeyframeEditedCommandState>(stackEvent.commandState) &&
-                    stackEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Undo)
+                    stackEvent.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Revert)
                 {
-                    animationPlayer.JogToCurrentPlaytime(callEvents: true);
+                    animationPlayer.JogToCurrentPlaytime(false, true);
                 }
             }
             else if(baseEvent is UIEvent_MediaPathChanged)
@@ -382,7 +382,7 @@ namespace JalveVio.Bottango.Articulation
             }
             else if (baseEvent is UIEvent_AnimationKeyframesRemovedFromTrack)
             {
-                animationPlayer.JogToCurrentPlaytime(callEvents: true);
+                animationPlayer.JogToCurrentPlaytime(false, true);
             }
         }
 

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Linq;
-using JalveVio.Bottango.Serialization;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using UnityEngine;
@@ -198,7 +197,7 @@ namespace JalveVio.Bottango.Articulation
             return null;
         }
 
-        public (BotKeyframe, BotKeyframe) GetKeyframeNeighbors(BotKeyframe keyframe)
+        public (BotKeyframe left, BotKeyframe right) GetKeyframeNeighbors(BotKeyframe keyframe)
         {
             BotKeyframe prevKeyframe = GetKeyframeBeforeKeyframe(keyframe);
             BotKeyframe nextkeyframe = GetKeyframeAfterKeyframe(keyframe);

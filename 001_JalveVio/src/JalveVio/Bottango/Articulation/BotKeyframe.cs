@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using JalveVio.Bottango.Serialization;
 using UnityEngine;
 
 namespace JalveVio.Bottango.Articulation

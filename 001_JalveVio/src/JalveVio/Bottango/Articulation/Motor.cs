@@ -206,7 +206,7 @@ namespace JalveVio.Bottango.Articulation
 
         public override BotAnimationTrack CreateNewTrack(BotAnimationClip parentClip)
         {
-            return new MovementAnimationTrack(this, parentClip);
+            return new MovementAnimationTrack(this, parentClip, false);
         }
 
         public override bool CollidesWithEffector(IHardwareEffector otherEffector)

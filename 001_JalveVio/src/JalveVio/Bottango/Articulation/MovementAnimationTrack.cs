@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using BotTangoSerial;
 using JalveVio.Bottango.UI;
-using JalveVio.Bottango.UI.BottangoStyle;
 using JalveVio.Core.Events;
 using UnityEngine;
 

@@ -104,14 +104,14 @@ namespace JalveVio.Bottango.Articulation
             partView.Configure(arguments);
         }
 
-        public void SetHomeLocalPosition(Vector3 position, bool updateViewToHome)
+        public void SetHomeLocalPosition(Vector3 position, bool updateViewToHome = true)
         {
             HomeLocalPosition = position;
             if (partView != null && updateViewToHome)
                 partView.ResetViewTransformToHomeTransform();
         }
 
-        public void SetHomeLocalRotation(Quaternion rotation, bool updateViewToHome)
+        public void SetHomeLocalRotation(Quaternion rotation, bool updateViewToHome = true)
         {
             HomeLocalRotation = rotation;
             if (partView != null && updateViewToHome)

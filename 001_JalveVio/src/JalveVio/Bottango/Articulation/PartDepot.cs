@@ -303,7 +303,7 @@ namespace JalveVio.Bottango.Articulation
             {
                 PartHolder newPartHolder = new PartHolder(part);
 
-                var newCloneMap = newPartHolder.ConvertToClone();
+                var newCloneMap = newPartHolder.ConvertToClone(null, true);
 
                 foreach (var key in newCloneMap.Keys)
                 {

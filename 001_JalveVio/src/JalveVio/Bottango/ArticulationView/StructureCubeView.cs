@@ -3,7 +3,6 @@ using PrimitivesPro.GameObjects;
 using System.Collections.Generic;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.ArticulationView;
-using JalveVio.Bottango.ConnectedDevices;
 using JalveVio.Bottango.UI;
 using UnityEngine;
 using UnityEngine.UI;

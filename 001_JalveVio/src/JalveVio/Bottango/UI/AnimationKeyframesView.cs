@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Core.Events;
+using JalveVio.Ixdevia.UI;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -109,7 +110,7 @@ namespace JalveVio.Bottango.UI
 				case UIEvent_UndoStackChanged undo:
 					// Only undo changes touching keyframe edits cause a redraw, and added notes
 					// never do.
-					if (StudioUndo.CommandStateIsOrContainsType<KeyframeEditedCommandState>(undo.commandState) && undo.stackChangeType != StudioUndo.StackChangeType.NoteAdded)
+					if (StudioUndo.CommandStateIsOrContainsType<KeyframeEditedCommandState>(undo.commandState) && undo.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Register)
 					{
 						UpdateAllKeyframePositions();
 					}
@@ -292,7 +293,7 @@ namespace JalveVio.Bottango.UI
 
 			// Unsubscribes so a call deferred from a zoom event fires only once.
 			ScrollListMatcherOrchestrator.OnAllMatchersComplete -= UpdateScrollPosition;
-			ScrollListMatcherOrchestrator.instance.ForceReevaluate();
+			ScrollListMatcherOrchestrator.instance.ForceReevaluate(false);
 
 			UpdateAllKeyframePositions();
 		}

@@ -5,8 +5,8 @@ using DG.Tweening;
 using JalveVio.Bottango.Articulation;
 using RTG;
 using UnityEngine.Rendering;
-using JalveVio.Bottango.Simulation;
 using JalveVio.Core.UI;
+using JalveVio.Ixdevia.UI;
 
 namespace JalveVio.Bottango.UI
 {

@@ -277,7 +277,7 @@ namespace JalveVio.Bottango.UI
                 // Entries pushed only to run if necessary are skipped. A visibility change on any
                 // ancestor also changes this part's effective visibility, so ancestors are checked
                 // as well.
-                if(StudioUndo.CommandStateIsOrContainsType<PartVisibilityChangedCommandState>(undoneChange.commandState) && undoneChange.stackChangeType != CommandState.StackChangeType.ExecuteIfNecessary)
+                if(StudioUndo.CommandStateIsOrContainsType<PartVisibilityChangedCommandState>(undoneChange.commandState) && undoneChange.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Register)
                 {
                     foreach(PartVisibilityChangedCommandState partVisibilityCommand in StudioUndo.GetCommandStates<PartVisibilityChangedCommandState>(undoneChange.commandState))
                     {

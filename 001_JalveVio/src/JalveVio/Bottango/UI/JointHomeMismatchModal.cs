@@ -4,9 +4,7 @@ using JalveVio.Bottango.Articulation;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using static JalveVio.Bottango.Articulation.MotorData;
 using JalveVio.Core.Events;
-using JalveVio.Core.Defaults;
 using JalveVio.Core.UI;
 
 namespace JalveVio.Bottango.UI

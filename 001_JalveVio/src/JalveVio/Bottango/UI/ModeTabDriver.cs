@@ -104,7 +104,7 @@ namespace JalveVio.Bottango.UI
             // Effector parts always count; audio effectors count only when they play on hardware,
             // which is why the audio play-on-hardware event also triggers a refresh.
             List<IHardwareEffector> effectors = new List<IHardwareEffector>();            
-            effectors.AddRange(PartDepot.Instance.GetParts<Articulation.EffectorPart>());
+            effectors.AddRange(PartDepot.Instance.GetParts<EffectorPart>());
             foreach (BotAudioEffector audioCell in AudioManager.Instance.GetAllAudioEffectors())
             {
                 if (audioCell.playOnHardware)

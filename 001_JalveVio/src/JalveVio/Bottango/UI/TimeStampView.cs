@@ -716,7 +716,7 @@ namespace JalveVio.Bottango.UI
         // event already triggered a redraw.
         if(StudioUndo.GetCommandState<AnimationClipDurationChangedCommandState>(undoStackChanged.commandState) != null)
         {
-          if(undoStackChanged.stackChangeType != StackChangeType.Add)
+          if(undoStackChanged.stackChangeType != UIEvent_UndoStackChanged.StackChangeType.Register)
           {
             Redraw();
           }

@@ -1,6 +1,7 @@
 using DG.Tweening;
 using TMPro;
 using JalveVio.Bottango;
+using JalveVio.Bottango.Articulation;
 using JalveVio.Core;
 using JalveVio.Core.Events;
 using JalveVio.Core.UI;
@@ -82,7 +83,7 @@ namespace JalveVio.Bottango.UI
 
             // IK chains get no position fields at all, while rotation and size are still
             // configured below.
-            if(target is Articulation.IKChain)
+            if(target is IKChain)
             {
                 posOverallParent.SetActive(false);
             }
@@ -92,7 +93,7 @@ namespace JalveVio.Bottango.UI
 
                 //home is readonly position in articulation joints, not in configure plate
                 posX.Configure(
-                    () => target is Articulation.ArticulationJoint &&
+                    () => target is ArticulationJoint &&
                             !MathfExtensions.Approximately(target.partView.gameObject.transform.localPosition.x,
                                                 target.HomeLocalPosition.x) ?
                             target.partView.gameObject.transform.localPosition.x : target.HomeLocalPosition.x,
@@ -113,14 +114,14 @@ namespace JalveVio.Bottango.UI
                         newVec.x = f;
                         (command as PartHomePositionCommandState).endingPosition = newVec;
                     },
-                    () => target is Articulation.ArticulationJoint &&
+                    () => target is ArticulationJoint &&
                             !MathfExtensions.Approximately(target.partView.gameObject.transform.localPosition.x,
                                             target.HomeLocalPosition.x) ?
                             expressedColor : homeColor
                             );
 
                 posY.Configure(
-                    () => target is Articulation.ArticulationJoint &&
+                    () => target is ArticulationJoint &&
                             !MathfExtensions.Approximately(target.partView.gameObject.transform.localPosition.y,
                                                 target.HomeLocalPosition.y) ?
                             target.partView.gameObject.transform.localPosition.y : target.HomeLocalPosition.y,
@@ -137,14 +138,14 @@ namespace JalveVio.Bottango.UI
                         newVec.y = f;
                         (command as PartHomePositionCommandState).endingPosition = newVec;
                     },
-                    () => target is Articulation.ArticulationJoint &&
+                    () => target is ArticulationJoint &&
                             !MathfExtensions.Approximately(target.partView.gameObject.transform.localPosition.y,
                                             target.HomeLocalPosition.y) ?
                             expressedColor : homeColor
                             );
 
                 posZ.Configure(
-                    () => target is Articulation.ArticulationJoint &&
+                    () => target is ArticulationJoint &&
                             !MathfExtensions.Approximately(target.partView.gameObject.transform.localPosition.z,
                                                 target.HomeLocalPosition.z) ?
                             target.partView.gameObject.transform.localPosition.z : target.HomeLocalPosition.z,
@@ -161,7 +162,7 @@ namespace JalveVio.Bottango.UI
                         newVec.z = f;
                         (command as PartHomePositionCommandState).endingPosition = newVec;
                     },
-                    () => target is Articulation.ArticulationJoint &&
+                    () => target is ArticulationJoint &&
                             !MathfExtensions.Approximately(target.partView.gameObject.transform.localPosition.z,
                                             target.HomeLocalPosition.z) ?
                             expressedColor : homeColor
@@ -175,7 +176,7 @@ namespace JalveVio.Bottango.UI
                     // For a joint that is currently posed away from home, the field shows the live
                     // local angle instead of home; the colour getter below uses the same test so
                     // the two always agree.
-                    if (target is Articulation.ArticulationJoint)
+                    if (target is ArticulationJoint)
                     {
                         if (!MathfExtensions.Approximately(target.partView.gameObject.transform.localRotation.eulerAngles.x,
                                         target.HomeLocalRotation.eulerAngles.x))
@@ -204,7 +205,7 @@ namespace JalveVio.Bottango.UI
                 },
                 () =>
                 {
-                    if (target is Articulation.ArticulationJoint)
+                    if (target is ArticulationJoint)
                     {
                         if (!MathfExtensions.Approximately(target.partView.gameObject.transform.localRotation.eulerAngles.x,
                                         target.HomeLocalRotation.eulerAngles.x))
@@ -219,7 +220,7 @@ namespace JalveVio.Bottango.UI
             //home is readonly rotation in articulation joints, not in configure plate
             rotY.Configure(
                 () => {
-                    if (target is Articulation.ArticulationJoint)
+                    if (target is ArticulationJoint)
                     {
                         if (!MathfExtensions.Approximately(target.partView.gameObject.transform.localRotation.eulerAngles.y,
                                         target.HomeLocalRotation.eulerAngles.y))
@@ -242,7 +243,7 @@ namespace JalveVio.Bottango.UI
                     (command as PartHomeRotationCommandState).endingRotation = Quaternion.Euler(eulers);
                 },
                 () => {
-                    if (target is Articulation.ArticulationJoint)
+                    if (target is ArticulationJoint)
                     {
                         if (!MathfExtensions.Approximately(target.partView.gameObject.transform.localRotation.eulerAngles.y,
                                         target.HomeLocalRotation.eulerAngles.y))
@@ -257,7 +258,7 @@ namespace JalveVio.Bottango.UI
             //home is readonly rotation in articulation joints, not in configure plate
             rotZ.Configure(
                 () => {
-                    if (target is Articulation.ArticulationJoint)
+                    if (target is ArticulationJoint)
                     {
                         if (!MathfExtensions.Approximately(target.partView.gameObject.transform.localRotation.eulerAngles.z,
                                         target.HomeLocalRotation.eulerAngles.z))
@@ -280,7 +281,7 @@ namespace JalveVio.Bottango.UI
                     (command as PartHomeRotationCommandState).endingRotation = Quaternion.Euler(eulers);
                 },
                 () => {
-                    if (target is Articulation.ArticulationJoint)
+                    if (target is ArticulationJoint)
                     {
                         if (!MathfExtensions.Approximately(target.partView.gameObject.transform.localRotation.eulerAngles.z,
                                         target.HomeLocalRotation.eulerAngles.z))

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using TMPro;
 using JalveVio.Bottango.Articulation;
-using JalveVio.Bottango.Core;
 using JalveVio.Core.Events;
 using UnityEngine;
 using UnityEngine.UI;

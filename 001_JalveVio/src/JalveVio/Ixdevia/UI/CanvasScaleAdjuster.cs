@@ -1,4 +1,5 @@
 using JalveVio.Ixdevia;
+using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using DG.Tweening;
+using JalveVio.Bottango.UI;
 using JalveVio.Ixdevia;
 using JalveVio.Ixdevia.UI;
 using UnityEngine;

@@ -1,5 +1,7 @@
 using JalveVio.Ixdevia;
 using JalveVio.Ixdevia.UI;
+using JalveVio.Bottango.Articulation;
+using JalveVio.Bottango.UI;
 using UnityEngine;
 using JalveVio.Core.Events;
 using JalveVio.Core.UI;
@@ -181,7 +183,7 @@ namespace JalveVio.Ixdevia.UI
             else if (baseEvent is UIEvent_JointSelectedOffsetChanged offset)
             {
                 if (offset.jointOffsetTarget ==
-                    UIEvent_JointSelectedOffsetChanged.JointOffsetTarget.JointVisual)
+                    JointOffsetTarget.JointVisual)
                 {
                     moveToggle.gameObject.SetActive(true);
                     rotateToggle.gameObject.SetActive(true);

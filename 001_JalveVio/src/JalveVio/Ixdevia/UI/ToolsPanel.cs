@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
+using JalveVio.Bottango.Articulation;
 using JalveVio.Ixdevia;
-using JalveVio.Ixdevia.Articulation;
 using JalveVio.Ixdevia.UI;
 using JalveVio.Core.Events;
 using JalveVio.Core.UI;

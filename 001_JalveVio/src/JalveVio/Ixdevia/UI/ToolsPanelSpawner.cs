@@ -1,5 +1,5 @@
 using UnityEngine;
-using JalveVio.Ixdevia.Articulation;
+using JalveVio.Bottango.UI;
 using JalveVio.Ixdevia.UI;
 using JalveVio.Core.Events;
 

@@ -1,5 +1,6 @@
 using JalveVio.Ixdevia;
 using JalveVio.Ixdevia.UI;
+using JalveVio.Bottango.UI;
 using UnityEngine;
 using JalveVio.Core.Events;
 using JalveVio.Core.UI;

@@ -1,0 +1,14 @@
+using JalveVio.Core.Events;
+
+namespace JalveVio.Bottango.UI
+{
+  /// <summary>
+  /// Sent by StudioUndo after an undo or redo has run. This event carries no data.
+  /// </summary>
+  public class UndoCheckpointEnded : BaseEvent
+  {
+    public UndoCheckpointEnded()
+    {
+    }
+  }
+}

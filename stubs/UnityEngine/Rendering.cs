@@ -1,0 +1,350 @@
+// Stand-in for Unity's textures, sprites, materials, shaders, meshes and renderers (UnityEngine): plain holders of the values set on them.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum FilterMode
+    {
+        Point = 0,
+        Bilinear = 1,
+        Trilinear = 2
+    }
+
+    public enum TextureFormat
+    {
+        Alpha8 = 1,
+        RGB24 = 3,
+        RGBA32 = 4,
+        ARGB32 = 5
+    }
+
+    public class Texture : Object
+    {
+        public virtual int width { get; set; }
+
+        public virtual int height { get; set; }
+
+        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+
+    }
+
+    public class Texture2D : Texture
+    {
+        Color[] _pixels;
+
+        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true)
+        {
+        }
+
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
+        {
+            base.width = width;
+            base.height = height;
+            format = textureFormat;
+            _pixels = new Color[Math.Max(0, width * height)];
+        }
+
+        public TextureFormat format { get; }
+
+        public void SetPixel(int x, int y, Color color)
+        {
+            if (x >= 0 && y >= 0 && x < width && y < height)
+            {
+                _pixels[y * width + x] = color;
+            }
+        }
+
+        public Color GetPixel(int x, int y)
+        {
+            x = Math.Clamp(x, 0, width - 1);
+            y = Math.Clamp(y, 0, height - 1);
+            return _pixels[y * width + x];
+        }
+
+        public void SetPixels(Color[] colors)
+        {
+            Array.Copy(colors, _pixels, Math.Min(colors.Length, _pixels.Length));
+        }
+
+        public Color[] GetPixels()
+        {
+            return (Color[])_pixels.Clone();
+        }
+
+        public void Apply()
+        {
+        }
+
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false)
+        {
+        }
+    }
+
+    public sealed class Sprite : Object
+    {
+        public Texture2D texture { get; private set; }
+
+        public Rect rect { get; private set; }
+
+        public Vector2 pivot { get; private set; }
+
+        public float pixelsPerUnit { get; private set; } = 100f;
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f)
+        {
+            return new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit };
+        }
+    }
+
+    public sealed class Shader : Object
+    {
+        public static Shader Find(string name)
+        {
+            return new Shader { name = name };
+        }
+    }
+
+    public class Material : Object
+    {
+        readonly Dictionary<string, Color> _colors = new Dictionary<string, Color>();
+
+        public Material(Shader shader)
+        {
+            this.shader = shader;
+            name = shader?.name ?? "";
+        }
+
+        public Material(Material source)
+        {
+            shader = source.shader;
+            name = source.name;
+            _colors = new Dictionary<string, Color>(source._colors);
+            renderQueue = source.renderQueue;
+        }
+
+        public Shader shader { get; set; }
+
+        public int renderQueue { get; set; } = 2000;
+
+        public Color color
+        {
+            get { return GetColor("_Color"); }
+            set { SetColor("_Color", value); }
+        }
+
+        public void SetColor(string propertyName, Color value)
+        {
+            _colors[propertyName] = value;
+        }
+
+        public Color GetColor(string propertyName)
+        {
+            return _colors.TryGetValue(propertyName, out Color c) ? c : Color.white;
+        }
+    }
+
+    public sealed class Mesh : Object
+    {
+        Vector3[] _vertices = new Vector3[0];
+
+        public Vector3[] vertices
+        {
+            get { return (Vector3[])_vertices.Clone(); }
+            set
+            {
+                _vertices = value is null ? new Vector3[0] : (Vector3[])value.Clone();
+                RecalculateBounds();
+            }
+        }
+
+        public int vertexCount
+        {
+            get { return _vertices.Length; }
+        }
+
+        public int[] triangles { get; set; } = new int[0];
+
+        public Vector3[] normals { get; set; } = new Vector3[0];
+
+        public Vector2[] uv { get; set; } = new Vector2[0];
+
+        public Color[] colors { get; set; } = new Color[0];
+
+        public Bounds bounds { get; set; }
+
+        public void Clear()
+        {
+            _vertices = new Vector3[0];
+            triangles = new int[0];
+            normals = new Vector3[0];
+            uv = new Vector2[0];
+            colors = new Color[0];
+            bounds = default(Bounds);
+        }
+
+        /// <summary>Bounds = the box around the vertices.</summary>
+        public void RecalculateBounds()
+        {
+            if (_vertices.Length == 0)
+            {
+                bounds = default(Bounds);
+                return;
+            }
+            Vector3 min = _vertices[0];
+            Vector3 max = _vertices[0];
+            foreach (Vector3 v in _vertices)
+            {
+                min = Vector3.Min(min, v);
+                max = Vector3.Max(max, v);
+            }
+            Bounds b = new Bounds();
+            b.SetMinMax(min, max);
+            bounds = b;
+        }
+
+        /// <summary>Per-vertex normals averaged from the triangles' face normals.</summary>
+        public void RecalculateNormals()
+        {
+            Vector3[] n = new Vector3[_vertices.Length];
+            int[] t = triangles;
+            for (int i = 0; i + 2 < t.Length; i += 3)
+            {
+                Vector3 face = Vector3.Cross(_vertices[t[i + 1]] - _vertices[t[i]], _vertices[t[i + 2]] - _vertices[t[i]]);
+                n[t[i]] += face;
+                n[t[i + 1]] += face;
+                n[t[i + 2]] += face;
+            }
+            for (int i = 0; i < n.Length; i++)
+            {
+                n[i] = n[i].normalized;
+            }
+            normals = n;
+        }
+    }
+
+    public sealed class MeshFilter : Component
+    {
+        public Mesh sharedMesh { get; set; }
+
+        public Mesh mesh
+        {
+            get { return sharedMesh; }
+            set { sharedMesh = value; }
+        }
+    }
+
+    public class Renderer : Component
+    {
+        Material[] _materials = new Material[0];
+        [NonSerialized] bool _instanced;
+
+        public bool enabled { get; set; } = true;
+
+        /// <summary>This renderer's own material: the shared one is copied on first use, as Unity does.</summary>
+        public Material material
+        {
+            get
+            {
+                Instance();
+                return _materials.Length > 0 ? _materials[0] : null;
+            }
+            set
+            {
+                if (_materials.Length == 0)
+                {
+                    _materials = new Material[1];
+                }
+                _materials[0] = value;
+            }
+        }
+
+        public Material sharedMaterial
+        {
+            get { return _materials.Length > 0 ? _materials[0] : null; }
+            set { material = value; }
+        }
+
+        public Material[] materials
+        {
+            get
+            {
+                Instance();
+                return (Material[])_materials.Clone();
+            }
+            set { _materials = value is null ? new Material[0] : (Material[])value.Clone(); }
+        }
+
+        public Material[] sharedMaterials
+        {
+            get { return (Material[])_materials.Clone(); }
+            set { materials = value; }
+        }
+
+        void Instance()
+        {
+            if (_instanced)
+            {
+                return;
+            }
+            _instanced = true;
+            for (int i = 0; i < _materials.Length; i++)
+            {
+                if (_materials[i] is not null)
+                {
+                    _materials[i] = new Material(_materials[i]) { name = _materials[i].name + " (Instance)" };
+                }
+            }
+        }
+
+        public Bounds bounds
+        {
+            get
+            {
+                Mesh m = GetComponent<MeshFilter>()?.sharedMesh;
+                if (m is null)
+                {
+                    return new Bounds(transform.position, Vector3.zero);
+                }
+                Bounds local = m.bounds;
+                Bounds world = new Bounds(transform.TransformPoint(local.center), Vector3.zero);
+                Vector3 e = local.extents;
+                for (int i = 0; i < 8; i++)
+                {
+                    Vector3 corner = local.center + new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z);
+                    world.Encapsulate(transform.TransformPoint(corner));
+                }
+                return world;
+            }
+        }
+    }
+
+    public sealed class MeshRenderer : Renderer
+    {
+    }
+
+    public sealed class SpriteRenderer : Renderer
+    {
+        public Sprite sprite { get; set; }
+
+        public Color color { get; set; } = Color.white;
+
+        public bool flipX { get; set; }
+
+        public bool flipY { get; set; }
+    }
+
+    public struct UIVertex
+    {
+        public Vector3 position;
+        public Vector3 normal;
+        public Color color;
+        public Vector2 uv0;
+        public Vector2 uv1;
+
+        public static UIVertex simpleVert
+        {
+            get { return new UIVertex { color = Color.white, normal = Vector3.back }; }
+        }
+    }
+}
