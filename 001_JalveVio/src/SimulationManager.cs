@@ -317,6 +317,13 @@ public class SimulationManager : MonoBehaviour, IEventResponder
     {
         switch (baseEvent)
         {
+            case UIEvent_PhysicsChainCreated created:
+                if (!chains.Contains(created.chain))
+                {
+                    chains.Add(created.chain);
+                    ClearSim();
+                }
+                break;
             case UIEvent_ClearForFileOpening _:
                 ClearSim();
                 chains = new List<PhysicsChain>();

@@ -88,6 +88,10 @@ namespace UnityEngine
             else
             {
                 Console.Error.WriteLine(type + ": " + message);
+                if (type == LogType.Exception)
+                {
+                    Console.Error.WriteLine(stackTrace);
+                }
             }
             Application.RaiseLog(message, stackTrace, type);
         }

@@ -65,6 +65,17 @@ namespace JalveVio.Bottango.ArticulationView
             EventsManager.Instance.RegisterResponder(this, true);
         }
 
+        /// <summary>
+        /// A part restored hidden is hidden once its view is fully built.
+        /// </summary>
+        protected virtual void Start()
+        {
+            if (part != null)
+            {
+                UpdateVisibility();
+            }
+        }
+
         protected virtual void OnDestroy()
         {
             HideHandle();
@@ -432,6 +443,11 @@ namespace JalveVio.Bottango.ArticulationView
 
         public virtual void HandleEvent(BaseEvent baseEvent)
         {
+            if (part == null)
+            {
+                return;
+            }
+
             switch (baseEvent)
             {
                 case UIEvent_ToolChanged _:
