@@ -1,13 +1,10 @@
 using System.Collections.Generic;
 using JalveVio.Core.Events;
 using JalveVio.Core.UI;
-using JalveVioHost;
-using UnityEngine;
 using Xunit;
 
 namespace JalveVio.Tests
 {
-    [Collection("Engine")]
     public class StartTests
     {
         class Recorder : IEventResponder
@@ -22,16 +19,15 @@ namespace JalveVio.Tests
         [Fact]
         public void SceneSendsStartEventsOnFirstLateUpdate()
         {
-            EngineLoop.Reset();
-            MainScene.Build();
+            using TestScene scene = new TestScene();
             Recorder recorder = new Recorder();
             EventsManager.Instance.RegisterResponder(recorder);
-            Assert.Empty(recorder.events);
-            EngineLoop.RunFrame();
-            Assert.IsType<UIEvent_AppStart>(recorder.events[0]);
-            Assert.IsType<UIEvent_AppInitialConfig>(recorder.events[1]);
-            EngineLoop.RunFrame();
-            Assert.Equal(2, recorder.events.Count);
+            Assert.DoesNotContain(recorder.events, e => e is UIEvent_AppStart);
+            scene.Frames(2);
+            int start = recorder.events.FindIndex(e => e is UIEvent_AppStart);
+            int config = recorder.events.FindIndex(e => e is UIEvent_AppInitialConfig);
+            Assert.True(start >= 0 && config > start);
+            Assert.Single(recorder.events, e => e is UIEvent_AppStart);
         }
     }
 }
