@@ -1,6 +1,7 @@
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
+using JalveVio.Core.UI;
 using JalveVio.Core.Utility;
 using JalveVio.Ixdevia.UI;
 using UnityEngine;
@@ -73,6 +74,9 @@ namespace JalveVioHost
             Set(partDepot, "partSpawn", partSpawner.partTopLevelParent);
             partSpawner.viewPrefab = BuildPartViewPrefab(root);
 
+            MenuSpawner_EULA eulaSpawner = canvas.AddComponent<MenuSpawner_EULA>();
+            Set(eulaSpawner, "menuPrefab", BuildEULAMenuPrefab(root));
+
             root.SetActive(true);
             return root;
         }
@@ -103,6 +107,30 @@ namespace JalveVioHost
             depot.normalLayer = 0;
             depot.priorityLayer = 8;
             return view;
+        }
+
+        /// <summary>
+        /// The EULA menu in its plainest form: its two accept buttons and the accept toggle.
+        /// </summary>
+        static EULAMenu BuildEULAMenuPrefab(GameObject root)
+        {
+            GameObject holder = new GameObject("Menu Prefabs");
+            holder.transform.SetParent(root.transform, false);
+            holder.SetActive(false);
+            GameObject menuObject = new GameObject("EULA Menu");
+            menuObject.transform.SetParent(holder.transform, false);
+            EULAMenu menu = menuObject.AddComponent<EULAMenu>();
+            Set(menu, "AcceptButtonNoView", Child(menuObject, "Accept (not yet)"));
+            Set(menu, "AcceptButtonYesView", Child(menuObject, "Accept"));
+            Set(menu, "acceptToggle", Child(menuObject, "Agree").AddComponent<JalveVioToggle>());
+            return menu;
+        }
+
+        static GameObject Child(GameObject parent, string name)
+        {
+            GameObject child = new GameObject(name);
+            child.transform.SetParent(parent.transform, false);
+            return child;
         }
 
         static GameObject Blank(GameObject parent, string name)

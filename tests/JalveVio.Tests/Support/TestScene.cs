@@ -17,13 +17,23 @@ namespace JalveVio.Tests
         public readonly string folder;
         public readonly GameObject root;
 
-        public TestScene()
+        /// <param name="start">Runs the first frame and accepts the EULA as the user does.</param>
+        public TestScene(bool start = true)
         {
             EngineLoop.Reset();
             folder = Path.Combine(Path.GetTempPath(), "jalvevio-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             Environment.SetEnvironmentVariable(Application.DataPathVariable, folder);
             root = MainScene.Build();
+            if (start)
+            {
+                Frames(1);
+                EULAMenu eula = (EULAMenu)root.GetComponentInChildren<MenuSpawner_EULA>().GetClone();
+                eula.HandleView();
+                eula.HandleToggleClick(true);
+                eula.HandleClickYesView();
+                Frames(1);
+            }
         }
 
         /// <summary>Runs frames, each of the given length in seconds.</summary>
