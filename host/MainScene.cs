@@ -1,6 +1,7 @@
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
+using JalveVio.Core.Transitionable;
 using JalveVio.Core.UI;
 using JalveVio.Core.Utility;
 using JalveVio.Ixdevia.UI;
@@ -45,7 +46,13 @@ namespace JalveVioHost
             GameObject customModels = new GameObject("Custom Models");
             customModels.transform.SetParent(root.transform, false);
             Set(customModelSpawner, "spawnParent", customModels);
-            Add<KeyframeDragHandler>(root);
+            KeyframeDragHandler keyframeDragHandler = Add<KeyframeDragHandler>(root);
+            TimeStampView timeStampView = BuildTimeStampView(root);
+            AnimationKeyframesView_Graph graphView = Add<AnimationKeyframesView_Graph>(root);
+            graphView.yMinMaxPosition = new Vector2(0, 100);
+            Set(graphView, "timeStampView", timeStampView);
+            Set(keyframeDragHandler, "timeStampView", timeStampView);
+            Set(keyframeDragHandler, "graphView", graphView);
             Add<SaveMonoBehaviour>(root);
             Add<APIManager>(root);
 
@@ -76,6 +83,13 @@ namespace JalveVioHost
 
             MenuSpawner_EULA eulaSpawner = canvas.AddComponent<MenuSpawner_EULA>();
             Set(eulaSpawner, "menuPrefab", BuildEULAMenuPrefab(root));
+            APIStatusIndicator apiStatus = Add<APIStatusIndicator>(canvas);
+            GameObject apiLight = Child(apiStatus.gameObject, "API Light");
+            Set(apiStatus, "activeParent", apiLight);
+            Set(apiStatus, "lightImage", apiLight.AddComponent<Image>());
+            Set(apiStatus, "activeColor", Color.green);
+            Set(apiStatus, "inactiveColor", Color.gray);
+            Set(apiStatus, "tweenTime", 0.5f);
 
             root.SetActive(true);
             return root;
@@ -95,14 +109,21 @@ namespace JalveVioHost
             depot.modelParent = new GameObject("Model");
             depot.modelParent.transform.SetParent(view.transform, false);
             depot.mat = new Material(Shader.Find("Standard"));
-            depot.servoModelPrefab = Blank(prefabs, "Servo Model");
-            depot.stepperModelPrefab = Blank(prefabs, "Stepper Model");
-            depot.customMotorModelPrefab = Blank(prefabs, "Custom Motor Model");
+            depot.servoModelPrefab = MotorModel(prefabs, "Servo Model");
+            depot.stepperModelPrefab = MotorModel(prefabs, "Stepper Model");
+            depot.customMotorModelPrefab = MotorModel(prefabs, "Custom Motor Model");
             depot.jointModelPrefab = Blank(prefabs, "Joint Model");
-            depot.eventModelPrefab = Blank(prefabs, "Event Model");
-            depot.poseBlendModelPrefab = Blank(prefabs, "Pose Blend Model");
+            depot.eventModelPrefab = EventModel(prefabs);
+            depot.poseBlendModelPrefab = PoseBlendModel(prefabs);
             depot.ikTargetPrefab = Blank(prefabs, "IK Target");
+            Set(depot.ikTargetPrefab.AddComponent<IKModelView>(), "orientationHint", Child(depot.ikTargetPrefab, "Orientation Hint"));
             depot.targetPosePrefab = Blank(prefabs, "Target Pose");
+            depot.targetPosePrefab.AddComponent<RectTransform>();
+            TargetPoseViewModel poseModel = depot.targetPosePrefab.AddComponent<TargetPoseViewModel>();
+            foreach (string image in new[] { "targetImage", "targetCenter", "selectedCenter", "selectedImage" })
+            {
+                Set(poseModel, image, Child(depot.targetPosePrefab, image).AddComponent<Image>());
+            }
             depot.highlightProfile = new HighlightPlus.HighlightProfile();
             depot.normalLayer = 0;
             depot.priorityLayer = 8;
@@ -138,8 +159,132 @@ namespace JalveVioHost
             GameObject blank = new GameObject(name);
             blank.transform.SetParent(parent.transform, false);
             blank.AddComponent<MeshFilter>();
-            blank.AddComponent<MeshRenderer>();
+            blank.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
             return blank;
+        }
+
+        /// <summary>
+        /// A motor model: its MotorViewPrefab with the horn, the coloured renderer and the
+        /// billboarded jog slider.
+        /// </summary>
+        static GameObject MotorModel(GameObject parent, string name)
+        {
+            GameObject model = Blank(parent, name);
+            MotorViewPrefab prefab = model.AddComponent<MotorViewPrefab>();
+            Set(prefab, "rotationPoint", Child(model, "Horn").transform);
+            Set(prefab, "mainMat", new System.Collections.Generic.List<MeshRenderer> { model.GetComponent<MeshRenderer>() });
+            Set(prefab, "secondaryMat", new System.Collections.Generic.List<MeshRenderer>());
+            GameObject slider = Child(model, "Slider");
+            Set(prefab, "slideBillboard", slider.AddComponent<StudioBillboard>());
+            MotorSliderViewCanvas canvas = slider.AddComponent<MotorSliderViewCanvas>();
+            Set(canvas, "slider", slider.AddComponent<Slider>());
+            Set(prefab, "motorSliderViewCanvas", canvas);
+            return model;
+        }
+
+        /// <summary>
+        /// The event model: its EventCasterViewPrefab with the canvas, the three control groups and
+        /// their transitions.
+        /// </summary>
+        static GameObject EventModel(GameObject parent)
+        {
+            GameObject model = new GameObject("Event Model");
+            model.transform.SetParent(parent.transform, false);
+            EventCasterViewPrefab prefab = model.AddComponent<EventCasterViewPrefab>();
+            prefab.canvas = model.AddComponent<Canvas>();
+            prefab.raycaster = model.AddComponent<GraphicRaycaster>();
+            prefab.selectionTween = Child(model, "Selection").AddComponent<ConvenientTransitionableObject>();
+            prefab.curveGroup = Child(model, "Curve");
+            prefab.curveSlider = prefab.curveGroup.AddComponent<Slider>();
+            prefab.onOffGroup = Child(model, "On Off");
+            prefab.onOffTween = Child(prefab.onOffGroup, "On").AddComponent<ConvenientTransitionableObject>();
+            prefab.triggerGroup = Child(model, "Trigger");
+            prefab.triggerTransition = Child(prefab.triggerGroup, "Fired").AddComponent<ConvenientTransitionableObject>();
+            return model;
+        }
+
+        /// <summary>
+        /// The pose blend model: its PoseBlendViewPrefab with the 1D slider, the 2D dragger, their
+        /// end anchors and a weight point template for each.
+        /// </summary>
+        static GameObject PoseBlendModel(GameObject parent)
+        {
+            GameObject model = new GameObject("Pose Blend Model", typeof(RectTransform));
+            model.transform.SetParent(parent.transform, false);
+            PoseBlendViewPrefab prefab = model.AddComponent<PoseBlendViewPrefab>();
+            prefab.canvas = model.AddComponent<Canvas>();
+            prefab.raycaster = model.AddComponent<GraphicRaycaster>();
+            prefab.selectionTween = Child(model, "Selection").AddComponent<ConvenientTransitionableObject>();
+            prefab.oneDParent = Rect(model, "1D");
+            prefab.twoDParent = Rect(model, "2D");
+            prefab.pos1D0 = (RectTransform)Rect(prefab.oneDParent, "Start").transform;
+            prefab.pos1D1 = (RectTransform)Rect(prefab.oneDParent, "End").transform;
+            prefab.pos1D1.anchoredPosition = new Vector2(0, 100);
+            prefab.pos2D0 = (RectTransform)Rect(prefab.twoDParent, "Start").transform;
+            prefab.pos2D1 = (RectTransform)Rect(prefab.twoDParent, "End").transform;
+            prefab.pos2D1.anchoredPosition = new Vector2(100, 100);
+            prefab.oneDSlider = prefab.oneDParent.AddComponent<Slider>();
+            prefab.twoDDragger = Rect(prefab.twoDParent, "Knob").AddComponent<PoseBlend2DDragger>();
+            prefab.twoDDragger.anchor0 = prefab.pos2D0;
+            prefab.twoDDragger.anchor1 = prefab.pos2D1;
+            prefab.twoDDragger.dragPositionParent = (RectTransform)prefab.twoDParent.transform;
+            prefab.twoDDragger.knobDisabledGroup = prefab.twoDDragger.gameObject.AddComponent<CanvasGroup>();
+            prefab.weightPointTemplate1D = WeightPoint(prefab.oneDParent, prefab.pos1D0, prefab.pos1D1);
+            prefab.weightPointTemplate2D = WeightPoint(prefab.twoDParent, prefab.pos2D0, prefab.pos2D1);
+            prefab.clearClickables = new System.Collections.Generic.List<Graphic>();
+            prefab.colorizable = new System.Collections.Generic.List<ColorModifier>();
+            return model;
+        }
+
+        static GameObject WeightPoint(GameObject parent, RectTransform anchor0, RectTransform anchor1)
+        {
+            GameObject point = Rect(parent, "Weight Point");
+            PoseBlendTargetView view = point.AddComponent<PoseBlendTargetView>();
+            view.outline = Child(point, "Outline").AddComponent<Image>();
+            view.fill = Child(point, "Fill").AddComponent<Image>();
+            view.icon = Child(point, "Icon").AddComponent<Image>();
+            view.dragPositionParent = (RectTransform)parent.transform;
+            view.anchor0 = anchor0;
+            view.anchor1 = anchor1;
+            view.selectionTween = Child(point, "Selection").AddComponent<TweenedTransitionableObject>();
+            Set(view.selectionTween, "introTweeners", new JalveVio.Core.CoreAnimation.DirtyCoreTweener[0]);
+            Set(view.selectionTween, "outroTweeners", new JalveVio.Core.CoreAnimation.DirtyCoreTweener[0]);
+            Set(view.selectionTween, "eventTweeners", new System.Collections.Generic.List<TweenedTransitionableObject.TweenerListWrapper>());
+            return point;
+        }
+
+        /// <summary>
+        /// The timeline ruler: a 330 wide viewport (300 of ruler at zoom 0), its label templates and
+        /// spacers. It draws itself on its first Update.
+        /// </summary>
+        static TimeStampView BuildTimeStampView(GameObject root)
+        {
+            TimeStampView view = Add<TimeStampView>(root);
+            GameObject content = Rect(view.gameObject, "Content");
+            foreach (string template in new[] { "template0", "templateStandard", "templateFinal", "templateSpacer", "dummySpacer" })
+            {
+                GameObject marker = Rect(content, template);
+                Set(marker.AddComponent<JalveVio.Bottango.UI.TimeStampMarker>(), "layoutElement", marker.AddComponent<LayoutElement>());
+                marker.SetActive(false);
+                Set(view, template, marker);
+            }
+            Set(view, "graphOffsetSpacer", Rect(content, "Graph Offset"));
+            Set(view, "spawnParent", content.transform);
+            Set(view, "scrollContent", content.transform);
+            RectTransform viewPort = (RectTransform)Rect(view.gameObject, "Viewport").transform;
+            viewPort.sizeDelta = new Vector2(330, 100);
+            Set(view, "viewPort", viewPort);
+            Set(view, "scrollRect", view.gameObject.AddComponent<ScrollRect>());
+            Set(view, "workArea", Rect(content, "Work Area").AddComponent<WorkArea>());
+            Set(view, "markersParent", Rect(content, "Markers"));
+            return view;
+        }
+
+        static GameObject Rect(GameObject parent, string name)
+        {
+            GameObject child = new GameObject(name, typeof(RectTransform));
+            child.transform.SetParent(parent.transform, false);
+            return child;
         }
 
         static T Add<T>(GameObject root) where T : Component

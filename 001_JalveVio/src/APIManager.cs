@@ -305,7 +305,7 @@ public class APIManager : MonoBehaviour, IEventResponder
         responseObj.Add("isPlaying", AnimationManager.Instance.animationPlayer.Playing);
         // Playtime is in seconds; 1.2345 s becomes 1235 ms.
         responseObj.Add("playbackTimeInMS", Math.Round(AnimationManager.Instance.animationPlayer.GetCurrentPlaytime() * 1000));
-        responseObj.Add("durationInMS", (AnimationManager.Instance.selectedAnimationClip.durationInFrames / AnimationManager.Instance.selectedAnimationClip.FPS) * 1000);
+        responseObj.Add("durationInMS", Math.Round(AnimationManager.Instance.selectedAnimationClip.DurationInSeconds * 1000));
 
         JArray effectorArray = new JArray();
         foreach (Part part in PartDepot.Instance.GetAllParts())

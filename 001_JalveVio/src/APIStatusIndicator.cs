@@ -40,7 +40,7 @@ public class APIStatusIndicator : MonoBehaviour, IEventResponder {
                 }
             }
             else {
-                activeParent.SetActive(true);
+                activeParent.SetActive(false);
 
             }
         }

@@ -417,6 +417,11 @@ public class AudioManager : MonoBehaviour, IEventResponder, IMediaProvider
         }
 
         AnimationManager.Instance.RemoveTracks(tracksToRemove);
+        // RemoveTracks above takes tracks out of the selected clip only.
+        foreach (BotAnimationClip clip in AnimationManager.Instance.animationClips)
+        {
+            clip.RemoveTracks(tracksToRemove);
+        }
         if (tracksToRemove.Count > 0)
         {
             StudioSaveLoad.SetSaveStateDirty();

@@ -153,7 +153,7 @@ public class CustomModelLoader
             };
 
             // Loading the model is as easy as provide the correct Path. The material and texture paths will be handled inside the AssetLoader.
-            loader.LoadFromFile(customModelMedia.mediaPath.GetPath(true), assetLoaderOptions, spawnParent, objectLoaded, null, progressCallback);
+            loader.LoadFromFile(customModelMedia.mediaPath.GetPath(true), assetLoaderOptions, spawnParent, objectLoaded, exception => MarkModelLoaded(customModelMedia), progressCallback);
         }
     }
 

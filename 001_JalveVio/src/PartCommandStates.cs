@@ -234,11 +234,11 @@ public class PartCreatedCommandState : PartCommandState
 
         foreach(var part in partsToRestore)
         {
-            // A restored motor with no controller is attached to the default controller before
-            // respawn, so it always has a driver.
-            if (part is Motor && SerialCommsManager.Instance.GetControllerForHardwareEffector(part as Motor) == null)
+            // A restored effector (motor or event) with no controller is attached to the default
+            // controller before respawn, so it always has a driver.
+            if (part is EffectorPart && SerialCommsManager.Instance.GetControllerForHardwareEffector(part as EffectorPart) == null)
             {
-                SerialCommsManager.Instance.controllerMetaData[SerialCommsManager.Instance.GetDefaultController()].AddEffector(part as Motor);
+                SerialCommsManager.Instance.controllerMetaData[SerialCommsManager.Instance.GetDefaultController()].AddEffector(part as EffectorPart);
             }
         }
 
@@ -441,11 +441,11 @@ public class PartsDuplicatedCommandState : PartCommandState
 
         foreach (var part in partsToRestore)
         {
-            if (part is Motor && SerialCommsManager.Instance.GetControllerForHardwareEffector(part as Motor) == null)
+            if (part is EffectorPart && SerialCommsManager.Instance.GetControllerForHardwareEffector(part as EffectorPart) == null)
             {
-                // Unlike creation, a duplicated motor rejoins its own recorded serialController
+                // Unlike creation, a duplicated effector rejoins its own recorded serialController
                 // rather than the default one.
-                SerialCommsManager.Instance.controllerMetaData[(part as Motor).serialController].AddEffector(part as Motor);
+                SerialCommsManager.Instance.controllerMetaData[(part as EffectorPart).serialController].AddEffector(part as EffectorPart);
             }
         }
 

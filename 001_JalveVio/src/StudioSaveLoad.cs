@@ -319,6 +319,8 @@ public static class StudioSaveLoad
         CustomModelManager.Instance.RecieveDeserializedMedia(projectHolder.importedModels);
         CustomModelManager.Instance.LoadAllUnloadedModels(() =>
         {
+            // Before the drivers, whose restore goes live by the opened project's live-on-launch.
+            ProjectDefaults.Instance.SetDefaults(projectHolder.projectDefaults);
             SerialCommsManager.Instance.InitAsRestore(projectHolder.serialControllerMetaDatas);
             for (int i = 0; i < projectHolder.parts.Count; i++)
             {
@@ -346,8 +348,6 @@ public static class StudioSaveLoad
                     clip.InitAsRestored();
                 }
             }
-
-            ProjectDefaults.Instance.SetDefaults(projectHolder.projectDefaults);
 
             JalveVio.Core.Events.EventsManager.Instance.SendEvent(new JalveVio.Bottango.UI.UIEvent_FileOpened(Path.GetFileNameWithoutExtension(openedFilePath)));
             LogManager.Instance.Log("--- PROJECT LOAD ---");

@@ -45,7 +45,7 @@ namespace BotTangoSerial {
       if (line != null) {
         return line;
       }
-      if (_port.BytesToRead == 0) {
+      if (_port.BytesToRead <= 0) {
         Thread.Sleep(2);
         return null;
       }

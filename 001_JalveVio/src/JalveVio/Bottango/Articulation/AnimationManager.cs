@@ -307,7 +307,7 @@ namespace JalveVio.Bottango.Articulation
                 List<KeyframeInsertionNeighbor> neighbors = new List<KeyframeInsertionNeighbor>();
                 foreach (BotAnimationTrack.KeyframeInsertResult result in neighborsResults)
                 {
-                    if (result.nextNeighbor != null)
+                    if (result.prevNeighbor != null)
                     {
                         neighbors.Add(result.prevNeighbor);
                     }

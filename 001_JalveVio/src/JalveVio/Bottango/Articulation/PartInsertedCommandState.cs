@@ -39,10 +39,10 @@ namespace JalveVio.Bottango.Articulation
         public override void Revert()
         {
             // Hierarchy moves are undone before the part is removed, while it still exists to move
-            // back.
-            foreach (PartHierarchyChangedCommandState phccs in this.hierarchyChangedCommandStates)
+            // back, last move first, since each old index was read after the moves before it.
+            for (int i = this.hierarchyChangedCommandStates.Count - 1; i >= 0; i--)
             {
-                phccs.Revert();
+                this.hierarchyChangedCommandStates[i].Revert();
             }
 
             this.createdCommandState.Revert();

@@ -1,0 +1,113 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using JalveVio.Core.Events;
+using UnityEngine;
+
+namespace JalveVio.Tests
+{
+    /// <summary>
+    /// A menu piece as a layout would hold it: each unset serialized scene reference points at the
+    /// enclosing piece of that type, or else at a plain child holding that component (a few levels
+    /// deep); then the piece is activated.
+    /// </summary>
+    static class Ui
+    {
+        public static T Make<T>(Transform parent = null) where T : Component
+        {
+            GameObject go = new GameObject(typeof(T).Name);
+            go.SetActive(false);
+            if (parent != null)
+            {
+                go.transform.SetParent(parent, false);
+            }
+            T made = go.AddComponent<T>();
+            Fill(made, 6);
+            go.SetActive(true);
+            return made;
+        }
+
+        static void Fill(Component c, int depth)
+        {
+            if (depth == 0)
+            {
+                return;
+            }
+            for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if ((!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) || f.GetValue(c) as UnityEngine.Object != null)
+                    {
+                        continue;
+                    }
+                    if (f.FieldType == typeof(GameObject))
+                    {
+                        f.SetValue(c, Child(c, f.Name));
+                    }
+                    else if (typeof(Component).IsAssignableFrom(f.FieldType) && Enclosing(c, f.FieldType) is Component enclosing)
+                    {
+                        f.SetValue(c, enclosing);
+                    }
+                    else if (typeof(Component).IsAssignableFrom(f.FieldType) && Concrete(f.FieldType) is Type type)
+                    {
+                        GameObject child = Child(c, f.Name);
+                        Component added = type == typeof(Transform) ? child.transform : child.AddComponent(type);
+                        f.SetValue(c, added);
+                        Fill(added, depth - 1);
+                    }
+                }
+            }
+        }
+
+        static Component Enclosing(Component c, Type type)
+        {
+            for (Transform t = c.transform.parent; t != null; t = t.parent)
+            {
+                if (t.gameObject.GetComponent(type) is Component found && found != null)
+                {
+                    return found;
+                }
+            }
+            return null;
+        }
+
+        static Type Concrete(Type type)
+        {
+            return type.IsAbstract ? Array.Find(type.Assembly.GetTypes(), t => !t.IsAbstract && type.IsAssignableFrom(t)) : type;
+        }
+
+        static GameObject Child(Component c, string name)
+        {
+            GameObject child = new GameObject(name);
+            child.transform.SetParent(c.transform, false);
+            return child;
+        }
+
+        /// <summary>Records the events sent while it lives.</summary>
+        public sealed class Events : IEventResponder, IDisposable
+        {
+            public readonly List<BaseEvent> all = new List<BaseEvent>();
+
+            public Events()
+            {
+                EventsManager.Instance.RegisterResponder(this);
+            }
+
+            public void HandleEvent(BaseEvent baseEvent)
+            {
+                all.Add(baseEvent);
+            }
+
+            public List<E> Of<E>() where E : BaseEvent
+            {
+                return all.FindAll(e => e is E).ConvertAll(e => (E)e);
+            }
+
+            public void Dispose()
+            {
+                EventsManager.Instance?.RegisterResponder(this, false);
+            }
+        }
+    }
+}

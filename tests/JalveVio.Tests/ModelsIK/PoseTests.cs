@@ -1,0 +1,149 @@
+using System.Collections.Generic;
+using JalveVio.Bottango;
+using JalveVio.Bottango.Articulation;
+using JalveVio.Bottango.UI;
+using JalveVio.Core.Events;
+using UnityEngine;
+using Xunit;
+using static JalveVio.Tests.Kit;
+
+namespace JalveVio.Tests
+{
+    public class PoseTests
+    {
+        /// <summary>
+        /// Records a pose as its (missing) inspector cell would: begin editing, turn the joint with
+        /// its handle, take the pose-eligible jogs, commit as one undo step, end editing.
+        /// </summary>
+        static void Record(TestScene scene, Rec rec, TargetPose pose, ArticulationJoint j, float degrees)
+        {
+            Dictionary<IAnimatable, IAnimatableDriverTarget> old = pose.GetCurrentPose(false);
+            EventsManager.Instance.SendEvent(new UIEvent_BeginSetTargetPose(pose));
+            pose.StartSettingPose(true);
+            rec.events.Clear();
+            Turn(scene, j, degrees);
+            foreach (UIEvent_PoseEligableJogBegan jog in rec.events.FindAll(e => e is UIEvent_PoseEligableJogBegan))
+            {
+                Dictionary<IAnimatable, IAnimatableDriverTarget> targets = new Dictionary<IAnimatable, IAnimatableDriverTarget>();
+                jog.targets.ForEach(t => targets[t.GetAnimatableDriver().GetAnimatable()] = t);
+                pose.ProcessTargets(targets);
+            }
+            TargetPoseAnimatablePoseDataCommitedCommandState commit = new TargetPoseAnimatablePoseDataCommitedCommandState(pose, old) { newPose = pose.GetCurrentPose(true) };
+            commit.Apply();
+            StudioUndo.Instance.RegisterCommandState(commit);
+            EventsManager.Instance.SendEvent(new UIEvent_EndSetTargetPose());
+            scene.Frames(60);
+        }
+
+        static float? PoseMv(TargetPose pose, IAnimatable a) => (pose.GetTargetForAnimatable(a, false) as MovementDriverTarget)?.targetMovement;
+
+        [Fact]
+        public void TargetPoseRecordsTheJointHandleAndExpressesIt()
+        {
+            using TestScene scene = new TestScene();
+            Rec rec = new Rec();
+            StructureCube b = Spawn(new StructureCube(), null, Vector3.zero);
+            ArticulationJoint j = Joint(b, Vector3.zero);
+            TargetPose pose = Spawn(new TargetPose(), null, Vector3.zero);
+            Record(scene, rec, pose, j, 22.5f);
+            Assert.Equal(0.75f, PoseMv(pose, j).Value, 3);
+            Assert.True(rec.Has<UIEvent_TargetPoseChangesCommited>());
+
+            Jogger.SendJog(new Jogger.JogParams(new List<IAnimatableDriverTarget> { j.GetAnimatableDriver().GetHomeTarget() }) { instant = true });
+            scene.Frames(60);
+            Assert.Equal(0.5f, Mv(j), 3);
+            pose.ExpressPose();
+            Assert.True(scene.FramesUntil(() => Mathf.Abs(Mv(j) - 0.75f) < 1e-3f, 5));
+
+            StudioUndo.Instance.Undo();
+            Assert.False(pose.PoseHasTargets(true));
+            StudioUndo.Instance.Redo();
+            Assert.Equal(0.75f, PoseMv(pose, j).Value, 3);
+
+            TargetPoseCell cell = Cell<TargetPoseCell>();
+            cell.Configure(pose);
+            cell.DeleteAnimatable(new List<IAnimatable> { j });
+            Assert.Null(PoseMv(pose, j));
+            StudioUndo.Instance.Undo();
+            Assert.Equal(0.75f, PoseMv(pose, j).Value, 3);
+        }
+
+        static (ArticulationJoint, TargetPose, TargetPose, PoseBlend, PoseBlendCell) Blend(TestScene scene, Rec rec)
+        {
+            StructureCube b = Spawn(new StructureCube(), null, Vector3.zero);
+            ArticulationJoint j = Joint(b, Vector3.zero);
+            TargetPose low = Spawn(new TargetPose(), null, Vector3.zero);
+            TargetPose high = Spawn(new TargetPose(), null, Vector3.zero);
+            PoseBlend blend = Spawn(new PoseBlend(), null, Vector3.zero);
+            Record(scene, rec, low, j, -90);
+            Record(scene, rec, high, j, 90);
+            PoseBlendCell cell = Cell<PoseBlendCell>();
+            cell.Configure(blend);
+            foreach (TargetPose pose in new[] { low, high })
+            {
+                cell.AddTargetPose();
+                StudioSelectionManager.Instance.PartSelectionSet.SetSelection(pose);
+            }
+            scene.Frames(30);
+            return (j, low, high, blend, cell);
+        }
+
+        [Fact]
+        public void PoseBlendCellAddsPosesAndSwitchesDimensionsWithUndo()
+        {
+            using TestScene scene = new TestScene();
+            Rec rec = new Rec();
+            var (j, low, high, blend, cell) = Blend(scene, rec);
+            Assert.Equal(new[] { low, high }, blend.weightPoints.ConvertAll(p => p.targetPose));
+            Assert.Equal(new Vector2(0.5f, 0), blend.weightPoints[0].position);
+            Assert.Equal(new Vector2(0.5f, 1), blend.weightPoints[1].position);
+            Assert.Equal(new List<IAnimatable> { j }, blend.GetAllAnimatables());
+            PoseBlendViewPrefab view = blend.partView.GetComponentInChildren<PoseBlendViewPrefab>();
+            Assert.Equal(2, view.weightPointTemplate1D.transform.parent.GetComponentsInChildren<PoseBlendTargetView>().Length);
+
+            cell.AddTargetPose();
+            StudioSelectionManager.Instance.PartSelectionSet.SetSelection(low);
+            Assert.Equal(2, blend.weightPoints.Count);
+
+            cell.ChangeDimensions(1);
+            Assert.Equal(PoseBlend.BlendDimensions.TwoDimension, blend.blendDimensions);
+            Assert.True(view.twoDParent.activeSelf && !view.oneDParent.activeSelf);
+            blend.ChangeWeightPointPosition(high, new Vector2(1, 1));
+            StudioUndo.Instance.Undo();
+            Assert.Equal(PoseBlend.BlendDimensions.OneDimension, blend.blendDimensions);
+            StudioUndo.Instance.Undo();
+            Assert.Equal(new[] { low }, blend.weightPoints.ConvertAll(p => p.targetPose));
+            StudioUndo.Instance.Redo();
+            Assert.Equal(2, blend.weightPoints.Count);
+        }
+
+        [Fact]
+        public void DrivingABlendMovesItsPosesAndKeysIt()
+        {
+            using TestScene scene = new TestScene();
+            Rec rec = new Rec();
+            var (j, low, high, blend, cell) = Blend(scene, rec);
+            PoseBlendViewPrefab view = blend.partView.GetComponentInChildren<PoseBlendViewPrefab>();
+            view.OnSlide(0.25f);
+            scene.Frames(60);
+            Assert.Equal(0.25f, Mv(j), 2);
+            view.OnSlide(1f);
+            scene.Frames(60);
+            Assert.Equal(1f, Mv(j), 2);
+
+            EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate);
+            scene.Frames(60);
+            view.OnSlide(0f);
+            scene.Frames(60);
+            Playhead(scene, 30);
+            view.OnSlide(1f);
+            scene.Frames(60);
+            BotAnimationClip clip = AnimationManager.Instance.selectedAnimationClip;
+            Assert.Equal(2, ((DimensionalAnimationTrack)clip.GetAnimationTrackForAnimatable(blend)).internalTrackY.GetAllKeyframes().Count);
+            Assert.Null(clip.GetAnimationTrackForAnimatable(j));
+
+            Playhead(scene, 0);
+            Assert.True(scene.FramesUntil(() => Mv(j) < 0.01f, 5));
+        }
+    }
+}

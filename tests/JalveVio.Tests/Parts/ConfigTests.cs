@@ -1,0 +1,206 @@
+using System.Collections.Generic;
+using JalveVio.Bottango.Articulation;
+using JalveVio.Bottango.UI;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+namespace JalveVio.Tests
+{
+    public class ConfigTests
+    {
+        static StudioIntInputField IntField()
+        {
+            StudioIntInputField field = new GameObject("Field").AddComponent<StudioIntInputField>();
+            field.inputField = field.gameObject.AddComponent<TMP_InputField>();
+            field.inputField.textComponent = field.gameObject.AddComponent<TextMeshProUGUI>();
+            return field;
+        }
+
+        static MotorConfigurationGizmo Gizmo(MotorConfigurationPanel.GizmoState state)
+        {
+            return PartsKit.Ui<MotorConfigurationGizmo>("gizmoState", state, "selectionTransition", PartsKit.Transition(),
+                "testButton", PartsKit.Button(), "signalInput", IntField());
+        }
+
+        /// <summary>Focuses the field, types the text over frames and leaves it, as the user does.</summary>
+        static void Type(TestScene scene, TMP_InputField field, string text)
+        {
+            field.ActivateInputField();
+            scene.Frames(1);
+            field.text = text;
+            scene.Frames(1);
+            field.DeactivateInputField();
+            scene.Frames(1);
+        }
+
+        static float Movement(Motor motor)
+        {
+            return (motor.GetAnimatableDriver().GetCurrentTarget() as MovementDriverTarget).targetMovement;
+        }
+
+        [Fact]
+        public void R11_ServoSignalRangeHomeAndTest()
+        {
+            using TestScene scene = new TestScene();
+            PartsKit.NewProject(scene);
+            Servo servo = PartsKit.Create(scene, new Servo());
+            List<object> fields = new List<object> { "titleText", new GameObject().AddComponent<TextMeshProUGUI>(), "motorParent", new GameObject(), "stepperParent", new GameObject() };
+            foreach (string prefix in new[] { "motor", "stepper" })
+            {
+                fields.AddRange(new object[] { prefix + "MinGizmo", Gizmo(MotorConfigurationPanel.GizmoState.Min), prefix + "MaxGizmo", Gizmo(MotorConfigurationPanel.GizmoState.Max), prefix + "HomeGizmo", Gizmo(MotorConfigurationPanel.GizmoState.Home) });
+            }
+            MotorConfigurationPanel panel = PartsKit.Ui<MotorConfigurationPanel>(fields.ToArray());
+            panel.Configure();
+            MotorConfigurationGizmo home = PartsKit.Get<MotorConfigurationGizmo>(panel, "motorHomeGizmo");
+            MotorConfigurationGizmo max = PartsKit.Get<MotorConfigurationGizmo>(panel, "motorMaxGizmo");
+            scene.Frames(1);
+            Assert.Equal("1500", PartsKit.Get<StudioIntInputField>(home, "signalInput").inputField.text);
+
+            Type(scene, PartsKit.Get<StudioIntInputField>(max, "signalInput").inputField, "2400");
+            Type(scene, PartsKit.Get<StudioIntInputField>(home, "signalInput").inputField, "2100");
+            Assert.Equal(2400, servo.MaximumPWM);
+            Assert.Equal(2100, servo.HomePWM);
+            Assert.True(PartsKit.Get<JalveVio.Core.UI.JalveVioButton>(home, "testButton").desiredInteractableState);
+
+            max.HandleTest();
+            Assert.Equal(2400, panel.lastTestedSignal);
+            Assert.True(scene.FramesUntil(() => Movement(servo) == 1f, 5));
+            Assert.False(PartsKit.Get<JalveVio.Core.UI.JalveVioButton>(max, "testButton").desiredInteractableState);
+
+            PartsKit.Undo(scene);
+            Assert.Equal(1500, servo.HomePWM);
+            Assert.Equal(2400, servo.MaximumPWM);
+            PartsKit.Undo(scene);
+            Assert.Equal(2000, servo.MaximumPWM);
+            PartsKit.Redo(scene);
+            PartsKit.Redo(scene);
+            Assert.Equal(2400, servo.MaximumPWM);
+            Assert.Equal(2100, servo.HomePWM);
+        }
+    
+        [Fact]
+        public void R12_StepperConnectionPinsAndTypeUndoRedo()
+        {
+            using TestScene scene = new TestScene();
+            PartsKit.NewProject(scene);
+            Stepper stepper = PartsKit.Create(scene, new Stepper());
+            StudioStringInputField address = new GameObject("Address").AddComponent<StudioStringInputField>();
+            address.inputField = address.gameObject.AddComponent<TMP_InputField>();
+            StepperConnectionCell cell = PartsKit.Ui<StepperConnectionCell>("connectionTypeDropdown", new GameObject().AddComponent<TMP_Dropdown>(),
+                "pinParent", new GameObject(), "stepDirParent", new GameObject(), "i2cParent", new GameObject(),
+                "pinAPos", IntField(), "pinANeg", IntField(), "pinBPos", IntField(), "pinBNeg", IntField(), "pinStep", IntField(), "pinDir", IntField(),
+                "clockwiseIsLow", new GameObject().AddComponent<TMP_Dropdown>(), "addressI2C", address, "pinI2C", IntField());
+            cell.Configure(stepper);
+            Assert.True(cell.stepDirParent.activeSelf);
+
+            Type(scene, cell.pinStep.inputField, "7");
+            Assert.Equal("7", stepper.GetSerialIdentifier());
+            cell.ChangeClockwiseSignalOnStepDir(0);
+            SerializedStepDirStepperHardwareConfiguration stepDir = (SerializedStepDirStepperHardwareConfiguration)stepper.serializedMotorHardwareConfiguration;
+            Assert.True(stepDir.ClockwiseIsLow);
+            cell.ChangeConnectionType(1);
+            SerializedPinStepperHardwareConfiguration pins = Assert.IsType<SerializedPinStepperHardwareConfiguration>(stepper.serializedMotorHardwareConfiguration);
+            Assert.Equal(100, pins.MaxClockSteps);
+            Assert.True(cell.pinParent.activeSelf && !cell.stepDirParent.activeSelf);
+            Type(scene, cell.pinAPos.inputField, "9");
+            Assert.Equal("9", stepper.GetSerialIdentifier());
+
+            PartsKit.Undo(scene);
+            PartsKit.Undo(scene);
+            Assert.IsType<SerializedStepDirStepperHardwareConfiguration>(stepper.serializedMotorHardwareConfiguration);
+            Assert.Equal("7", stepper.GetSerialIdentifier());
+            PartsKit.Undo(scene);
+            Assert.False(((SerializedStepDirStepperHardwareConfiguration)stepper.serializedMotorHardwareConfiguration).ClockwiseIsLow);
+            PartsKit.Undo(scene);
+            Assert.Equal("0", stepper.GetSerialIdentifier());
+            for (int i = 0; i < 4; i++)
+            {
+                PartsKit.Redo(scene);
+            }
+            Assert.Equal("9", stepper.GetSerialIdentifier());
+        }
+    
+        [Fact]
+        public void R13_JointAxisAndMotorLinkReballanceUndoRedo()
+        {
+            using TestScene scene = new TestScene();
+            PartsKit.NewProject(scene);
+            ArticulationJoint joint = PartsKit.Create(scene, new ArticulationJoint());
+            Servo servo = PartsKit.Create(scene, new Servo(), joint);
+            TMP_Dropdown dropdown = new GameObject().AddComponent<TMP_Dropdown>();
+            ArticulationJointAxisCell cell = PartsKit.Ui<ArticulationJointAxisCell>("axisDropdown", dropdown);
+            cell.Configure(joint);
+            Assert.Equal((int)ArticulationJoint.AxisType.RotY, dropdown.value);
+
+            cell.SetAxis((int)ArticulationJoint.AxisType.PosX);
+            Assert.Equal(ArticulationJoint.AxisType.PosX, joint.axis);
+            MotorJointLink link = new MotorJointLink(joint, servo);
+            link.RegisterWithJointAndMotor();
+            joint.ModifyOffset(135, ArticulationJoint.OffsetType.Maximum);
+            Assert.True(link.HasHomeConflict());
+            link.Reballance();
+            Assert.Equal(1250, servo.HomePWM);
+            Assert.False(link.HasHomeConflict());
+
+            PartsKit.Undo(scene);
+            Assert.Equal(1500, servo.HomePWM);
+            PartsKit.Undo(scene);
+            Assert.Equal(ArticulationJoint.AxisType.RotY, joint.axis);
+            Assert.Equal((int)ArticulationJoint.AxisType.RotY, dropdown.value);
+            PartsKit.Redo(scene);
+            Assert.Equal((int)ArticulationJoint.AxisType.PosX, dropdown.value);
+            PartsKit.Redo(scene);
+            Assert.Equal(1250, servo.HomePWM);
+        }
+    
+        static StudioFloatInputField FloatField()
+        {
+            StudioFloatInputField field = new GameObject("Field").AddComponent<StudioFloatInputField>();
+            field.inputField = field.gameObject.AddComponent<TMP_InputField>();
+            field.inputField.textComponent = field.gameObject.AddComponent<TextMeshProUGUI>();
+            return field;
+        }
+
+        [Fact]
+        public void R14_EventHomeAndSpeedUndoRedo()
+        {
+            using TestScene scene = new TestScene();
+            PartsKit.NewProject(scene);
+            CurvedEventCaster curved = PartsKit.Create(scene, new CurvedEventCaster());
+            OnOffEventCaster onOff = PartsKit.Create(scene, new OnOffEventCaster());
+            EventHomeConfigurationCell curvedCell = PartsKit.Ui<EventHomeConfigurationCell>("homeMovementGroup", new GameObject(), "homeOnOffGroup", new GameObject(), "movementInputField", FloatField());
+            curvedCell.Configure(curved);
+            float oldHome = curved.HomeMovement;
+            Type(scene, curvedCell.movementInputField.inputField, "0.25");
+            Assert.Equal(0.25f, curved.HomeMovement);
+            Assert.True(scene.FramesUntil(() => (curved.GetAnimatableDriver().GetCurrentTarget() as MovementDriverTarget).targetMovement == 0.25f, 5));
+            Object.Destroy(curvedCell.gameObject);
+            JalveVio.Core.UI.JalveVioToggle toggle = new GameObject().AddComponent<JalveVio.Core.UI.JalveVioToggle>();
+            EventHomeConfigurationCell onOffCell = PartsKit.Ui<EventHomeConfigurationCell>("homeMovementGroup", new GameObject(), "homeOnOffGroup", new GameObject(), "homeOnOffToggle", toggle);
+            onOffCell.Configure(onOff);
+            CurvedEventSpeedConfigurationSubcell speed = PartsKit.Ui<CurvedEventSpeedConfigurationSubcell>("maxSpeedInput", FloatField(), "jogSpeedInput", IntField());
+            speed.Configure(curved);
+            float oldSpeed = curved.MaxNormalizedSpeed;
+            onOffCell.SetOnAtHome(!onOff.onAtHome);
+            bool on = onOff.onAtHome;
+            Assert.True(scene.FramesUntil(() => (onOff.GetAnimatableDriver().GetCurrentTarget() as OnOffDriverTarget).on == on, 5));
+            Type(scene, speed.maxSpeedInput.inputField, "4");
+            Assert.Equal(0.25f, curved.MaxNormalizedSpeed, 4);
+
+            PartsKit.Undo(scene);
+            Assert.Equal(oldSpeed, curved.MaxNormalizedSpeed);
+            PartsKit.Undo(scene);
+            Assert.Equal(!on, onOff.onAtHome);
+            Assert.Equal(!on, toggle.isOn);
+            PartsKit.Undo(scene);
+            Assert.Equal(oldHome, curved.HomeMovement);
+            PartsKit.Redo(scene);
+            PartsKit.Redo(scene);
+            PartsKit.Redo(scene);
+            Assert.Equal(0.25f, curved.HomeMovement);
+            Assert.Equal(on, toggle.isOn);
+            Assert.Equal(0.25f, curved.MaxNormalizedSpeed, 4);
+        }
+    }
+}

@@ -1,0 +1,221 @@
+using System;
+using JalveVio.Bottango.Articulation;
+using JalveVio.Bottango.UI;
+using UnityEngine;
+using Xunit;
+
+namespace JalveVio.Tests
+{
+    public class PlaybackTests
+    {
+        [Fact]
+        public void SelectingAClipThroughTheApiJogsToItsPose()
+        {
+            using TestScene scene = new TestScene();
+            PlayRig rig = new PlayRig(scene);
+            Servo servo = rig.AddServo();
+            BotAnimationClip first = PlayRig.Anim.selectedAnimationClip;
+            rig.Key(servo, 0, 0.2f);
+            BotAnimationClip second = new BotAnimationClip(30, 60, "Second");
+            PlayRig.Anim.AddAnimationClip(second);
+            rig.Key(servo, 0, 0.9f);
+            PlayEvents events = new PlayEvents();
+
+            new AnimationStateChangeRequest { targetClip = first }.Excecute();
+            rig.Settle();
+
+            Assert.Same(first, PlayRig.Anim.selectedAnimationClip);
+            Assert.Same(first, events.Last<UIEvent_BotAnimationClipSelected>().selectedClip);
+            Assert.Equal(0.2f, PlayRig.Pose(servo), 3);
+
+            new AnimationStateChangeRequest { targetClip = second, shouldPlay = true }.Excecute();
+            Assert.True(rig.Until(() => PlayRig.Player.Playing));
+            Assert.Same(second, PlayRig.Anim.selectedAnimationClip);
+            Assert.Equal(0.9f, PlayRig.Pose(servo), 3);
+        }
+
+        [Fact]
+        public void PlayFollowsTheCurveAndLoopsUntilStopped()
+        {
+            using TestScene scene = new TestScene();
+            PlayRig rig = new PlayRig(scene);
+            Servo servo = rig.AddServo();
+            BotAnimationClip clip = new BotAnimationClip(30, 15, "Short") { loop = true };
+            PlayRig.Anim.AddAnimationClip(clip);
+            rig.Key(servo, 0, 0.2f);
+            rig.Key(servo, 15, 0.8f);
+            rig.Key(servo, 0, 0.2f);
+            PlayEvents events = new PlayEvents();
+
+            rig.tools.HandlePlayClicked();
+            Assert.True(rig.Until(() => PlayRig.Player.Playing));
+            Assert.True(rig.pauseIcon.activeSelf && !rig.playIcon.activeSelf);
+            int checkedFrames = 0;
+            Assert.True(rig.Until(() => events.Count<UIEvent_AnimationBeganPlaying>() >= 2, 5, () =>
+            {
+                if (PlayRig.Player.Playing && MovementManager.Instance.inProgressSequence != null)
+                {
+                    Assert.Equal(PlayRig.Curve(servo, PlayRig.Player.GetCurrentPlaytime()), PlayRig.Pose(servo), 3);
+                    checkedFrames++;
+                }
+            }));
+            Assert.True(checkedFrames > 5);
+            Assert.True(PlayRig.Player.Playing);
+
+            rig.tools.HandlePlayClicked();
+            Assert.False(PlayRig.Player.Playing);
+            Assert.True(rig.playIcon.activeSelf && !rig.pauseIcon.activeSelf);
+            float stoppedAt = PlayRig.Pose(servo);
+            rig.Until(() => false, 0.2f);
+            Assert.Equal(stoppedAt, PlayRig.Pose(servo));
+        }
+
+        [Fact]
+        public void PlayWithoutLoopStopsAtTheClipEnd()
+        {
+            using TestScene scene = new TestScene();
+            PlayRig rig = new PlayRig(scene);
+            Servo servo = rig.AddServo();
+            PlayRig.Anim.AddAnimationClip(new BotAnimationClip(30, 9, "Short"));
+            rig.Key(servo, 0, 0.3f);
+            rig.Key(servo, 9, 0.7f);
+            EventsManager().SendEvent(new UIEvent_AttemptSetPlaytime(3));
+            rig.Settle();
+            PlayEvents events = new PlayEvents();
+
+            rig.tools.HandlePlayClicked();
+            Assert.True(rig.Until(() => events.Count<UIEvent_AnimationStoppedPlaying>() > 0));
+            rig.Until(() => false, 0.3f);
+
+            Assert.False(PlayRig.Player.Playing);
+            Assert.Equal(1, events.Count<UIEvent_AnimationBeganPlaying>());
+            Assert.Equal(9, PlayRig.Anim.SelectedFrame);
+            Assert.Equal(0.7f, PlayRig.Pose(servo), 3);
+        }
+
+        [Fact]
+        public void PlayheadMovesByRulerFramesKeyframesAndTimecode()
+        {
+            using TestScene scene = new TestScene();
+            PlayRig rig = new PlayRig(scene);
+            Servo servo = rig.AddServo();
+            rig.Key(servo, 0, 0.1f);
+            rig.Key(servo, 60, 0.7f);
+            rig.Key(servo, 120, 0.3f);
+            EventsManager().SendEvent(new UIEvent_AttemptSetPlaytime(0));
+            rig.Settle();
+            float rulerEnd = rig.ruler.GetRectTransformPositionFromFrame(300);
+            Assert.True(rulerEnd > 0);
+
+            rig.rulerClicks.OnPointerDown(PlayRig.At(rulerEnd * 30 / 300f));
+            rig.rulerClicks.OnDrag(PlayRig.At(rulerEnd * 90 / 300f));
+            rig.rulerClicks.OnPointerUp(PlayRig.At(rulerEnd * 90 / 300f));
+            rig.Settle();
+            Assert.Equal(90, PlayRig.Anim.SelectedFrame);
+            Assert.Equal(PlayRig.Curve(servo, 3f), PlayRig.Pose(servo), 3);
+            Assert.NotEqual(0.7f, PlayRig.Pose(servo), 2);
+
+            rig.tools.GoToNextFrame();
+            Assert.Equal(91, PlayRig.Anim.SelectedFrame);
+            rig.tools.GoToNextKeyframe();
+            Assert.Equal(120, PlayRig.Anim.SelectedFrame);
+            rig.tools.GoToPrevKeyframe();
+            rig.tools.GoToPreviousFrame();
+            rig.Settle();
+            Assert.Equal(59, PlayRig.Anim.SelectedFrame);
+            Assert.Equal(PlayRig.Curve(servo, 59 / 30f), PlayRig.Pose(servo), 3);
+
+            rig.tools.TrySetSelectedFrame("00:02:00");
+            rig.Settle();
+            Assert.Equal(60, PlayRig.Anim.SelectedFrame);
+            Assert.Equal(0.7f, PlayRig.Pose(servo), 3);
+            rig.tools.TrySetSelectedFrame("two seconds");
+            Assert.Equal(60, PlayRig.Anim.SelectedFrame);
+
+            rig.tools.GoToNextKeyframe();
+            rig.tools.GoToNextKeyframe();
+            Assert.Equal(300, PlayRig.Anim.SelectedFrame);
+            rig.tools.GoToNextKeyframe();
+            Assert.Equal(300, PlayRig.Anim.SelectedFrame);
+        }
+
+        [Fact]
+        public void WorkAreaLimitsPlayAndClampsItsEnds()
+        {
+            using TestScene scene = new TestScene();
+            PlayRig rig = new PlayRig(scene);
+            Servo servo = rig.AddServo();
+            rig.Key(servo, 0, 0.0f);
+            rig.Key(servo, 300, 1.0f);
+            PlayEvents events = new PlayEvents();
+
+            EventsManager().SendEvent(new UIEvent_AttemptSetPlaytime(30));
+            rig.tools.SetWorkAreaStart();
+            EventsManager().SendEvent(new UIEvent_AttemptSetPlaytime(45));
+            rig.tools.SetWorkAreaEnd();
+            Assert.Equal((30, 45), (PlayRig.Player.workAreaStart, PlayRig.Player.workAreaEnd));
+            Assert.Equal(2, events.Count<UIEvent_AnimtionViewPlayRangeChanged>());
+
+            EventsManager().SendEvent(new UIEvent_AttemptSetPlaytime(200));
+            rig.Settle();
+            rig.tools.HandlePlayClicked();
+            Assert.True(rig.Until(() => events.Count<UIEvent_AnimationStoppedPlaying>() > 0));
+            Assert.Equal(45, PlayRig.Anim.SelectedFrame);
+            Assert.Equal(PlayRig.Curve(servo, 1.5f), PlayRig.Pose(servo), 3);
+
+            float frameWidth = rig.ruler.GetRectTransformPositionFromFrame(300) / 300f;
+            rig.areaEnd.OnDrag(PlayRig.At(frameWidth * 10));
+            Assert.Equal((30, 31), (PlayRig.Player.workAreaStart, PlayRig.Player.workAreaEnd));
+            rig.areaStart.OnDrag(PlayRig.At(frameWidth * 100));
+            Assert.Equal((30, 31), (PlayRig.Player.workAreaStart, PlayRig.Player.workAreaEnd));
+            rig.areaEnd.OnDrag(PlayRig.At(frameWidth * 100));
+            rig.areaStart.OnDrag(PlayRig.At(frameWidth * 20));
+            Assert.Equal((20, 100), (PlayRig.Player.workAreaStart, PlayRig.Player.workAreaEnd));
+
+            EventsManager().SendEvent(new UIEvent_AttemptSetPlaytime(250));
+            rig.tools.SetWorkAreaStart();
+            Assert.Equal((250, 300), (PlayRig.Player.workAreaStart, PlayRig.Player.workAreaEnd));
+            EventsManager().SendEvent(new UIEvent_AttemptSetPlaytime(300));
+            rig.tools.SetWorkAreaStart();
+            Assert.Equal(250, PlayRig.Player.workAreaStart);
+            EventsManager().SendEvent(new UIEvent_AttemptSetPlaytime(10));
+            rig.tools.SetWorkAreaEnd();
+            Assert.Equal((0, 10), (PlayRig.Player.workAreaStart, PlayRig.Player.workAreaEnd));
+        }
+
+        [Fact]
+        public void ViewSwitchAndZoomSendTheirEvents()
+        {
+            using TestScene scene = new TestScene();
+            PlayRig rig = new PlayRig(scene);
+            PlayEvents events = new PlayEvents();
+            float dopeEnd = rig.ruler.GetRectTransformPositionFromFrame(300);
+
+            rig.tools.SetGraph(true);
+            Assert.True(rig.panel.InGraph);
+            Assert.True(rig.handleSelector.activeSelf);
+            Assert.Equal(1, events.Count<UIEvent_AnimationViewEnteredGraph>());
+            Assert.Equal(dopeEnd - 55, rig.ruler.GetRectTransformPositionFromFrame(300), 2);
+            rig.tools.SetGraph(true);
+            Assert.Equal(1, events.Count<UIEvent_AnimationViewEnteredGraph>());
+
+            rig.tools.SetSim(true);
+            Assert.True(rig.panel.InSimulate);
+            rig.tools.SetDope(true);
+            Assert.True(rig.panel.InDope && !rig.handleSelector.activeSelf);
+            Assert.Equal(1, events.Count<UIEvent_AnimationViewEnteredDope>());
+
+            int zooms = events.Count<UIEvent_AnimationTimeFrameZoomChanged>();
+            rig.ruler.UpdateScaleSlider(1f);
+            Assert.Equal(zooms + 1, events.Count<UIEvent_AnimationTimeFrameZoomChanged>());
+            Assert.True(rig.ruler.GetRectTransformPositionFromFrame(300) > dopeEnd * 2);
+            rig.ruler.HandleScroll(Vector2.zero);
+            Assert.Equal(zooms + 1, events.Count<UIEvent_AnimationTimeFrameZoomChanged>());
+        }
+
+        static JalveVio.Core.Events.EventsManager EventsManager()
+        {
+            return JalveVio.Core.Events.EventsManager.Instance;
+        }
+    }
+}

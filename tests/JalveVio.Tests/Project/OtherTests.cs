@@ -1,0 +1,204 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using JalveVio.Bottango.Articulation;
+using JalveVio.Bottango.UI;
+using JalveVio.Core.Events;
+using JalveVio.Core.Utility;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+namespace JalveVio.Tests
+{
+    public class OtherTests
+    {
+        static ExportAnimationStage_Export ExportStage(GameObject root, StudioExportConfig config)
+        {
+            AnimationExportMenu menu = Layouts.Child(root, "Export Menu").AddComponent<AnimationExportMenu>();
+            menu.exportConfig = config;
+            GameObject go = Layouts.Child(root, "Export Stage");
+            ExportAnimationStage_Export stage = go.AddComponent<ExportAnimationStage_Export>();
+            GameObject template = Layouts.Child(go, "Driver Cell");
+            ExportAnimationStage_ExportDriverCell cell = template.AddComponent<ExportAnimationStage_ExportDriverCell>();
+            Layouts.Set(cell, "driverName", Layouts.Child(template, "Name").AddComponent<TextMeshProUGUI>());
+            Layouts.Set(cell, "memSize", Layouts.Child(template, "Size").AddComponent<TextMeshProUGUI>());
+            Layouts.Set(stage, "driverTemplate", template);
+            stage.Configure(menu);
+            return stage;
+        }
+
+        static StudioExportConfig AllClips()
+        {
+            StudioExportConfig config = new StudioExportConfig();
+            config.selectedClips.AddRange(AnimationManager.Instance.animationClips);
+            config.ReselectEffectorsForClips();
+            config.startingClip = config.selectedClips[0];
+            config.loop = config.startingClip.loop;
+            return config;
+        }
+
+        [Fact]
+        public void ExportWritesHeaderCodeAndReadmeForTheDriverAndAsksBeforeOverwriting()
+        {
+            using ProjectScene p = new ProjectScene();
+            p.Robot();
+            StudioExportConfig config = AllClips();
+            Assert.Same(p.servo, config.selectedEffectors.Single());
+            ExportAnimationStage_Export stage = ExportStage(p.scene.root, config);
+            TextMeshProUGUI[] row = stage.GetComponentsInChildren<TextMeshProUGUI>().Where(t => t.gameObject.activeInHierarchy).ToArray();
+            Assert.Equal("Default Driver", row[0].text);
+            Assert.EndsWith(" bytes", row[1].text);
+
+            Layouts.Recorder rec = new Layouts.Recorder();
+            string folder = p.scene.PathTo("export");
+            Directory.CreateDirectory(folder);
+            ProjectScene.Answer(folder);
+            stage.Export();
+            string h = File.ReadAllText(Path.Combine(folder, "GeneratedCommandStreams.h"));
+            string cpp = File.ReadAllText(Path.Combine(folder, "GeneratedCommandStreams.cpp"));
+            Assert.Contains("extern const CommandStream stream_Wave_loop;", h);
+            Assert.Contains("// 0: Wave", cpp);
+            Assert.Contains("const bool loopAnimation = false;", cpp);
+            Assert.Contains("const CommandStream stream_Wave = { STREAM_WAVE_CHAR_STREAM, 2000 };", cpp);
+            string setup = cpp.Split('\n').Single(l => l.StartsWith("const char SETUP_CHAR_STREAM[]"));
+            string wave = cpp.Split('\n').Single(l => l.StartsWith("const char STREAM_WAVE_CHAR_STREAM[]"));
+            Assert.Contains(p.servo.GetSerialIdentifier(), setup);
+            Assert.Equal(1, setup.Split("\\n").Length - 1);
+            Assert.Equal(1, wave.Split("\\n").Length - 1);
+            int size = cpp.Split('\n').Where(l => l.StartsWith("const char ")).Sum(l => l.Split('"')[1].Length);
+            Assert.Equal(size + " bytes", row[1].text);
+            Assert.True(File.Exists(Path.Combine(folder, "HowToUseThisCode.txt")));
+            Assert.NotNull(ProjectDefaults.Instance.defaults.lastExportedConfig);
+            Assert.Single(rec.events.OfType<UIEvent_HideExportModal>());
+
+            File.WriteAllText(Path.Combine(folder, "GeneratedCommandStreams.cpp"), "old");
+            ProjectScene.Answer(folder);
+            stage.Export();
+            Assert.Equal("old", File.ReadAllText(Path.Combine(folder, "GeneratedCommandStreams.cpp")));
+            rec.Last<UIEvent_ShowGenericModal>().modalData.onButtonRightAction();
+            Assert.Equal(cpp, File.ReadAllText(Path.Combine(folder, "GeneratedCommandStreams.cpp")));
+        }
+
+        [Fact]
+        public void ExportStreamNamesAreUniqueAndDurationsRoundToWholeSeconds()
+        {
+            using ProjectScene p = new ProjectScene();
+            p.Robot();
+            foreach (var (name, frames) in new[] { ("Wave", 75), ("Wa ve!", 105), ("Wave1", 30) })
+            {
+                AnimationManager.Instance.AddAnimationClip(new BotAnimationClip(30, frames, name));
+            }
+            StudioExport.ExportResult result = StudioExport.Build(AllClips());
+            Assert.Equal(new[] { "stream_Wave", "stream_Wave_loop", "stream_Wave1", "stream_Wave1_loop", "stream_Wave2", "stream_Wave2_loop", "stream_Wave11", "stream_Wave11_loop" },
+                result.hFile.Split('\n').Where(l => l.StartsWith("extern const CommandStream stream")).Select(l => l.Split(' ')[3].TrimEnd(';')));
+            string cpp = result.cppFiles.Single().cppFile;
+            Assert.Contains("const CommandStream stream_Wave1 = { STREAM_WAVE1_CHAR_STREAM, 2000 };", cpp);
+            Assert.Contains("const CommandStream stream_Wave2 = { STREAM_WAVE2_CHAR_STREAM, 4000 };", cpp);
+            Assert.Contains("const CommandStream stream_Wave11 = { STREAM_WAVE11_CHAR_STREAM, 1000 };", cpp);
+            Assert.Contains("case 2:\n            return loopStream ? &stream_Wave2_loop : &stream_Wave2;", cpp);
+            Assert.Contains("// 2: Wa ve!", cpp);
+        }
+
+        [Fact]
+        public void AnErrorShowsTheExceptionPanelWhichCopiesAndExportsTheUnsavedWork()
+        {
+            using ProjectScene p = new ProjectScene();
+            ExceptionPanelSpawner spawner = Layouts.Exceptions(p.scene.root);
+            p.New();
+            p.Spawn(new Servo()).Name = "Unsaved";
+            p.Frames(110);
+            EventsManager.Instance.SendEvent(new UIEvent_SupressExceptionWarnings(true));
+            Debug.LogError("hidden");
+            Assert.False(spawner.IsShown);
+            EventsManager.Instance.SendEvent(new UIEvent_SupressExceptionWarnings(false));
+
+            DelayedCallManager.Instance.NextFrameCall(() => throw new System.InvalidOperationException("Boom"));
+            p.Frames(2);
+            ExceptionPanel panel = (ExceptionPanel)spawner.GetClone();
+            string text = ((TMP_InputField)Layouts.Get(panel, "stackTraceText")).text;
+            Assert.Contains("InvalidOperationException: Boom", text);
+            Assert.Contains("Version: " + Application.version, text, System.StringComparison.OrdinalIgnoreCase);
+            panel.Copy();
+            Assert.Equal(text, GUIUtility.systemCopyBuffer);
+            Assert.True(((GameObject)Layouts.Get(panel, "autosaveSection")).activeSelf);
+            Assert.True(((GameObject)Layouts.Get(panel, "saveButton")).activeSelf);
+
+            string path = p.scene.PathTo("Crash_autosave.btngo");
+            ProjectScene.Answer(path);
+            panel.ExportAutoSave();
+            Assert.Contains("\"Unsaved\"", File.ReadAllText(path));
+            Assert.Contains(path, ((TextMeshProUGUI)Layouts.Get(panel, "savePathText")).text);
+            p.Spawn(new Servo()).Name = "After Crash";
+            p.Frames(110);
+            ProjectScene.Answer(p.scene.PathTo("Later_autosave.btngo"));
+            panel.ExportAutoSave();
+            Assert.DoesNotContain("After Crash", File.ReadAllText(p.scene.PathTo("Later_autosave.btngo")));
+            panel.OnQuit();
+            Assert.True(File.Exists(p.scene.PathTo("Later_autosave.btngo")));
+        }
+
+        [Fact]
+        public void ModeTabsSwitchModeToolUndoDomainAndJogToThePlayheadInAnimate()
+        {
+            using ProjectScene p = new ProjectScene();
+            p.Robot();
+            ModeTabs tabs = Layouts.Tabs(p.scene.root);
+            float Servo() => ((MovementDriverTarget)p.servo.GetAnimatableDriver().GetCurrentTarget()).targetMovement;
+            ToolsManager.Instance.SetActiveTool(ToolsManager.Tool.Rotate);
+            float home = Servo();
+            Assert.NotEqual(0.8f, home, 3);
+
+            tabs.HandleClick(Layouts.Tab(tabs, ModeTabs.ModeType.Animate));
+            Assert.Equal(EventsDispatcherManager.Mode.Animate, EventsDispatcherManager.Instance.GetCurrentMode());
+            Assert.Equal((ToolsManager.Tool.View, CommandStateDomain.Animate), (ToolsManager.Instance.activeTool, StudioUndo.Instance.currentDomain));
+            Assert.True(DeleteBlockerHack.Instance.blockDelete);
+            Assert.True(p.scene.FramesUntil(() => System.Math.Abs(Servo() - 0.8f) < 0.001f));
+            Assert.Equal(Color.white, Layouts.Tab(tabs, ModeTabs.ModeType.Animate).text.color);
+
+            var steps = new[] { (ModeTabs.ModeType.Audio, EventsDispatcherManager.Mode.Media, CommandStateDomain.Audio), (ModeTabs.ModeType.Driver, EventsDispatcherManager.Mode.Hardware, CommandStateDomain.Driver), (ModeTabs.ModeType.Configure, EventsDispatcherManager.Mode.Configure, CommandStateDomain.Configure) };
+            foreach (var (tab, mode, domain) in steps)
+            {
+                tabs.HandleClick(Layouts.Tab(tabs, tab));
+                Assert.Equal((mode, domain), (EventsDispatcherManager.Instance.GetCurrentMode(), StudioUndo.Instance.currentDomain));
+                Assert.Equal(Color.white, Layouts.Tab(tabs, tab).text.color);
+                Assert.Equal(Color.gray, Layouts.Tab(tabs, ModeTabs.ModeType.Animate).text.color);
+            }
+            Assert.Equal(ToolsManager.Tool.Rotate, ToolsManager.Instance.activeTool);
+        }
+
+        [Fact]
+        public void UndoAndRedoButtonsRevertAndReapplyAnEditOnlyInItsOwnMode()
+        {
+            using ProjectScene p = new ProjectScene();
+            p.New();
+            GameObject go = Layouts.Child(p.scene.root, "Undo Group");
+            go.SetActive(false);
+            ToolsUndoGroup group = go.AddComponent<ToolsUndoGroup>();
+            group.undoButton = Layouts.Child(go, "Undo").AddComponent<UnityEngine.UI.Button>();
+            group.redoButton = Layouts.Child(go, "Redo").AddComponent<UnityEngine.UI.Button>();
+            go.SetActive(true);
+            Assert.False(group.undoButton.interactable);
+            Servo servo = p.Spawn(new Servo());
+            Assert.True(group.undoButton.interactable);
+            Assert.True(StudioSaveLoad.UnsavedChanged);
+
+            group.HandleUndoClicked();
+            p.Frames(2);
+            Assert.Empty(PartDepot.Instance.GetAllParts());
+            Assert.Empty(SerialCommsManager.Instance.controllerMetaData.Values.Single().Effectors);
+            Assert.Equal((false, true), (group.undoButton.interactable, group.redoButton.interactable));
+            group.HandleRedoClicked();
+            p.Frames(2);
+            Assert.Same(servo, PartDepot.Instance.GetAllParts().Single());
+            Assert.Same(servo, SerialCommsManager.Instance.controllerMetaData.Values.Single().Effectors.Single());
+
+            EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate);
+            Assert.False(group.undoButton.interactable);
+            group.HandleUndoClicked();
+            Assert.Single(PartDepot.Instance.GetAllParts());
+            EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Configure);
+            Assert.True(group.undoButton.interactable);
+        }
+    }
+}
