@@ -62,6 +62,7 @@ namespace JalveVioHost
             cameraControl.Target = new GameObject("Camera Target").transform;
             cameraControl.Target.SetParent(root.transform, false);
             cameraControl.simCamera = Add<Camera>(root);
+            cameraControl.active = true;
             GameObject canvas = new GameObject("Canvas");
             canvas.transform.SetParent(root.transform, false);
             canvas.AddComponent<Canvas>();

@@ -396,7 +396,7 @@ public class AnimationPlayer : IEventResponder
                         }
                         scrubState = ScrubState.LockedScrub;
                     }
-                    else
+                    else if (scrubState != ScrubState.Playing && scrubState != ScrubState.PrePlayJog)
                     {
                         //nothing to jog to - likely a null sequence
                         scrubState = ScrubState.None;

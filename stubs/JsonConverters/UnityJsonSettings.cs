@@ -1,5 +1,5 @@
 // Stand-in for the start-up set-up of the Unity port of Json.NET: JsonConvert.DefaultSettings
-// returns one shared settings object holding the Unity converters. It is shared, so changes made to
+// returns one shared settings object holding the Unity converters and type-name binder. It is shared, so changes made to
 // what DefaultSettings() returns (StudioSaveLoad.SetSettings) also apply to the calls without
 // settings (BaseVersionConverter.UpconvertRecursive).
 using System.Runtime.CompilerServices;
@@ -33,6 +33,7 @@ namespace Newtonsoft.Json.Converters
                 settings.Converters.Add(new ColorConverter());
                 settings.Converters.Add(new QuaternionConverter());
                 settings.Converters.Add(new VectorConverter());
+                settings.SerializationBinder = new UnityTypeNameBinder();
                 JsonSerializerSettings shared = settings;
                 JsonConvert.DefaultSettings = () => shared;
             }

@@ -121,6 +121,7 @@ namespace JalveVio.Tests
         public void DrivingABlendMovesItsPosesAndKeysIt()
         {
             using TestScene scene = new TestScene();
+            EventsManager.Instance.SendEvent(new UIEvent_NewProjectLoaded());
             Rec rec = new Rec();
             var (j, low, high, blend, cell) = Blend(scene, rec);
             PoseBlendViewPrefab view = blend.partView.GetComponentInChildren<PoseBlendViewPrefab>();
@@ -144,6 +145,14 @@ namespace JalveVio.Tests
 
             Playhead(scene, 0);
             Assert.True(scene.FramesUntil(() => Mv(j) < 0.01f, 5));
+            GameObject tools = new GameObject("Tools");
+            tools.SetActive(false);
+            rec.events.Clear();
+            tools.AddComponent<AnimationToolsPanel>().HandlePlayClicked();
+            Assert.True(scene.FramesUntil(() => Mv(j) > 0.2f, 5));
+            Assert.True(Mv(j) < 0.8f && AnimationManager.Instance.animationPlayer.Playing);
+            Assert.True(scene.FramesUntil(() => Mv(j) > 0.999f, 5));
+            Assert.False(rec.Has<UIEvent_AnimationStoppedPlaying>());
         }
     }
 }

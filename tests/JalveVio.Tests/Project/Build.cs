@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
@@ -15,11 +14,6 @@ namespace JalveVio.Tests
         public readonly TestScene scene = new TestScene();
         public Servo servo;
         public ArticulationJoint joint;
-
-        public ProjectScene()
-        {
-            Application.logMessageReceived += (c, st, t) => { if (t == LogType.Error || t == LogType.Exception) File.AppendAllText("/tmp/t-project-log.txt", t + " " + c + "\n" + string.Join("\n", st.Split((char)10).Skip(2).Take(4)) + "\n"); };
-        }
 
         public void Frames(int n = 1) { scene.Frames(n); }
 

@@ -194,11 +194,157 @@ namespace JalveVio.Tests
             Assert.Same(servo, SerialCommsManager.Instance.controllerMetaData.Values.Single().Effectors.Single());
 
             EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate);
-            Assert.False(group.undoButton.interactable);
+            Assert.False(StudioUndo.Instance.UndoAvailable);
             group.HandleUndoClicked();
             Assert.Single(PartDepot.Instance.GetAllParts());
             EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Configure);
-            Assert.True(group.undoButton.interactable);
+            group.HandleUndoClicked();
+            Assert.Empty(PartDepot.Instance.GetAllParts());
+        }
+
+        static T Group<T>(GameObject root, params string[] toggles) where T : JalveVio.Ixdevia.UI.ToolGroup
+        {
+            GameObject go = new GameObject(typeof(T).Name, typeof(RectTransform));
+            go.transform.SetParent(root.transform, false);
+            go.SetActive(false);
+            T group = go.AddComponent<T>();
+            group.selectorImage = (RectTransform)new GameObject("Selector", typeof(RectTransform)).transform;
+            group.selectorImage.SetParent(go.transform, false);
+            group.selectorImageCanvasGroup = group.selectorImage.gameObject.AddComponent<CanvasGroup>();
+            foreach (string name in toggles)
+            {
+                GameObject t = new GameObject(name, typeof(RectTransform));
+                t.transform.SetParent(go.transform, false);
+                JalveVio.Ixdevia.UI.ToolGroupToggle toggle = t.AddComponent<JalveVio.Ixdevia.UI.ToolGroupToggle>();
+                toggle.toolGroup = group;
+                Layouts.Set(group, name, toggle);
+            }
+            go.SetActive(true);
+            return group;
+        }
+
+        static RTG.Gizmo GizmoOf(Part part)
+        {
+            return RTG.RTGizmosEngine.Get.Gizmos.Single(g => g.IsEnabled && g.GetFirstBehaviourOfType<PartTransformGizmo>()?.TargetObject == part.partView.gameObject);
+        }
+
+        [Fact]
+        public void ToolToggleClicksSetTheSelectedPartsGizmoAndChildLockKeepsChildrenInPlace()
+        {
+            using ProjectScene p = new ProjectScene();
+            p.New();
+            Servo servo = p.Spawn(new Servo());
+            ArticulationJoint joint = p.Spawn(new ArticulationJoint(), servo, new Vector3(0, 0.5f, 0));
+            StudioSelectionManager.Instance.PartSelectionSet.SetSelection(servo);
+            var handles = Group<JalveVio.Ixdevia.UI.ToolsHandlesGroup>(p.scene.root, "viewToggle", "moveToggle", "rotateToggle", "scaleToggle");
+            var pivot = Group<JalveVio.Ixdevia.UI.ToolsPivotGroup>(p.scene.root, "groupToggle", "individualToggle");
+            var axis = Group<JalveVio.Ixdevia.UI.ToolsAxisGroup>(p.scene.root, "globalToggle", "localToggle");
+            var childLock = Group<ToolsChildLockGroup>(p.scene.root, "childLockToggle");
+            p.Frames(1);
+
+            handles.rotateToggle.HandleClick();
+            axis.localToggle.HandleClick();
+            pivot.groupToggle.HandleClick();
+            Assert.Equal((ToolsManager.Tool.Rotate, ToolsManager.Space.Local, ToolsManager.Pivot.Group), (ToolsManager.Instance.activeTool, ToolsManager.Instance.activeSpace, ToolsManager.Instance.activePivot));
+            RTG.Gizmo rotate = GizmoOf(servo);
+            Assert.NotNull(rotate.GetFirstBehaviourOfType<RTG.RotationGizmo>());
+            Assert.Equal(RTG.GizmoSpace.Local, rotate.GetFirstBehaviourOfType<PartTransformGizmo>().TransformSpace);
+
+            handles.moveToggle.HandleClick();
+            childLock.childLockToggle.HandleClick();
+            Assert.True(ToolsManager.Instance.childLockActive);
+            RTG.Gizmo move = GizmoOf(servo);
+            Assert.False(rotate.IsEnabled);
+            Vector3 jointAt = joint.partView.transform.position;
+            move.BeginDrag(1);
+            move.DragOffset(new Vector3(1, 0, 0), 1);
+            move.EndDrag();
+            Assert.Equal(new Vector3(1, 0, 0), servo.HomeLocalPosition);
+            Assert.Equal(jointAt, joint.partView.transform.position);
+            Assert.Equal(new Vector3(-1, 0.5f, 0), joint.HomeLocalPosition);
+
+            childLock.childLockToggle.HandleClick();
+            Assert.False(ToolsManager.Instance.childLockActive);
+            move.BeginDrag(1);
+            move.DragOffset(new Vector3(1, 0, 0), 1);
+            move.EndDrag();
+            Assert.Equal(jointAt + new Vector3(1, 0, 0), joint.partView.transform.position);
+            Assert.Equal(new Vector3(-1, 0.5f, 0), joint.HomeLocalPosition);
+        }
+
+        [Fact]
+        public void CameraFocusesTheNewPartTurnsToAClickedAxisCapAndStaysStillWhenLocked()
+        {
+            using ProjectScene p = new ProjectScene();
+            p.New();
+            CameraControl cam = CameraControl.Instance;
+            p.Spawn(new Servo(), null, new Vector3(3, 0, 0));
+            p.Frames(30);
+            Assert.Equal(new Vector3(3, 0, 0), cam.Target.position);
+
+            RTG.RTGizmosEngine.Get.GetSceneGizmoByCamera(cam.GetCamera()).ClickAxisCap(Quaternion.Euler(90, 0, 0));
+            p.Frames(60);
+            Assert.True(Quaternion.Euler(90, 0, 0) == cam.transform.rotation);
+            Assert.True(new Vector3(3, cam.Distance, 0) == cam.transform.position);
+
+            cam.SetLock(true);
+            p.Spawn(new Servo(), null, new Vector3(-3, 0, 0));
+            p.Frames(30);
+            Assert.Equal(new Vector3(3, 0, 0), cam.Target.position);
+            cam.SetLock(false);
+            p.Frames(30);
+            Assert.Equal(new Vector3(-3, 0, 0), cam.Target.position);
+        }
+
+        [Fact]
+        public void AboutAndHelpLinksOpenTheirPagesAndAboutShowsTheVersion()
+        {
+            using ProjectScene p = new ProjectScene();
+            MenuSpawner_Home home = Layouts.Home(p.scene.root);
+            GameObject about = Layouts.Prefab(p.scene.root, "About Menu");
+            AboutMenu aboutMenu = about.AddComponent<AboutMenu>();
+            Layouts.Set(aboutMenu, "versionText", Layouts.Child(about, "Version").AddComponent<TextMeshProUGUI>());
+            MenuSpawner_About aboutSpawner = Layouts.Spawner<MenuSpawner_About>(p.scene.root, aboutMenu);
+            home.Show();
+            HomeMenu menu = (HomeMenu)home.GetClone();
+            TextWriter console = System.Console.Out;
+            StringWriter opened = new StringWriter();
+            System.Console.SetOut(opened);
+            try
+            {
+                menu.ShowAbout();
+                AboutMenu shown = (AboutMenu)aboutSpawner.GetClone();
+                Assert.Equal(Application.version, ((TextMeshProUGUI)Layouts.Get(shown, "versionText")).text);
+                shown.OpenEULA();
+                shown.OpenPrivacy();
+                shown.Close();
+                p.Frames(1);
+                Assert.False(aboutSpawner.IsShown);
+                menu.OpenDocumentation();
+                menu.HandleVideoClick();
+                menu.HandleDiscordClick();
+            }
+            finally
+            {
+                System.Console.SetOut(console);
+            }
+            Assert.Equal(new[] { "http://www.studio-app.example/eula", "http://www.studio-app.example/privacy", "http://studio-app.example/#comp-kdyrjx854", "https://www.youtube.com/watch?v=VIDEO_ID", "https://discord.gg/INVITE_CODE" },
+                opened.ToString().Split('\n').Where(l => l.StartsWith("[OpenURL] ")).Select(l => l.Substring(10).Trim()));
+        }
+
+        [Fact]
+        public void AFailedUpdateCheckLeavesTheVersionUnknownOnTheHomeScreen()
+        {
+            using ProjectScene p = new ProjectScene();
+            Layouts.Recorder rec = new Layouts.Recorder();
+            p.scene.FramesUntil(() => false, 1);
+            MenuSpawner_Home home = Layouts.Home(p.scene.root);
+            home.Show();
+            HomeMenu menu = (HomeMenu)home.GetClone();
+            Assert.Equal(ProjectDefaults.VersionState.Unknown, ProjectDefaults.Instance.versionState);
+            Assert.Empty(rec.events.OfType<UIEvent_VersionCheckUpdated>());
+            Assert.Equal((true, false, false), (menu.update_UnknownObjects[0].activeSelf, menu.update_CurrentObjects[0].activeSelf, menu.update_AvailableObjects[0].activeSelf));
+            Assert.Equal("Version " + Application.version, menu.currentVersionText.text);
         }
     }
 }

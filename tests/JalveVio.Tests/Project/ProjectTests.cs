@@ -35,13 +35,18 @@ namespace JalveVio.Tests
         {
             using ProjectScene p = new ProjectScene();
             p.Robot();
+            ToolsFile file = Layouts.File(p.scene.root);
+            Assert.True(((GameObject)Layouts.Get(file, "saveUnsavedWorkImage")).activeSelf);
             Layouts.Recorder rec = new Layouts.Recorder();
             string first = p.scene.PathTo("Robot.btngo");
             ProjectScene.Answer(first);
-            Assert.True(StudioSaveLoad.SerializeProject(false));
+            file.HandleSaveClicked();
+            Assert.Equal("Robot", ((TMPro.TextMeshProUGUI)Layouts.Get(file, "fileName")).text);
+            Assert.True(((GameObject)Layouts.Get(file, "saveImage")).activeSelf);
             string text = File.ReadAllText(first);
             Assert.Contains("\"saveVersion\": \"6\"", text);
             Assert.Contains("\"$type\": \"ProjectHolder, Assembly-CSharp\"", text);
+            Assert.Contains("[[UnityEngine.Color, UnityEngine.CoreModule]], mscorlib", text);
             Assert.Equal("Robot", rec.Last<UIEvent_FileSaved>().fileName);
             Assert.False(StudioSaveLoad.UnsavedChanged);
             Assert.Equal(first, StudioSaveLoad.GetRecentProjects().recentItems[0]);
