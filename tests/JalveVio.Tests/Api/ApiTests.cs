@@ -203,6 +203,7 @@ namespace JalveVio.Tests
         {
             using TestScene scene = new TestScene();
             Api api = new Api(scene).Live();
+            EventsManager.Instance.SendEvent(new UIEvent_NewProjectLoaded());
             BotAnimationClip first = Anim.selectedAnimationClip;
             BotAnimationClip wave = AddClip(scene, "Wave");
             Anim.SelectAnimationClip(first);
@@ -220,6 +221,10 @@ namespace JalveVio.Tests
 
             Assert.Equal(202, api.Send("PUT", "/PlaybackState/", "{\"playbackTimeInMS\":99999}").code);
             Assert.True(scene.FramesUntil(() => Anim.animationPlayer.selectedFrame == first.durationInFrames));
+
+            Assert.Equal(202, api.Send("PUT", "/PlaybackState/", "{\"playbackTimeInMS\":500,\"isPlaying\":true}").code);
+            Assert.True(scene.FramesUntil(() => Anim.animationPlayer.selectedFrame > 15));
+            Assert.True(Anim.animationPlayer.Playing);
         }
 
         [Fact]

@@ -64,6 +64,8 @@ namespace JalveVio.Tests
             string setup = cpp.Split('\n').Single(l => l.StartsWith("const char SETUP_CHAR_STREAM[]"));
             string wave = cpp.Split('\n').Single(l => l.StartsWith("const char STREAM_WAVE_CHAR_STREAM[]"));
             Assert.Contains(p.servo.GetSerialIdentifier(), setup);
+            Assert.StartsWith("regPinServo,", setup.Split('"')[1]);
+            Assert.StartsWith("curve," + p.servo.GetSerialIdentifier() + ",", wave.Split('"')[1]);
             Assert.Equal(1, setup.Split("\\n").Length - 1);
             Assert.Equal(1, wave.Split("\\n").Length - 1);
             int size = cpp.Split('\n').Where(l => l.StartsWith("const char ")).Sum(l => l.Split('"')[1].Length);
