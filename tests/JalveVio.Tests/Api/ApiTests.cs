@@ -203,7 +203,6 @@ namespace JalveVio.Tests
         {
             using TestScene scene = new TestScene();
             Api api = new Api(scene).Live();
-            EventsManager.Instance.SendEvent(new UIEvent_NewProjectLoaded());
             BotAnimationClip first = Anim.selectedAnimationClip;
             BotAnimationClip wave = AddClip(scene, "Wave");
             Anim.SelectAnimationClip(first);
@@ -221,7 +220,15 @@ namespace JalveVio.Tests
 
             Assert.Equal(202, api.Send("PUT", "/PlaybackState/", "{\"playbackTimeInMS\":99999}").code);
             Assert.True(scene.FramesUntil(() => Anim.animationPlayer.selectedFrame == first.durationInFrames));
+        }
 
+        [Fact]
+        public void SeekWithPlayKeepsPlaying()
+        {
+            using TestScene scene = new TestScene();
+            Api api = new Api(scene).Live();
+            EventsManager.Instance.SendEvent(new UIEvent_NewProjectLoaded());
+            Animate(scene);
             Assert.Equal(202, api.Send("PUT", "/PlaybackState/", "{\"playbackTimeInMS\":500,\"isPlaying\":true}").code);
             Assert.True(scene.FramesUntil(() => Anim.animationPlayer.selectedFrame > 15));
             Assert.True(Anim.animationPlayer.Playing);
