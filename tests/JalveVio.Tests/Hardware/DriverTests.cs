@@ -160,7 +160,7 @@ namespace JalveVio.Tests
             scene.Frames(1);
             Assert.Contains(Texts(log), t => t.Contains("Set master live: False"));
 
-            string path = scene.PathTo("BottangoDriverLog.txt");
+            string path = scene.PathTo("DriverLog.txt");
             TextReader stdin = Console.In;
             try
             {
