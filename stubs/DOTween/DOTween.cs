@@ -22,12 +22,6 @@ namespace DG.Tweening
             return Add(null, duration, () => start = getter(), t => setter(start + (endValue - start) * t));
         }
 
-        public static Tweener To(DOGetter<Vector3> getter, DOSetter<Vector3> setter, Vector3 endValue, float duration)
-        {
-            Vector3 start = Vector3.zero;
-            return Add(null, duration, () => start = getter(), t => setter(start + (endValue - start) * t));
-        }
-
         public static Tweener To(DOGetter<Color> getter, DOSetter<Color> setter, Color endValue, float duration)
         {
             Color start = Color.clear;

@@ -23,11 +23,6 @@ namespace DG.Tweening
         /// <summary>Writes the value at an eased position, 0 = start value, 1 = end value.</summary>
         internal Action<float> apply;
 
-        public bool IsActive()
-        {
-            return active;
-        }
-
         /// <summary>Stops the tween; with complete it first jumps to the end and fires OnComplete.</summary>
         public void Kill(bool complete = false)
         {

@@ -20,8 +20,7 @@ namespace HighlightPlus
     public enum Visibility
     {
         Normal = 0,
-        AlwaysOnTop,
-        OnlyWhenOccluded
+        AlwaysOnTop
     }
 
     public class HighlightProfile

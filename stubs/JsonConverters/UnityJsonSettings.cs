@@ -11,15 +11,6 @@ namespace Newtonsoft.Json.Converters
         private static readonly object gate = new object();
         private static JsonSerializerSettings settings;
 
-        public static JsonSerializerSettings Settings
-        {
-            get
-            {
-                Init();
-                return settings;
-            }
-        }
-
         /// <summary>Sets JsonConvert.DefaultSettings once; later calls do nothing.</summary>
         public static void Init()
         {

@@ -14,8 +14,7 @@ namespace PrimitivesPro.Primitives
     public enum PivotPosition
     {
         Bottom = 0,
-        Center,
-        Top
+        Center
     }
 }
 

@@ -25,11 +25,7 @@ namespace RTG
         protected Channels _channelFlags = Channels.Position | Channels.Rotation | Channels.Scale;
 
         public GameObject TargetObject => _targetObject;
-        public GameObject TargetPivotObject => _targetPivotObject;
         public GizmoSpace TransformSpace => _transformSpace;
-        public Channels TransformChannelFlags => _channelFlags;
-        public bool CanBeginDrag => _canBeginDrag;
-        public bool CanAffectPosition => _canAffectPosition;
 
         public void SetTargetObject(GameObject targetObject)
         {

@@ -1,5 +1,4 @@
 // Stand-in for Runtime Transform Gizmos (RTG): the ids and enums the gizmo set-up code passes.
-using System;
 
 namespace RTG
 {
@@ -9,13 +8,9 @@ namespace RTG
         public const int None = -1;
         public const int PXSlider = 1;
         public const int NXSlider = 2;
-        public const int PYSlider = 3;
         public const int NYSlider = 4;
-        public const int PZSlider = 5;
         public const int NZSlider = 6;
-        public const int XRotationSlider = 7;
         public const int YRotationSlider = 8;
-        public const int ZRotationSlider = 9;
     }
 
     public enum AxisId

@@ -23,7 +23,6 @@ namespace TMPro
 
         public OnChangeEvent onValueChanged = new OnChangeEvent();
         public SubmitEvent onEndEdit = new SubmitEvent();
-        public SubmitEvent onSubmit = new SubmitEvent();
         public SelectionEvent onSelect = new SelectionEvent();
         public SelectionEvent onDeselect = new SelectionEvent();
 
@@ -47,11 +46,6 @@ namespace TMPro
         public bool wasCanceled { get; set; }
 
         public int caretPosition { get; set; }
-
-        public void SetTextWithoutNotify(string input)
-        {
-            SetText(input, false);
-        }
 
         public void ActivateInputField()
         {

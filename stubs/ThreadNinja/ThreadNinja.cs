@@ -49,11 +49,6 @@ namespace CielaSpike
             task.StartBackground();
             return behaviour.StartCoroutine(task);
         }
-
-        public static Coroutine StartCoroutineAsync(this MonoBehaviour behaviour, IEnumerator routine)
-        {
-            return StartCoroutineAsync(behaviour, routine, out Task _);
-        }
     }
 
     public class Task : IEnumerator

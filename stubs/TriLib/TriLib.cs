@@ -24,9 +24,7 @@ namespace TriLib
         Int32,
         UInt64,
         Float,
-        Double,
-        String,
-        Vector3D
+        Double
     }
 
     public static class AssimpInterop

@@ -23,11 +23,6 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        public GameObject currentSelectedGameObject
-        {
-            get { return m_Selected; }
-        }
-
         protected virtual void Awake()
         {
             if (s_Current == null)

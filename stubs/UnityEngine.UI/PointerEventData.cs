@@ -10,22 +10,13 @@ namespace UnityEngine.EventSystems
 
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton
-        {
-            Left = 0,
-            Right = 1,
-            Middle = 2
-        }
-
         public PointerEventData(EventSystem eventSystem) : base(eventSystem)
         {
         }
 
         /// <summary>Screen position of the pointer in pixels.</summary>
         public Vector2 position { get; set; }
-        public Vector2 delta { get; set; }
         /// <summary>Wheel movement; ScrollRect.OnScroll reads it.</summary>
         public Vector2 scrollDelta { get; set; }
-        public InputButton button { get; set; }
     }
 }

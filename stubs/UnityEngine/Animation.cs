@@ -12,8 +12,6 @@ namespace UnityEngine
 
         public float speed { get; set; } = 1f;
 
-        public float time { get; set; }
-
         public bool enabled { get; set; }
 
         internal float _startedAt = float.NegativeInfinity;
@@ -26,19 +24,6 @@ namespace UnityEngine
         public AnimationState this[string name]
         {
             get { return _states.Find(s => s.name == name); }
-        }
-
-        /// <summary>Adds a named state of the given length in seconds (the stand-in has no clips, so states are declared).</summary>
-        public AnimationState AddState(string name, float length)
-        {
-            AnimationState s = this[name];
-            if (s is null)
-            {
-                s = new AnimationState { name = name };
-                _states.Add(s);
-            }
-            s.length = length;
-            return s;
         }
 
         public bool isPlaying
@@ -75,14 +60,6 @@ namespace UnityEngine
             s.enabled = true;
             s._startedAt = Time.time;
             return true;
-        }
-
-        public void Stop()
-        {
-            foreach (AnimationState s in _states)
-            {
-                s.enabled = false;
-            }
         }
 
         static bool Running(AnimationState s)

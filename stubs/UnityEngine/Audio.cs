@@ -6,26 +6,13 @@ namespace UnityEngine
     public enum AudioType
     {
         UNKNOWN = 0,
-        ACC = 1,
-        AIFF = 2,
-        IT = 10,
-        MOD = 12,
-        MPEG = 13,
         OGGVORBIS = 14,
-        S3M = 17,
-        WAV = 20,
-        XM = 21,
-        XMA = 22,
-        VAG = 23,
-        AUDIOQUEUE = 24
+        WAV = 20
     }
 
     public enum AudioDataLoadState
     {
-        Unloaded = 0,
-        Loading = 1,
-        Loaded = 2,
-        Failed = 3
+        Loaded = 2
     }
 
     public sealed class AudioClip : Object
@@ -98,13 +85,9 @@ namespace UnityEngine
 
         public AudioClip clip { get; set; }
 
-        public float volume { get; set; } = 1f;
-
         public float pitch { get; set; } = 1f;
 
         public bool loop { get; set; }
-
-        public bool mute { get; set; }
 
         public bool playOnAwake { get; set; } = true;
 
@@ -169,12 +152,6 @@ namespace UnityEngine
                 _offset = time;
                 _playing = false;
             }
-        }
-
-        public void Stop()
-        {
-            _playing = false;
-            _offset = 0f;
         }
     }
 }

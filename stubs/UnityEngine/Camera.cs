@@ -13,27 +13,9 @@ namespace UnityEngine
 
         public float nearClipPlane { get; set; } = 0.3f;
 
-        public float farClipPlane { get; set; } = 1000f;
-
         public float aspect
         {
             get { return Screen.height == 0 ? 1f : (float)Screen.width / Screen.height; }
-        }
-
-        /// <summary>The first enabled camera tagged MainCamera on an active object.</summary>
-        public static Camera main
-        {
-            get
-            {
-                foreach (Camera c in FindObjectsOfType<Camera>())
-                {
-                    if (c.enabled && c.tag == "MainCamera")
-                    {
-                        return c;
-                    }
-                }
-                return null;
-            }
         }
 
         // Screen pixel to normalised -1..1 coordinates.
@@ -64,12 +46,6 @@ namespace UnityEngine
             Vector3 near = LocalAt(pos, nearClipPlane);
             Vector3 dir = orthographic ? Vector3.forward : near.normalized;
             return new Ray(t.position + t.rotation * near, t.rotation * dir);
-        }
-
-        public Vector3 ScreenToWorldPoint(Vector3 position)
-        {
-            Transform t = transform;
-            return t.position + t.rotation * LocalAt(position, position.z);
         }
 
         public Vector3 WorldToScreenPoint(Vector3 position)

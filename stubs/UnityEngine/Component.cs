@@ -1,7 +1,6 @@
 // Stand-in for Unity's Component, Behaviour and MonoBehaviour (UnityEngine): owner links, lookups, enabled, coroutines.
 using System;
 using System.Collections;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -46,11 +45,6 @@ namespace UnityEngine
             return _gameObject.GetComponent<T>();
         }
 
-        public T[] GetComponents<T>()
-        {
-            return _gameObject.GetComponents<T>();
-        }
-
         public T GetComponentInChildren<T>(bool includeInactive = false)
         {
             return _gameObject.GetComponentInChildren<T>(includeInactive);
@@ -84,11 +78,6 @@ namespace UnityEngine
                 Lifecycle.EnabledChanged(this);
             }
         }
-
-        public bool isActiveAndEnabled
-        {
-            get { return _enabled && _gameObject is not null && _gameObject.activeInHierarchy; }
-        }
     }
 
     public class MonoBehaviour : Behaviour
@@ -117,16 +106,6 @@ namespace UnityEngine
             {
                 Coroutines.Stop(routine);
             }
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            Coroutines.Stop(this, routine);
-        }
-
-        public void StopAllCoroutines()
-        {
-            Coroutines.StopAll(this);
         }
     }
 }

@@ -50,11 +50,6 @@ namespace UnityEngine
         {
             get { return false; }
         }
-
-        public virtual float progress
-        {
-            get { return isDone ? 1f : 0f; }
-        }
     }
 
     public sealed class Coroutine : YieldInstruction
@@ -89,17 +84,6 @@ namespace UnityEngine
         {
             c._done = true;
             Running.Remove(c);
-        }
-
-        internal static void Stop(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (Coroutine c in Running.ToArray())
-            {
-                if (ReferenceEquals(c._owner, owner) && ReferenceEquals(c._root, routine))
-                {
-                    Stop(c);
-                }
-            }
         }
 
         internal static void StopAll(MonoBehaviour owner)

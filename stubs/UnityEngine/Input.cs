@@ -9,11 +9,8 @@ namespace UnityEngine
         Return = 13,
         Escape = 27,
         Space = 32,
-        Alpha0 = 48,
-        Alpha1 = 49,
         LeftBracket = 91,
         RightBracket = 93,
-        A = 97,
         C = 99,
         F = 102,
         J = 106,
@@ -21,11 +18,8 @@ namespace UnityEngine
         M = 109,
         S = 115,
         V = 118,
-        Z = 122,
         Delete = 127,
         KeypadEnter = 271,
-        UpArrow = 273,
-        DownArrow = 274,
         RightArrow = 275,
         LeftArrow = 276,
         RightShift = 303,
@@ -35,10 +29,7 @@ namespace UnityEngine
         RightAlt = 307,
         LeftAlt = 308,
         RightCommand = 309,
-        LeftCommand = 310,
-        Mouse0 = 323,
-        Mouse1 = 324,
-        Mouse2 = 325
+        LeftCommand = 310
     }
 
     public static class Input
@@ -48,22 +39,12 @@ namespace UnityEngine
             get { return Vector3.zero; }
         }
 
-        public static bool anyKey
-        {
-            get { return false; }
-        }
-
         public static bool GetKey(KeyCode key)
         {
             return false;
         }
 
         public static bool GetKeyDown(KeyCode key)
-        {
-            return false;
-        }
-
-        public static bool GetKeyUp(KeyCode key)
         {
             return false;
         }

@@ -27,11 +27,6 @@ namespace UnityEngine
             });
         }
 
-        internal static bool Has(MonoBehaviour mb, string message)
-        {
-            return Find(mb.GetType(), message) is not null;
-        }
-
         /// <summary>Calls a message on a behaviour if it declares it; an exception is logged, as Unity does.</summary>
         internal static void Send(Component c, string message)
         {

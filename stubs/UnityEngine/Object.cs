@@ -18,11 +18,6 @@ namespace UnityEngine
             set { _name = value; }
         }
 
-        public int GetInstanceID()
-        {
-            return _instanceId;
-        }
-
         public override int GetHashCode()
         {
             return _instanceId;
@@ -72,11 +67,6 @@ namespace UnityEngine
             return !Compare(a, b);
         }
 
-        public static implicit operator bool(Object o)
-        {
-            return !Compare(o, null);
-        }
-
         internal void Renew()
         {
             _instanceId = System.Threading.Interlocked.Increment(ref _nextId);
@@ -86,31 +76,6 @@ namespace UnityEngine
         internal virtual void DestroyNow()
         {
             _destroyed = true;
-        }
-
-        public static Object Instantiate(Object original)
-        {
-            return Cloner.Clone(original, null, false, null);
-        }
-
-        public static Object Instantiate(Object original, Transform parent)
-        {
-            return Cloner.Clone(original, parent, false, null);
-        }
-
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-        {
-            return Cloner.Clone(original, parent, instantiateInWorldSpace, null);
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-        {
-            return Cloner.Clone(original, null, true, (position, rotation));
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-        {
-            return Cloner.Clone(original, parent, true, (position, rotation));
         }
 
         public static T Instantiate<T>(T original) where T : Object
@@ -126,16 +91,6 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
         {
             return (T)Cloner.Clone(original, parent, worldPositionStays, null);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            return (T)Cloner.Clone(original, null, true, (position, rotation));
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            return (T)Cloner.Clone(original, parent, true, (position, rotation));
         }
 
         /// <summary>Destroys the object at the end of the current frame (after t seconds if given).</summary>

@@ -53,17 +53,6 @@ namespace UnityEngine
             }
         }
 
-        public static void SetFloat(string key, float value)
-        {
-            lock (Gate)
-            {
-                Store s = Current();
-                Remove(s, key);
-                s.floats[key] = value;
-                Save();
-            }
-        }
-
         public static void SetString(string key, string value)
         {
             lock (Gate)
@@ -72,22 +61,6 @@ namespace UnityEngine
                 Remove(s, key);
                 s.strings[key] = value ?? "";
                 Save();
-            }
-        }
-
-        public static int GetInt(string key, int defaultValue = 0)
-        {
-            lock (Gate)
-            {
-                return Current().ints.TryGetValue(key, out int v) ? v : defaultValue;
-            }
-        }
-
-        public static float GetFloat(string key, float defaultValue = 0f)
-        {
-            lock (Gate)
-            {
-                return Current().floats.TryGetValue(key, out float v) ? v : defaultValue;
             }
         }
 

@@ -1,5 +1,4 @@
 // Stand-in for Unity's RectTransform (UnityEngine): anchors, pivot, sizeDelta and anchoredPosition with the plain rect math between them.
-using System;
 
 namespace UnityEngine
 {
@@ -10,18 +9,6 @@ namespace UnityEngine
         Vector2 _pivot = new Vector2(0.5f, 0.5f);
         Vector2 _sizeDelta = new Vector2(100f, 100f);
         Vector3 _anchoredPosition3D;
-
-        public Vector2 anchorMin
-        {
-            get { return _anchorMin; }
-            set { _anchorMin = value; }
-        }
-
-        public Vector2 anchorMax
-        {
-            get { return _anchorMax; }
-            set { _anchorMax = value; }
-        }
 
         public Vector2 pivot
         {
@@ -180,14 +167,6 @@ namespace UnityEngine
         {
             Horizontal = 0,
             Vertical = 1
-        }
-
-        public enum Edge
-        {
-            Left = 0,
-            Right = 1,
-            Top = 2,
-            Bottom = 3
         }
     }
 }

@@ -7,16 +7,12 @@ namespace UnityEngine
     public enum FilterMode
     {
         Point = 0,
-        Bilinear = 1,
-        Trilinear = 2
+        Bilinear = 1
     }
 
     public enum TextureFormat
     {
-        Alpha8 = 1,
-        RGB24 = 3,
-        RGBA32 = 4,
-        ARGB32 = 5
+        RGBA32 = 4
     }
 
     public class Texture : Object
@@ -55,28 +51,12 @@ namespace UnityEngine
             }
         }
 
-        public Color GetPixel(int x, int y)
-        {
-            x = Math.Clamp(x, 0, width - 1);
-            y = Math.Clamp(y, 0, height - 1);
-            return _pixels[y * width + x];
-        }
-
         public void SetPixels(Color[] colors)
         {
             Array.Copy(colors, _pixels, Math.Min(colors.Length, _pixels.Length));
         }
 
-        public Color[] GetPixels()
-        {
-            return (Color[])_pixels.Clone();
-        }
-
         public void Apply()
-        {
-        }
-
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false)
         {
         }
     }
@@ -158,30 +138,9 @@ namespace UnityEngine
             }
         }
 
-        public int vertexCount
-        {
-            get { return _vertices.Length; }
-        }
-
         public int[] triangles { get; set; } = new int[0];
 
-        public Vector3[] normals { get; set; } = new Vector3[0];
-
-        public Vector2[] uv { get; set; } = new Vector2[0];
-
-        public Color[] colors { get; set; } = new Color[0];
-
         public Bounds bounds { get; set; }
-
-        public void Clear()
-        {
-            _vertices = new Vector3[0];
-            triangles = new int[0];
-            normals = new Vector3[0];
-            uv = new Vector2[0];
-            colors = new Color[0];
-            bounds = default(Bounds);
-        }
 
         /// <summary>Bounds = the box around the vertices.</summary>
         public void RecalculateBounds()
@@ -202,25 +161,6 @@ namespace UnityEngine
             b.SetMinMax(min, max);
             bounds = b;
         }
-
-        /// <summary>Per-vertex normals averaged from the triangles' face normals.</summary>
-        public void RecalculateNormals()
-        {
-            Vector3[] n = new Vector3[_vertices.Length];
-            int[] t = triangles;
-            for (int i = 0; i + 2 < t.Length; i += 3)
-            {
-                Vector3 face = Vector3.Cross(_vertices[t[i + 1]] - _vertices[t[i]], _vertices[t[i + 2]] - _vertices[t[i]]);
-                n[t[i]] += face;
-                n[t[i + 1]] += face;
-                n[t[i + 2]] += face;
-            }
-            for (int i = 0; i < n.Length; i++)
-            {
-                n[i] = n[i].normalized;
-            }
-            normals = n;
-        }
     }
 
     public sealed class MeshFilter : Component
@@ -238,8 +178,6 @@ namespace UnityEngine
     {
         Material[] _materials = new Material[0];
         [NonSerialized] bool _instanced;
-
-        public bool enabled { get; set; } = true;
 
         /// <summary>This renderer's own material: the shared one is copied on first use, as Unity does.</summary>
         public Material material
@@ -275,12 +213,6 @@ namespace UnityEngine
             set { _materials = value is null ? new Material[0] : (Material[])value.Clone(); }
         }
 
-        public Material[] sharedMaterials
-        {
-            get { return (Material[])_materials.Clone(); }
-            set { materials = value; }
-        }
-
         void Instance()
         {
             if (_instanced)
@@ -296,27 +228,6 @@ namespace UnityEngine
                 }
             }
         }
-
-        public Bounds bounds
-        {
-            get
-            {
-                Mesh m = GetComponent<MeshFilter>()?.sharedMesh;
-                if (m is null)
-                {
-                    return new Bounds(transform.position, Vector3.zero);
-                }
-                Bounds local = m.bounds;
-                Bounds world = new Bounds(transform.TransformPoint(local.center), Vector3.zero);
-                Vector3 e = local.extents;
-                for (int i = 0; i < 8; i++)
-                {
-                    Vector3 corner = local.center + new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z);
-                    world.Encapsulate(transform.TransformPoint(corner));
-                }
-                return world;
-            }
-        }
     }
 
     public sealed class MeshRenderer : Renderer
@@ -325,26 +236,13 @@ namespace UnityEngine
 
     public sealed class SpriteRenderer : Renderer
     {
-        public Sprite sprite { get; set; }
-
         public Color color { get; set; } = Color.white;
-
-        public bool flipX { get; set; }
-
-        public bool flipY { get; set; }
     }
 
     public struct UIVertex
     {
         public Vector3 position;
-        public Vector3 normal;
         public Color color;
         public Vector2 uv0;
-        public Vector2 uv1;
-
-        public static UIVertex simpleVert
-        {
-            get { return new UIVertex { color = Color.white, normal = Vector3.back }; }
-        }
     }
 }

@@ -33,11 +33,6 @@ namespace UnityEngine
             }
         }
 
-        public byte[] bytes
-        {
-            get { return (byte[])_bytes.Clone(); }
-        }
-
         public override string ToString()
         {
             return text;
@@ -81,11 +76,6 @@ namespace UnityEngine
                 return new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(path) };
             }
             return null;
-        }
-
-        public static T Load<T>(string path) where T : Object
-        {
-            return Load(path, typeof(T)) as T;
         }
     }
 }

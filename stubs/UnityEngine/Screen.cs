@@ -18,11 +18,6 @@ namespace UnityEngine
             get { return _current; }
         }
 
-        public static Resolution[] resolutions
-        {
-            get { return new[] { _current }; }
-        }
-
         public static void SetResolution(int width, int height, bool fullscreen)
         {
             Screen.width = width;
@@ -33,8 +28,7 @@ namespace UnityEngine
 
     public enum CursorMode
     {
-        Auto = 0,
-        ForceSoftware = 1
+        Auto = 0
     }
 
     public static class Cursor

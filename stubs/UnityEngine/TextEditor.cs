@@ -28,20 +28,6 @@ namespace UnityEngine
         {
             GUIUtility.systemCopyBuffer = SelectedText;
         }
-
-        public bool Paste()
-        {
-            string clip = GUIUtility.systemCopyBuffer;
-            if (string.IsNullOrEmpty(clip))
-            {
-                return false;
-            }
-            int a = System.Math.Clamp(System.Math.Min(_selectStart, _selectEnd), 0, text.Length);
-            int b = System.Math.Clamp(System.Math.Max(_selectStart, _selectEnd), 0, text.Length);
-            text = text.Substring(0, a) + clip + text.Substring(b);
-            _selectStart = _selectEnd = a + clip.Length;
-            return true;
-        }
     }
 
     public static class GUIUtility

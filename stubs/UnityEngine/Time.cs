@@ -1,12 +1,9 @@
 // Stand-in for Unity's Time (UnityEngine): frame clock advanced by EngineLoop.RunFrame.
-using System.Diagnostics;
 
 namespace UnityEngine
 {
     public static class Time
     {
-        static readonly Stopwatch Clock = Stopwatch.StartNew();
-
         public static float time { get; internal set; }
 
         public static float deltaTime { get; internal set; }
@@ -20,11 +17,6 @@ namespace UnityEngine
         public static float maximumDeltaTime { get; set; } = 1f / 3f;
 
         public static int frameCount { get; internal set; }
-
-        public static float realtimeSinceStartup
-        {
-            get { return (float)Clock.Elapsed.TotalSeconds; }
-        }
 
         internal static void Advance(float dt)
         {

@@ -16,26 +16,12 @@ namespace UnityEngine
             this.height = height;
         }
 
-        public Rect(Vector2 position, Vector2 size)
-            : this(position.x, position.y, size.x, size.y)
-        {
-        }
-
-        public Vector2 position => new Vector2(x, y);
         public Vector2 size => new Vector2(width, height);
-        public Vector2 center => new Vector2(x + width / 2f, y + height / 2f);
         public float xMin => x;
         public float yMin => y;
         public float xMax => x + width;
         public float yMax => y + height;
         public Vector2 min => new Vector2(xMin, yMin);
-        public Vector2 max => new Vector2(xMax, yMax);
-
-        public bool Contains(Vector2 point)
-        {
-            return point.x >= Mathf.Min(xMin, xMax) && point.x < Mathf.Max(xMin, xMax)
-                && point.y >= Mathf.Min(yMin, yMax) && point.y < Mathf.Max(yMin, yMax);
-        }
 
         public override string ToString() => "(x:" + x.ToString("F2", System.Globalization.CultureInfo.InvariantCulture)
             + ", y:" + y.ToString("F2", System.Globalization.CultureInfo.InvariantCulture)
