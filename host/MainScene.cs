@@ -43,9 +43,7 @@ namespace JalveVioHost
             Add<IKManager>(root);
             Add<SimulationManager>(root);
             CustomModelSpawner customModelSpawner = Add<CustomModelManager>(root).gameObject.AddComponent<CustomModelSpawner>();
-            GameObject customModels = new GameObject("Custom Models");
-            customModels.transform.SetParent(root.transform, false);
-            Set(customModelSpawner, "spawnParent", customModels);
+            Set(customModelSpawner, "spawnParent", Child(root, "Custom Models"));
             KeyframeDragHandler keyframeDragHandler = Add<KeyframeDragHandler>(root);
             TimeStampView timeStampView = BuildTimeStampView(root);
             AnimationKeyframesView_Graph graphView = Add<AnimationKeyframesView_Graph>(root);
@@ -59,26 +57,21 @@ namespace JalveVioHost
             Camera camera = Add<Camera>(root);
             camera.transform.position = new Vector3(0, 1, -5);
             CameraControl cameraControl = camera.gameObject.AddComponent<CameraControl>();
-            cameraControl.Target = new GameObject("Camera Target").transform;
-            cameraControl.Target.SetParent(root.transform, false);
+            cameraControl.Target = Child(root, "Camera Target").transform;
             cameraControl.simCamera = Add<Camera>(root);
             cameraControl.active = true;
-            GameObject canvas = new GameObject("Canvas");
-            canvas.transform.SetParent(root.transform, false);
+            GameObject canvas = Child(root, "Canvas");
             canvas.AddComponent<Canvas>();
             cameraControl.canvasScaleAdjuster = canvas.AddComponent<CanvasScaleAdjuster>();
             cameraControl.canvasScaleAdjuster.canvasScaler = canvas.AddComponent<CanvasScaler>();
 
             AudioManager audioManager = Add<AudioManager>(root);
-            GameObject audioSourceParent = new GameObject("Audio Sources");
-            audioSourceParent.transform.SetParent(root.transform, false);
-            Set(audioManager, "audioSourceParent", audioSourceParent);
+            Set(audioManager, "audioSourceParent", Child(root, "Audio Sources"));
 
             PartSpawner partSpawner = Add<PartSpawner>(root);
             partSpawner.sceneCamera = camera;
             partSpawner.cameraControl = cameraControl;
-            partSpawner.partTopLevelParent = new GameObject("Parts").transform;
-            partSpawner.partTopLevelParent.SetParent(root.transform, false);
+            partSpawner.partTopLevelParent = Child(root, "Parts").transform;
             Set(partDepot, "partSpawn", partSpawner.partTopLevelParent);
             partSpawner.viewPrefab = BuildPartViewPrefab(root);
 
@@ -101,14 +94,11 @@ namespace JalveVioHost
         /// </summary>
         static GameObject BuildPartViewPrefab(GameObject root)
         {
-            GameObject prefabs = new GameObject("Prefabs");
-            prefabs.transform.SetParent(root.transform, false);
+            GameObject prefabs = Child(root, "Prefabs");
             prefabs.SetActive(false);
-            GameObject view = new GameObject("Part View");
-            view.transform.SetParent(prefabs.transform, false);
+            GameObject view = Child(prefabs, "Part View");
             PartSerializationDepot depot = view.AddComponent<PartSerializationDepot>();
-            depot.modelParent = new GameObject("Model");
-            depot.modelParent.transform.SetParent(view.transform, false);
+            depot.modelParent = Child(view, "Model");
             depot.mat = new Material(Shader.Find("Standard"));
             depot.servoModelPrefab = MotorModel(prefabs, "Servo Model");
             depot.stepperModelPrefab = MotorModel(prefabs, "Stepper Model");
@@ -136,11 +126,9 @@ namespace JalveVioHost
         /// </summary>
         static EULAMenu BuildEULAMenuPrefab(GameObject root)
         {
-            GameObject holder = new GameObject("Menu Prefabs");
-            holder.transform.SetParent(root.transform, false);
+            GameObject holder = Child(root, "Menu Prefabs");
             holder.SetActive(false);
-            GameObject menuObject = new GameObject("EULA Menu");
-            menuObject.transform.SetParent(holder.transform, false);
+            GameObject menuObject = Child(holder, "EULA Menu");
             EULAMenu menu = menuObject.AddComponent<EULAMenu>();
             Set(menu, "AcceptButtonNoView", Child(menuObject, "Accept (not yet)"));
             Set(menu, "AcceptButtonYesView", Child(menuObject, "Accept"));
@@ -157,8 +145,7 @@ namespace JalveVioHost
 
         static GameObject Blank(GameObject parent, string name)
         {
-            GameObject blank = new GameObject(name);
-            blank.transform.SetParent(parent.transform, false);
+            GameObject blank = Child(parent, name);
             blank.AddComponent<MeshFilter>();
             blank.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
             return blank;
@@ -189,8 +176,7 @@ namespace JalveVioHost
         /// </summary>
         static GameObject EventModel(GameObject parent)
         {
-            GameObject model = new GameObject("Event Model");
-            model.transform.SetParent(parent.transform, false);
+            GameObject model = Child(parent, "Event Model");
             EventCasterViewPrefab prefab = model.AddComponent<EventCasterViewPrefab>();
             prefab.canvas = model.AddComponent<Canvas>();
             prefab.raycaster = model.AddComponent<GraphicRaycaster>();
@@ -210,8 +196,7 @@ namespace JalveVioHost
         /// </summary>
         static GameObject PoseBlendModel(GameObject parent)
         {
-            GameObject model = new GameObject("Pose Blend Model", typeof(RectTransform));
-            model.transform.SetParent(parent.transform, false);
+            GameObject model = Rect(parent, "Pose Blend Model");
             PoseBlendViewPrefab prefab = model.AddComponent<PoseBlendViewPrefab>();
             prefab.canvas = model.AddComponent<Canvas>();
             prefab.raycaster = model.AddComponent<GraphicRaycaster>();
@@ -290,9 +275,7 @@ namespace JalveVioHost
 
         static T Add<T>(GameObject root) where T : Component
         {
-            GameObject go = new GameObject(typeof(T).Name);
-            go.transform.SetParent(root.transform, false);
-            return go.AddComponent<T>();
+            return Child(root, typeof(T).Name).AddComponent<T>();
         }
 
         static void Set(object target, string field, object value)

@@ -69,13 +69,7 @@ public class AnimationPanel : MonoBehaviour, IEventResponder
         {
             tracks.Add(track);
         }
-        foreach (MovementAnimationTrack internalTrack in new[] { track.internalTrackX, track.internalTrackY, track.internalTrackZ })
-        {
-            if (internalTrack != null)
-            {
-                tracks.Add(internalTrack);
-            }
-        }
+        tracks.AddRange(track.GetAllInternalTracks());
         return tracks;
     }
 

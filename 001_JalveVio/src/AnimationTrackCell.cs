@@ -200,7 +200,7 @@ public class AnimationTrackCell : TonicTreeViewItemView, IEventResponder, ISelec
         {
             if (playTweener)
             {
-                expandTweener.Play(false, null);
+                expandTweener.Play(false);
             }
             isExpanded = false;
             headerImage.sprite = unExpandedHeaderImage;
@@ -209,7 +209,7 @@ public class AnimationTrackCell : TonicTreeViewItemView, IEventResponder, ISelec
         {
             if (playTweener)
             {
-                expandTweener.Play(true, null);
+                expandTweener.Play(true);
             }
             isExpanded = true;
             headerImage.sprite = expandedHeaderImage;

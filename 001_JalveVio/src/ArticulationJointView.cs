@@ -27,10 +27,7 @@ public class ArticulationJointView : PartView
     {
         base.Configure(arguments);
 
-        if (partSerializationDepot != null && partSerializationDepot.jointModelPrefab != null)
-        {
-            viewModel = Instantiate(partSerializationDepot.jointModelPrefab, modelParent.transform).GetComponent<ArticulationJointViewModel>();
-        }
+        viewModel = Instantiate(partSerializationDepot.jointModelPrefab, modelParent.transform).GetComponent<ArticulationJointViewModel>();
         if (viewModel != null)
         {
             viewModel.Configure(Joint);
@@ -45,7 +42,6 @@ public class ArticulationJointView : PartView
 
         UpdateColor();
         UpdateViewSize();
-        HandleJointExpressed();
     }
 
     public override float GetZoomScale()

@@ -9,9 +9,7 @@ public abstract class CreateCell : MonoBehaviour, IPointerClickHandler, IBeginDr
 {
     private bool dragging;
 
-    public virtual void DoCreate(bool draggedOut)
-    {
-    }
+    public abstract void DoCreate(bool draggedOut);
 
     public void OnPointerClick(PointerEventData eventData)
     {

@@ -29,7 +29,7 @@ public class CustomModelManager : MonoBehaviour, IMediaProvider, IEventResponder
         }
     }
 
-    [SerializeField] private CustomModelSpawner spawner = null;
+    private CustomModelSpawner spawner;
 
     public List<CustomModelMedia> customModelMedias = new List<CustomModelMedia>();
 
@@ -47,10 +47,6 @@ public class CustomModelManager : MonoBehaviour, IMediaProvider, IEventResponder
             if (spawner == null)
             {
                 spawner = GetComponent<CustomModelSpawner>();
-            }
-            if (spawner == null)
-            {
-                spawner = FindObjectOfType<CustomModelSpawner>();
             }
             return spawner;
         }

@@ -1,5 +1,4 @@
 using JalveVio.Core.Events;
-using JalveVio.Core.UI;
 using UnityEngine;
 
 /// <summary>

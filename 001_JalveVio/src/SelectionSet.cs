@@ -266,12 +266,8 @@ public class SelectionSet
     /// Ends the running pick with indicated (null for none): clears the views, sends
     /// UIEvent_EndIndication, calls the pick callback, then selects the item if asked to.
     /// </summary>
-    public void EndIndication(ISelectable indicated)
+    private void EndIndication(ISelectable indicated)
     {
-        if (indicationCandidates == null)
-        {
-            return;
-        }
         Action<ISelectable> callback = onIndicated;
         bool select = selectIndicated;
         indicationCandidates = null;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
-using JalveVio.Core.UI;
 using UnityEngine;
 
 /// <summary>

@@ -25,13 +25,13 @@ public class HybridInverseKinematicsNode : MonoBehaviour
     public Transform targetTransform;
     public bool constrainEndOrientation;
     public bool constrainInGlobalSpace;
-    public int maxIterations = 64;
-    public float positionTolerance = 1e-4f;
-    public float rotationTolerance = 0.05f;
 
     public List<HybridIKJoint> nodes = new List<HybridIKJoint>();
 
     private const string ExcludeTag = "ExcludeFromIK";
+    private const int MaxIterations = 64;
+    private const float PositionTolerance = 1e-4f;
+    private const float RotationTolerance = 0.05f;
 
     private void Update()
     {
@@ -112,7 +112,7 @@ public class HybridInverseKinematicsNode : MonoBehaviour
         Transform end = nodes[nodes.Count - 1].jointTransform;
         bool matchRotation = mode == IKMode.Orientation && constrainEndOrientation;
 
-        for (int iteration = 0; iteration < maxIterations; iteration++)
+        for (int iteration = 0; iteration < MaxIterations; iteration++)
         {
             for (int i = nodes.Count - 2; i >= 0; i--)
             {
@@ -127,8 +127,8 @@ public class HybridInverseKinematicsNode : MonoBehaviour
                 }
                 Turn(node, end, matchRotation);
             }
-            if (Vector3.Distance(end.position, targetTransform.position) <= positionTolerance &&
-                (!matchRotation || Quaternion.Angle(end.rotation, targetTransform.rotation) <= rotationTolerance))
+            if (Vector3.Distance(end.position, targetTransform.position) <= PositionTolerance &&
+                (!matchRotation || Quaternion.Angle(end.rotation, targetTransform.rotation) <= RotationTolerance))
             {
                 break;
             }

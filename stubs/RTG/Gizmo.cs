@@ -40,7 +40,6 @@ namespace RTG
             T behaviour = new T();
             behaviour.Gizmo = this;
             behaviours.Add(behaviour);
-            behaviour.OnAttached();
             return behaviour;
         }
 

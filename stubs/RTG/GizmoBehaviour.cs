@@ -5,10 +5,6 @@ namespace RTG
     {
         public Gizmo Gizmo { get; internal set; }
 
-        public virtual void OnAttached()
-        {
-        }
-
         public virtual bool OnGizmoCanBeginDrag(int handleId)
         {
             return true;

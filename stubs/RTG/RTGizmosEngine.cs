@@ -43,7 +43,6 @@ namespace RTG
             if (!sceneGizmos.TryGetValue(camera, out SceneGizmo sceneGizmo))
             {
                 sceneGizmo = CreateGizmo().AddBehaviour<SceneGizmo>();
-                sceneGizmo.SceneCamera = camera;
                 sceneGizmos.Add(camera, sceneGizmo);
             }
             return sceneGizmo;

@@ -8,7 +8,6 @@ namespace RTG
     public class SceneGizmo : GizmoBehaviour
     {
         public SceneGizmoLookAndFeel SharedLookAndFeel { get; } = new SceneGizmoLookAndFeel();
-        public Camera SceneCamera { get; internal set; }
 
         public event Action<Quaternion> onAxisCapClicked;
 

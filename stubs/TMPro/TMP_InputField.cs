@@ -30,7 +30,20 @@ namespace TMPro
         public string text
         {
             get { return m_Text; }
-            set { SetText(value, true); }
+            set
+            {
+                value = value ?? string.Empty;
+                if (m_Text == value)
+                {
+                    return;
+                }
+                m_Text = value;
+                if (m_TextComponent != null)
+                {
+                    m_TextComponent.text = value;
+                }
+                onValueChanged.Invoke(value);
+            }
         }
 
         public TMP_Text textComponent
@@ -44,8 +57,6 @@ namespace TMPro
 
         /// <summary>True when the last edit ended with Escape; set by whoever ends the edit.</summary>
         public bool wasCanceled { get; set; }
-
-        public int caretPosition { get; set; }
 
         public void ActivateInputField()
         {
@@ -70,31 +81,9 @@ namespace TMPro
             onDeselect.Invoke(m_Text);
         }
 
+        /// <summary>No caret is shown here, so there is nothing to move.</summary>
         public void MoveTextStart(bool shift)
         {
-            caretPosition = 0;
-        }
-
-        private void SetText(string value, bool notify)
-        {
-            value = value ?? string.Empty;
-            if (m_Text == value)
-            {
-                return;
-            }
-            m_Text = value;
-            if (m_TextComponent != null)
-            {
-                m_TextComponent.text = value;
-            }
-            if (caretPosition > value.Length)
-            {
-                caretPosition = value.Length;
-            }
-            if (notify)
-            {
-                onValueChanged.Invoke(value);
-            }
         }
     }
 }

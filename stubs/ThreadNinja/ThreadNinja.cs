@@ -21,23 +21,8 @@ namespace CielaSpike
     /// <summary>The markers a routine yields to change threads.</summary>
     public static class Ninja
     {
-        public static readonly object JumpToUnity = new JumpMarker("JumpToUnity");
-        public static readonly object JumpBack = new JumpMarker("JumpBack");
-
-        private sealed class JumpMarker
-        {
-            private readonly string name;
-
-            public JumpMarker(string name)
-            {
-                this.name = name;
-            }
-
-            public override string ToString()
-            {
-                return name;
-            }
-        }
+        public static readonly object JumpToUnity = new object();
+        public static readonly object JumpBack = new object();
     }
 
     public static class ThreadNinjaMonoBehaviourExtensions

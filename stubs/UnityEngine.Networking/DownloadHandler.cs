@@ -1,5 +1,4 @@
 // Stand-in for Unity's DownloadHandler and DownloadHandlerAudioClip (UnityEngine.Networking): the received bytes, as text or decoded audio.
-using System;
 using System.Text;
 
 namespace UnityEngine.Networking
@@ -18,13 +17,6 @@ namespace UnityEngine.Networking
     {
         private AudioClip m_Clip;
 
-        public DownloadHandlerAudioClip(string uri, AudioType audioType)
-        {
-            this.audioType = audioType;
-        }
-
-        public AudioType audioType { get; private set; }
-
         /// <summary>The decoded clip; decoding a bad file throws InvalidDataException.</summary>
         public AudioClip audioClip
         {
@@ -40,20 +32,16 @@ namespace UnityEngine.Networking
 
         public static AudioClip GetContent(UnityWebRequest www)
         {
-            DownloadHandlerAudioClip handler = www.downloadHandler as DownloadHandlerAudioClip;
-            if (handler == null)
-            {
-                throw new InvalidOperationException("The request's download handler is not a DownloadHandlerAudioClip.");
-            }
-            return handler.audioClip;
+            return ((DownloadHandlerAudioClip)www.downloadHandler).audioClip;
         }
     }
 
     public static class UnityWebRequestMultimedia
     {
+        /// <summary>The file's own first bytes tell its format, so audioType is not needed.</summary>
         public static UnityWebRequest GetAudioClip(string uri, AudioType audioType)
         {
-            return new UnityWebRequest(uri, new DownloadHandlerAudioClip(uri, audioType));
+            return new UnityWebRequest(uri, new DownloadHandlerAudioClip());
         }
     }
 }

@@ -29,7 +29,6 @@ namespace UnityEngine.Networking
         public string url { get; set; }
         public DownloadHandler downloadHandler { get; set; }
         public Result result { get; private set; } = Result.InProgress;
-        public string error { get; private set; }
 
         public bool isDone
         {
@@ -67,11 +66,11 @@ namespace UnityEngine.Networking
             }
             try
             {
-                Finish(File.ReadAllBytes(path), Result.Success, null);
+                Finish(File.ReadAllBytes(path), Result.Success);
             }
-            catch (Exception e)
+            catch
             {
-                Finish(null, Result.ConnectionError, "Cannot connect to destination host: " + e.Message);
+                Finish(null, Result.ConnectionError);
             }
         }
 
@@ -82,29 +81,21 @@ namespace UnityEngine.Networking
                 using (HttpResponseMessage response = await s_Http.GetAsync(url))
                 {
                     byte[] body = await response.Content.ReadAsByteArrayAsync();
-                    if (response.IsSuccessStatusCode)
-                    {
-                        Finish(body, Result.Success, null);
-                    }
-                    else
-                    {
-                        Finish(body, Result.ProtocolError, "HTTP/1.1 " + (int)response.StatusCode + " " + response.ReasonPhrase);
-                    }
+                    Finish(body, response.IsSuccessStatusCode ? Result.Success : Result.ProtocolError);
                 }
             }
-            catch (Exception e)
+            catch
             {
-                Finish(null, Result.ConnectionError, e.Message);
+                Finish(null, Result.ConnectionError);
             }
         }
 
-        private void Finish(byte[] data, Result outcome, string errorText)
+        private void Finish(byte[] data, Result outcome)
         {
             if (downloadHandler != null)
             {
                 downloadHandler.data = data;
             }
-            error = errorText;
             result = outcome;
             m_IsDone = true;
         }

@@ -16,7 +16,5 @@ namespace UnityEngine.EventSystems
 
         /// <summary>Screen position of the pointer in pixels.</summary>
         public Vector2 position { get; set; }
-        /// <summary>Wheel movement; ScrollRect.OnScroll reads it.</summary>
-        public Vector2 scrollDelta { get; set; }
     }
 }

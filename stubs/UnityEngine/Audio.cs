@@ -1,4 +1,4 @@
-// Stand-in for Unity's AudioClip, AudioSource and audio enums (UnityEngine): sample data held in memory; a source's play head advances with Time.unscaledTime (nothing is heard).
+// Stand-in for Unity's AudioClip, AudioSource and audio enums (UnityEngine): sample data held in memory; a source's play head advances with Time.time (nothing is heard).
 using System;
 
 namespace UnityEngine
@@ -98,7 +98,7 @@ namespace UnityEngine
         {
             get
             {
-                float t = _playing ? _offset + (Time.unscaledTime - _startedAt) * pitch : _offset;
+                float t = _playing ? _offset + (Time.time - _startedAt) * pitch : _offset;
                 float len = clip is null ? 0f : clip.length;
                 if (loop && len > 0f)
                 {
@@ -109,7 +109,7 @@ namespace UnityEngine
             set
             {
                 _offset = value;
-                _startedAt = Time.unscaledTime;
+                _startedAt = Time.time;
             }
         }
 
@@ -121,7 +121,7 @@ namespace UnityEngine
                 {
                     return false;
                 }
-                if (!loop && _offset + (Time.unscaledTime - _startedAt) * pitch >= clip.length)
+                if (!loop && _offset + (Time.time - _startedAt) * pitch >= clip.length)
                 {
                     _playing = false;
                     _offset = 0f;
@@ -141,7 +141,7 @@ namespace UnityEngine
             {
                 _offset = 0f;
             }
-            _startedAt = Time.unscaledTime;
+            _startedAt = Time.time;
             _playing = true;
         }
 

@@ -12,7 +12,7 @@ namespace UnityEngine
         const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         static readonly Assembly StubAssembly = typeof(Object).Assembly;
 
-        internal static Object Clone(Object original, Transform parent, bool worldPositionStays, (Vector3 position, Quaternion rotation)? pose)
+        internal static Object Clone(Object original, Transform parent, bool worldPositionStays)
         {
             if (original is null || original._destroyed)
             {
@@ -41,12 +41,7 @@ namespace UnityEngine
                 t._parent = parent;
                 parent._children.Add(t);
             }
-            if (pose.HasValue)
-            {
-                t.position = pose.Value.position;
-                t.rotation = pose.Value.rotation;
-            }
-            else if (parent is null || worldPositionStays)
+            if (parent is null || worldPositionStays)
             {
                 t.position = s.position;
                 t.rotation = s.rotation;
@@ -89,7 +84,6 @@ namespace UnityEngine
                 GameObject cg = CopyTree(child._gameObject, map, pairs);
                 cg._transform._parent = go._transform;
                 go._transform._children.Add(cg._transform);
-                child.CopyLocalTo(cg._transform);
             }
             return go;
         }

@@ -55,7 +55,6 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour _owner;
-        internal IEnumerator _root;
         internal readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>();
         internal object _wait;
         internal int _yieldFrame;
@@ -73,7 +72,7 @@ namespace UnityEngine
 
         internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
         {
-            Coroutine c = new Coroutine { _owner = owner, _root = routine };
+            Coroutine c = new Coroutine { _owner = owner };
             c._stack.Push(routine);
             Running.Add(c);
             Step(c);

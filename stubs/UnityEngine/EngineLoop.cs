@@ -8,7 +8,7 @@ using System.Threading;
 namespace UnityEngine
 {
     /// <summary>
-    /// The engine loop. The host calls <see cref="Run(Func{bool}, int)"/>; tests call <see cref="RunFrame()"/>
+    /// The engine loop. The host calls <see cref="Run"/>; tests call <see cref="RunFrame()"/>
     /// and <see cref="Reset"/>. Other threads hand work to the loop thread with <see cref="Post"/>.
     /// </summary>
     public static class EngineLoop
@@ -67,27 +67,21 @@ namespace UnityEngine
             ProcessDestroys();
         }
 
-        /// <summary>Runs frames at targetFps (Application.targetFrameRate if targetFps &lt;= 0, else 60) until stop returns true or the app quits.</summary>
-        public static void Run(Func<bool> stop, int targetFps = 0)
+        /// <summary>Runs frames at Application.targetFrameRate (60 if unset) until the token is cancelled or the app quits.</summary>
+        public static void Run(CancellationToken token)
         {
             Stopwatch sw = new Stopwatch();
-            while (!(stop?.Invoke() ?? false) && !QuitRequested)
+            while (!token.IsCancellationRequested && !QuitRequested)
             {
                 sw.Restart();
                 RunFrame();
-                int fps = targetFps > 0 ? targetFps : Application.targetFrameRate > 0 ? Application.targetFrameRate : 60;
+                int fps = Application.targetFrameRate > 0 ? Application.targetFrameRate : 60;
                 double left = 1000.0 / fps - sw.Elapsed.TotalMilliseconds;
                 if (left > 0)
                 {
                     Thread.Sleep(TimeSpan.FromMilliseconds(left));
                 }
             }
-        }
-
-        /// <summary>Runs frames until the token is cancelled or the app quits.</summary>
-        public static void Run(CancellationToken token, int targetFps = 0)
-        {
-            Run(() => token.IsCancellationRequested, targetFps);
         }
 
         /// <summary>Destroys every object (with OnDisable/OnDestroy), stops coroutines, drops posted work and
@@ -279,7 +273,7 @@ namespace UnityEngine
             }
             else
             {
-                obj.DestroyNow();
+                obj._destroyed = true;
             }
         }
 

@@ -30,7 +30,7 @@ namespace UnityEngine
         /// <summary>Calls a message on a behaviour if it declares it; an exception is logged, as Unity does.</summary>
         internal static void Send(Component c, string message)
         {
-            if (c is not MonoBehaviour)
+            if (c is not MonoBehaviour mb)
             {
                 return;
             }
@@ -42,7 +42,7 @@ namespace UnityEngine
             try
             {
                 object result = m.Invoke(c, BindingFlags.DoNotWrapExceptions, null, null, null);
-                if (result is System.Collections.IEnumerator routine && c is MonoBehaviour mb && message == "Start")
+                if (result is System.Collections.IEnumerator routine && message == "Start")
                 {
                     mb.StartCoroutine(routine);
                 }

@@ -72,25 +72,19 @@ namespace UnityEngine
             _instanceId = System.Threading.Interlocked.Increment(ref _nextId);
         }
 
-        // Called when the object is really destroyed; subclasses tear down their parts.
-        internal virtual void DestroyNow()
-        {
-            _destroyed = true;
-        }
-
         public static T Instantiate<T>(T original) where T : Object
         {
-            return (T)Cloner.Clone(original, null, false, null);
+            return (T)Cloner.Clone(original, null, false);
         }
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
-            return (T)Cloner.Clone(original, parent, false, null);
+            return (T)Cloner.Clone(original, parent, false);
         }
 
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
         {
-            return (T)Cloner.Clone(original, parent, worldPositionStays, null);
+            return (T)Cloner.Clone(original, parent, worldPositionStays);
         }
 
         /// <summary>Destroys the object at the end of the current frame (after t seconds if given).</summary>

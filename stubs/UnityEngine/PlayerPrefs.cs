@@ -1,4 +1,4 @@
-// Stand-in for Unity's PlayerPrefs (UnityEngine): int/float/string keys persisted as JSON in Application.persistentDataPath/PlayerPrefs.json.
+// Stand-in for Unity's PlayerPrefs (UnityEngine): int/string keys persisted as JSON in Application.persistentDataPath/PlayerPrefs.json.
 using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json;
@@ -10,7 +10,6 @@ namespace UnityEngine
         sealed class Store
         {
             public Dictionary<string, int> ints = new Dictionary<string, int>();
-            public Dictionary<string, float> floats = new Dictionary<string, float>();
             public Dictionary<string, string> strings = new Dictionary<string, string>();
         }
 
@@ -38,7 +37,6 @@ namespace UnityEngine
         static void Remove(Store s, string key)
         {
             s.ints.Remove(key);
-            s.floats.Remove(key);
             s.strings.Remove(key);
         }
 
@@ -77,7 +75,7 @@ namespace UnityEngine
             lock (Gate)
             {
                 Store s = Current();
-                return s.ints.ContainsKey(key) || s.floats.ContainsKey(key) || s.strings.ContainsKey(key);
+                return s.ints.ContainsKey(key) || s.strings.ContainsKey(key);
             }
         }
 

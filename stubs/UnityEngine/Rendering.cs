@@ -69,11 +69,9 @@ namespace UnityEngine
 
         public Vector2 pivot { get; private set; }
 
-        public float pixelsPerUnit { get; private set; } = 100f;
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f)
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
-            return new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit };
+            return new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height) };
         }
     }
 
@@ -100,12 +98,9 @@ namespace UnityEngine
             shader = source.shader;
             name = source.name;
             _colors = new Dictionary<string, Color>(source._colors);
-            renderQueue = source.renderQueue;
         }
 
         public Shader shader { get; set; }
-
-        public int renderQueue { get; set; } = 2000;
 
         public Color color
         {

@@ -8,12 +8,6 @@ namespace UnityEngine
 
         public static float deltaTime { get; internal set; }
 
-        public static float unscaledTime { get; internal set; }
-
-        public static float unscaledDeltaTime { get; internal set; }
-
-        public static float timeScale { get; set; } = 1f;
-
         public static float maximumDeltaTime { get; set; } = 1f / 3f;
 
         public static int frameCount { get; internal set; }
@@ -21,20 +15,15 @@ namespace UnityEngine
         internal static void Advance(float dt)
         {
             frameCount++;
-            unscaledDeltaTime = dt;
-            unscaledTime += dt;
-            deltaTime = dt * timeScale;
-            time += deltaTime;
+            deltaTime = dt;
+            time += dt;
         }
 
         internal static void Reset()
         {
             time = 0f;
             deltaTime = 0f;
-            unscaledTime = 0f;
-            unscaledDeltaTime = 0f;
             frameCount = 0;
-            timeScale = 1f;
         }
     }
 }

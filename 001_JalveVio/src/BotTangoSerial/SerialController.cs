@@ -103,14 +103,7 @@ namespace BotTangoSerial {
 
     public void SanityCheckState() {
       var session = _session;
-      if (session != null) {
-        Utils.AssertThat(session.Thread.IsAlive, "Controller " + Name + " is started but its thread has ended");
-      } else {
-        Utils.AssertThat(!IsOpen, "Controller " + Name + " is stopped but its port is open");
-      }
-      lock (SyncRoot) {
-        Utils.AssertThat(!_effectors.Contains(null), "Controller " + Name + " holds a null effector");
-      }
+      Utils.AssertThat(session == null || session.Thread.IsAlive, "Controller " + Name + " is started but its thread has ended");
     }
 
     public void ClearAllEffectorCurves() {

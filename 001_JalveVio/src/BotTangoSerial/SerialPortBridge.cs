@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using System.Threading;
 
 namespace BotTangoSerial {
   /// <summary>
@@ -16,7 +15,6 @@ namespace BotTangoSerial {
     /// </summary>
     public SerialPortBridge(string portName, int baudRate) {
       _port = new System.IO.Ports.SerialPort(portName, baudRate) {
-        NewLine = "\n",
         ReadTimeout = 50,
         WriteTimeout = 1000
       };
@@ -46,7 +44,6 @@ namespace BotTangoSerial {
         return line;
       }
       if (_port.BytesToRead <= 0) {
-        Thread.Sleep(2);
         return null;
       }
       _incoming.Append(_port.ReadExisting());

@@ -1,18 +1,14 @@
-using System;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace JalveVio.Core.UI
 {
     /// <summary>
-    /// Button whose interactable state is set through desiredInteractableState; a click runs
-    /// onClick only while it is interactable.
+    /// Button whose interactable state is set through desiredInteractableState, which also sets the
+    /// Selectable beside it.
     /// </summary>
-    public class JalveVioButton : MonoBehaviour, IPointerClickHandler
+    public class JalveVioButton : MonoBehaviour
     {
-        public Action onClick;
-
         [SerializeField]
         private bool interactable = true;
 
@@ -27,14 +23,6 @@ namespace JalveVio.Core.UI
                 {
                     selectable.interactable = value;
                 }
-            }
-        }
-
-        public void OnPointerClick(PointerEventData eventData)
-        {
-            if (interactable && onClick != null)
-            {
-                onClick();
             }
         }
     }

@@ -103,17 +103,16 @@ namespace UnityEngine
             double r12 = 2 * (y * z - x * w);
             double r20 = 2 * (x * z - y * w);
             double r22 = 1 - 2 * (x * x + y * y);
-            double ex, ey, ez;
+            double ey, ez;
             double cosX = Math.Sqrt(r10 * r10 + r11 * r11);
+            double ex = Math.Atan2(-r12, cosX);
             if (cosX > 1e-9)
             {
-                ex = Math.Atan2(-r12, cosX);
                 ey = Math.Atan2(r02, r22);
                 ez = Math.Atan2(r10, r11);
             }
             else
             {
-                ex = Math.Atan2(-r12, cosX);
                 ey = Math.Atan2(-r20, r00);
                 ez = 0;
             }

@@ -30,7 +30,6 @@ namespace UnityEngine.SceneManagement
     public static class SceneManager
     {
         static readonly List<string> Loaded = new List<string> { "Main" };
-        static string _active = "Main";
 
         public static int sceneCount
         {
@@ -54,7 +53,6 @@ namespace UnityEngine.SceneManagement
             if (mode == LoadSceneMode.Single)
             {
                 Loaded.Clear();
-                _active = sceneName;
             }
             if (!Loaded.Contains(sceneName))
             {
@@ -64,25 +62,13 @@ namespace UnityEngine.SceneManagement
 
         public static bool SetActiveScene(Scene scene)
         {
-            if (!scene.IsValid())
-            {
-                return false;
-            }
-            _active = scene.name;
-            return true;
-        }
-
-        /// <summary>Sets the names of the scenes that count as loaded, the first one active (the host names its main scene).</summary>
-        public static void SetLoadedScenes(params string[] names)
-        {
-            Loaded.Clear();
-            Loaded.AddRange(names);
-            _active = names.Length > 0 ? names[0] : null;
+            return scene.IsValid();
         }
 
         internal static void ResetState()
         {
-            SetLoadedScenes("Main");
+            Loaded.Clear();
+            Loaded.Add("Main");
         }
     }
 }

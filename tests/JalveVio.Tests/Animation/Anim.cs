@@ -10,10 +10,10 @@ using UnityEngine;
 namespace JalveVio.Tests
 {
     /// <summary>A new project with one servo, in Animate mode; what the animation tests start from.</summary>
-    public class Anim : IDisposable, IEventResponder
+    public class Anim : IDisposable
     {
         public readonly TestScene scene = new TestScene();
-        public readonly List<BaseEvent> events = new List<BaseEvent>();
+        public readonly List<BaseEvent> events;
         public readonly Servo servo;
         public AnimationManager am => AnimationManager.Instance;
         public BotAnimationClip clip => am.selectedAnimationClip;
@@ -22,25 +22,11 @@ namespace JalveVio.Tests
 
         public Anim()
         {
-            Send(new UIEvent_NewProjectLoaded());
-            scene.Frames(2);
-            servo = Spawn<Servo>();
+            scene.NewProject();
+            servo = scene.Spawn(new Servo());
             EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate);
             scene.Frames(1);
-            EventsManager.Instance.RegisterResponder(this);
-        }
-
-        public void HandleEvent(BaseEvent baseEvent)
-        {
-            events.Add(baseEvent);
-        }
-
-        public T Spawn<T>() where T : Part, new()
-        {
-            T part = new T();
-            PartSpawner.Instance.SpawnNew(new List<PartSpawnArguments> { new PartSpawnArguments { part = part, isNew = true, localRot = Quaternion.identity } }, false, part, true);
-            scene.Frames(1);
-            return part;
+            events = new EventLog().events;
         }
 
         public static void Send(BaseEvent e)
@@ -65,11 +51,6 @@ namespace JalveVio.Tests
         public BotAnimationTrack Track(IAnimatable a)
         {
             return clip.GetAnimationTrackForAnimatable(a);
-        }
-
-        public static float Value(Motor motor)
-        {
-            return ((MovementDriverTarget)motor.GetAnimatableDriver().GetCurrentTarget()).targetMovement;
         }
 
         public static List<int> Frames(BotAnimationTrack track)
@@ -104,19 +85,9 @@ namespace JalveVio.Tests
                     child.transform.SetParent(go.transform, false);
                     v = t == typeof(GameObject) ? child : child.AddComponent(t);
                 }
-                Field(typeof(T), (string)fields[i]).SetValue(c, v);
+                Fields.Set(c, (string)fields[i], v);
             }
             return c;
-        }
-
-        static FieldInfo Field(Type t, string name)
-        {
-            FieldInfo f = null;
-            for (; f == null && t != null; t = t.BaseType)
-            {
-                f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            }
-            return f;
         }
 
         public static object Call(object o, string method, params object[] args)

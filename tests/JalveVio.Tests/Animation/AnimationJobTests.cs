@@ -101,7 +101,7 @@ namespace JalveVio.Tests
         public void A4_TracksAreDeletedWithDeleteAndReorderedWithUndo()
         {
             using Anim a = new Anim();
-            Servo other = a.Spawn<Servo>();
+            Servo other = a.scene.Spawn(new Servo());
             a.Key(a.servo, 0, 0.2f);
             a.Key(other, 0, 0.6f);
             BotAnimationTrack t1 = a.Track(a.servo), t2 = a.Track(other);
@@ -127,7 +127,7 @@ namespace JalveVio.Tests
         public void A5_RetargetMovesTheTrackToThePickedPart()
         {
             using Anim a = new Anim();
-            Servo other = a.Spawn<Servo>();
+            Servo other = a.scene.Spawn(new Servo());
             a.Key(a.servo, 0, 0.3f);
             BotAnimationTrack track = a.Track(a.servo);
             a.sel.AnimationTrackSelectionSet.SetSelection(track);
@@ -152,7 +152,7 @@ namespace JalveVio.Tests
             slider.HandleSlide(0.7f);
             BotAnimationTrack track = a.Track(a.servo);
             Assert.Equal(0.7f, ((MovementKeyframe)track.GetKeyframeFromFrame(0)).Movement, 3);
-            Assert.Equal(0.7f, Anim.Value(a.servo), 3);
+            Assert.Equal(0.7f, TestScene.Movement(a.servo), 3);
             a.Go(30);
             slider.HandleSlide(0.1f);
             Assert.Equal(new[] { 0, 30 }, Anim.Frames(track));
@@ -173,7 +173,7 @@ namespace JalveVio.Tests
             a.Key(a.servo, 0, 0.2f);
             BotAnimationTrack track = a.Track(a.servo);
             AnimationTrackCell cell = Anim.Make<AnimationTrackCell>();
-            typeof(AnimationTrackCell).GetProperty("animationTrack").SetValue(cell, track);
+            Fields.Set(cell, "animationTrack", track);
             a.Go(60);
             cell.HandleAddKeyframeClicked();
             cell.HandleAddKeyframeClicked();

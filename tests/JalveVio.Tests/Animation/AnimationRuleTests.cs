@@ -65,7 +65,7 @@ namespace JalveVio.Tests
             tools.Paste();
             Assert.Equal(new[] { 10, 14, 296, 298, 300 }, Anim.Frames(track));
 
-            Servo other = a.Spawn<Servo>();
+            Servo other = a.scene.Spawn(new Servo());
             a.Key(other, 0, 0.5f);
             a.sel.AnimationTrackSelectionSet.SetSelection(a.Track(other));
             a.Go(40);

@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
-using System.Reflection;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.UI;
 using TMPro;
@@ -30,27 +29,11 @@ namespace JalveVio.Tests
             StudioIntInputField field = go.AddComponent<StudioIntInputField>();
             portField = field.inputField = go.AddComponent<TMP_InputField>();
             menu = go.AddComponent<APIAcessMenu>();
-            Set(menu, "serverLiveToggle", toggle);
-            Set(menu, "portInput", field);
+            Fields.Set(menu, "serverLiveToggle", toggle);
+            Fields.Set(menu, "portInput", field);
             go.SetActive(true);
             toggle.onValueChanged.AddListener(menu.SetServerLive);
             menu.Configure();
-            scene.Frames(1);
-        }
-
-        static void Set(object target, string name, object value)
-        {
-            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
-        }
-
-        /// <summary>Types the text into the port field as a user does: focus, type, leave.</summary>
-        public void TypePort(string text)
-        {
-            portField.ActivateInputField();
-            scene.Frames(1);
-            portField.text = text;
-            scene.Frames(1);
-            portField.DeactivateInputField();
             scene.Frames(1);
         }
 
@@ -58,7 +41,7 @@ namespace JalveVio.Tests
         public Api Live()
         {
             port = FreePort();
-            TypePort(port.ToString());
+            scene.Type(portField, port.ToString());
             toggle.OnPointerClick(null);
             Assert.True(APIManager.Instance.ServerLive);
             return this;

@@ -1,6 +1,3 @@
-using System.Collections.Generic;
-using System.IO;
-using System.Text;
 using System.Net.Sockets;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
@@ -16,12 +13,6 @@ namespace JalveVio.Tests
 {
     public class ApiTests
     {
-        class Recorder : IEventResponder
-        {
-            public readonly List<BaseEvent> events = new List<BaseEvent>();
-            public void HandleEvent(BaseEvent baseEvent) { events.Add(baseEvent); }
-        }
-
         static bool Refused(int port)
         {
             try
@@ -67,7 +58,7 @@ namespace JalveVio.Tests
 
             int old = api.port;
             api.port = Api.FreePort();
-            api.TypePort(api.port.ToString());
+            scene.Type(api.portField, api.port.ToString());
             Assert.True(api.toggle.isOn && APIManager.Instance.ServerLive);
             Assert.True(Refused(old));
             Assert.Equal(200, api.Send("GET", "/Animations/").code);
@@ -83,20 +74,19 @@ namespace JalveVio.Tests
         {
             using TestScene scene = new TestScene();
             Api api = new Api(scene);
-            api.TypePort("80");
+            scene.Type(api.portField, "80");
             Assert.Equal(49152, ProjectDefaults.Instance.defaults.apiPort);
-            api.TypePort("70000");
+            scene.Type(api.portField, "70000");
             Assert.Equal(65535, ProjectDefaults.Instance.defaults.apiPort);
             Assert.False(APIManager.Instance.ServerLive);
 
-            Recorder recorder = new Recorder();
-            EventsManager.Instance.RegisterResponder(recorder);
+            EventLog recorder = new EventLog();
             int busy = Api.FreePort();
             TcpListener blocker = new TcpListener(System.Net.IPAddress.Loopback, busy);
             blocker.Start();
             try
             {
-                api.TypePort(busy.ToString());
+                scene.Type(api.portField, busy.ToString());
                 api.toggle.OnPointerClick(null);
                 Assert.False(APIManager.Instance.ServerLive);
                 Assert.False(api.toggle.isOn);
@@ -161,18 +151,9 @@ namespace JalveVio.Tests
         {
             using TestScene scene = new TestScene();
             Api api = new Api(scene).Live();
-            EventsManager.Instance.SendEvent(new UIEvent_NewProjectLoaded());
-            scene.Frames(2);
-            Servo servo = new Servo();
-            PartSpawner.Instance.SpawnNew(new List<PartSpawnArguments> { new PartSpawnArguments { part = servo, isNew = true, localRot = Quaternion.identity } }, false, servo);
-            string wav = scene.PathTo("beep.wav");
-            using (BinaryWriter w = new BinaryWriter(File.Create(wav)))
-            {
-                w.Write(Encoding.ASCII.GetBytes("RIFF")); w.Write(36 + 800); w.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
-                w.Write(16); w.Write((short)1); w.Write((short)1); w.Write(8000); w.Write(16000); w.Write((short)2); w.Write((short)16);
-                w.Write(Encoding.ASCII.GetBytes("data")); w.Write(800); w.Write(new byte[800]);
-            }
-            AudioManager.Instance.AddMediaFromPath(new MediaPath(wav));
+            scene.NewProject();
+            Servo servo = scene.Spawn(new Servo());
+            AudioManager.Instance.AddMediaFromPath(new MediaPath(scene.Wav("beep.wav", 0.05f)));
             Assert.True(scene.FramesUntil(() => AudioManager.Instance.GetAllAudioEffectors().Count == 1));
             AudioManager.Instance.GetAllAudioEffectors()[0].EnablePlayOnHardware();
             AddClip(scene, "Wave");
@@ -227,7 +208,7 @@ namespace JalveVio.Tests
         {
             using TestScene scene = new TestScene();
             Api api = new Api(scene).Live();
-            EventsManager.Instance.SendEvent(new UIEvent_NewProjectLoaded());
+            scene.NewProject();
             Animate(scene);
             Assert.Equal(202, api.Send("PUT", "/PlaybackState/", "{\"playbackTimeInMS\":500,\"isPlaying\":true}").code);
             Assert.True(scene.FramesUntil(() => Anim.animationPlayer.selectedFrame > 15));
@@ -239,8 +220,7 @@ namespace JalveVio.Tests
         {
             using TestScene scene = new TestScene();
             Api api = new Api(scene).Live();
-            EventsManager.Instance.SendEvent(new UIEvent_NewProjectLoaded());
-            scene.Frames(1);
+            scene.NewProject();
             Assert.True(SerialCommsManager.Instance.live);
             Assert.Equal(202, api.Send("POST", "/Stop/").code);
             Assert.True(scene.FramesUntil(() => !SerialCommsManager.Instance.live));
@@ -251,8 +231,7 @@ namespace JalveVio.Tests
         {
             using TestScene scene = new TestScene();
             Api api = new Api(scene).Live();
-            EventsManager.Instance.SendEvent(new UIEvent_NewProjectLoaded());
-            scene.Frames(1);
+            scene.NewProject();
             BotAnimationClip first = Anim.selectedAnimationClip;
             AddClip(scene, "Wave");
             AddClip(scene, "Wave");

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using BotTangoSerial;
@@ -21,9 +20,8 @@ namespace JalveVio.Tests
 
         static SerialController NewProject(TestScene scene)
         {
-            EventsManager.Instance.SendEvent(new UIEvent_NewProjectLoaded());
+            scene.NewProject();
             EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Hardware);
-            scene.Frames(2);
             return Comms.GetDefaultController();
         }
 
@@ -40,11 +38,11 @@ namespace JalveVio.Tests
         {
             using TestScene scene = new TestScene();
             SerialController first = NewProject(scene);
-            Servo servo = SpawnServo();
+            Servo servo = scene.Spawn(new Servo());
             HardwareMenu menu = Ui.Make<HardwareMenu>();
             menu.Configure();
             menu.SetConfigure();
-            using Ui.Events events = new Ui.Events();
+            EventLog events = new EventLog();
             menu.CreateController();
             SerialController added = Comms.GetAllControllers()[1];
             Assert.Equal("New Driver", Meta(added).Name);
@@ -69,13 +67,6 @@ namespace JalveVio.Tests
             Assert.Single(Comms.GetAllControllers());
         }
 
-        static Servo SpawnServo()
-        {
-            Servo servo = new Servo();
-            PartSpawner.Instance.SpawnNew(new List<PartSpawnArguments> { new PartSpawnArguments { part = servo, isNew = true, localRot = Quaternion.identity } }, false, servo);
-            return servo;
-        }
-
         [Fact]
         public void H4_DriverLiveToggleAndLiveOnLaunchFlagsAreSavedAndHonouredOnOpen()
         {
@@ -98,16 +89,8 @@ namespace JalveVio.Tests
             Assert.False(ProjectDefaults.Instance.defaults.liveOnLaunch);
 
             string path = scene.PathTo("p.btngo");
-            TextReader stdin = Console.In;
-            try
-            {
-                Console.SetIn(new StringReader(path + "\n"));
-                Assert.True(StudioSaveLoad.SerializeProject(true));
-            }
-            finally
-            {
-                Console.SetIn(stdin);
-            }
+            TestScene.Answer(path);
+            Assert.True(StudioSaveLoad.SerializeProject(true));
             StudioSaveLoad.ClearProject();
             NewProject(scene);
             Assert.True(Comms.live);
@@ -126,7 +109,7 @@ namespace JalveVio.Tests
         {
             using TestScene scene = new TestScene();
             SerialController c = NewProject(scene);
-            Servo servo = SpawnServo();
+            Servo servo = scene.Spawn(new Servo());
             StudioSelectionManager.Instance.PartSelectionSet.ClearSelection();
             HardwareMenu menu = Ui.Make<HardwareMenu>();
             menu.Configure();
@@ -139,7 +122,7 @@ namespace JalveVio.Tests
             motor.SelectMotor();
             Assert.Equal(servo, StudioSelectionManager.Instance.PartSelectionSet.GetSingleSelectedItemIfOnlySelected());
 
-            using Ui.Events events = new Ui.Events();
+            EventLog events = new EventLog();
             cell.SetDriverLive(false);
             Assert.True(Meta(c).Disabled);
             Assert.Contains("OFF", Texts(cell));
@@ -161,16 +144,8 @@ namespace JalveVio.Tests
             Assert.Contains(Texts(log), t => t.Contains("Set master live: False"));
 
             string path = scene.PathTo("DriverLog.txt");
-            TextReader stdin = Console.In;
-            try
-            {
-                Console.SetIn(new StringReader(path + "\n"));
-                log.SaveLog();
-            }
-            finally
-            {
-                Console.SetIn(stdin);
-            }
+            TestScene.Answer(path);
+            log.SaveLog();
             string[] lines = File.ReadAllLines(path);
             Assert.Contains("Comms Manager initialized as new", lines);
             Assert.Contains("Set master live: False", lines);
@@ -234,7 +209,7 @@ namespace JalveVio.Tests
         {
             using TestScene scene = new TestScene();
             SerialController c = NewProject(scene);
-            using Ui.Events events = new Ui.Events();
+            EventLog events = new EventLog();
             string Fail(Exception e, SerialControllerStatus status, bool disabled)
             {
                 Meta(c).Disabled = false;

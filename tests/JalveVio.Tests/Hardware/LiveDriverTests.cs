@@ -1,11 +1,9 @@
-using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using BotTangoSerial;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
-using UnityEngine;
 using Xunit;
 
 namespace JalveVio.Tests
@@ -17,23 +15,9 @@ namespace JalveVio.Tests
 
         static SerialControllerMetaData Meta(SerialController c = null) => Comms.controllerMetaData[c ?? Comms.GetDefaultController()];
 
-        static void NewProject(TestScene scene)
-        {
-            EventsManager.Instance.SendEvent(new UIEvent_NewProjectLoaded());
-            scene.Frames(2);
-        }
-
         static void Until(TestScene scene, SerialControllerStatus status, SerialController c = null)
         {
             Assert.True(scene.FramesUntil(() => Meta(c).Status == status, 20), "status " + Meta(c).Status + ", wanted " + status);
-        }
-
-        static T Spawn<T>(TestScene scene) where T : Part, new()
-        {
-            T part = new T();
-            PartSpawner.Instance.SpawnNew(new List<PartSpawnArguments> { new PartSpawnArguments { part = part, isNew = true, localRot = Quaternion.identity } }, false, part);
-            scene.Frames(2);
-            return part;
         }
 
         static bool Arrives(TestScene scene, DriverStandIn driver, string command)
@@ -42,7 +26,7 @@ namespace JalveVio.Tests
         }
 
         /// <summary>H6: the effector goes live through the status panel of the selected part.</summary>
-        static MotorStatusPanel GoLive(TestScene scene, EffectorPart part)
+        static MotorStatusPanel GoLive(EffectorPart part)
         {
             StudioSelectionManager.Instance.PartSelectionSet.SetSelection(part);
             MotorStatusPanel panel = Ui.Make<MotorStatusPanel>();
@@ -56,7 +40,7 @@ namespace JalveVio.Tests
         {
             using TestScene scene = new TestScene();
             using DriverStandIn driver = new DriverStandIn();
-            NewProject(scene);
+            scene.NewProject();
             Until(scene, SerialControllerStatus.Connected);
             Assert.Equal(driver.Port, Meta().LastSuccessfulPort);
             Assert.True(Arrives(scene, driver, "syncTime"));
@@ -81,7 +65,7 @@ namespace JalveVio.Tests
         public void H3_RenamingAndQueryEditReconnectOnTheQueriedPort()
         {
             using TestScene scene = new TestScene();
-            NewProject(scene);
+            scene.NewProject();
             EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Hardware);
             SerialController c = Comms.GetDefaultController();
             HardwareMenuDriverDetails details = Ui.Make<HardwareMenuDriverDetails>();
@@ -89,14 +73,14 @@ namespace JalveVio.Tests
             using DriverStandIn driver = new DriverStandIn();
             Until(scene, SerialControllerStatus.Connected);
 
-            StudioStringInputField name = (StudioStringInputField)typeof(HardwareMenuDriverDetails).GetField("nameInputField", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(details);
-            StudioStringInputField query = (StudioStringInputField)typeof(HardwareMenuDriverDetails).GetField("queryInput", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(details);
-            Type(scene, name, "Arm");
+            StudioStringInputField name = Fields.Get<StudioStringInputField>(details, "nameInputField");
+            StudioStringInputField query = Fields.Get<StudioStringInputField>(details, "queryInput");
+            scene.Type(name.inputField, "Arm");
             Assert.Equal("Arm", Meta().Name);
-            Type(scene, query, "nomatch");
+            scene.Type(query.inputField, "nomatch");
             Until(scene, SerialControllerStatus.NoPort);
             Assert.False(c.IsStarted);
-            Type(scene, query, driver.Port.Substring(8));
+            scene.Type(query.inputField, driver.Port.Substring(8));
             Until(scene, SerialControllerStatus.Connected);
             Assert.Equal(driver.Port, c.Port);
 
@@ -104,32 +88,22 @@ namespace JalveVio.Tests
             Assert.Equal("nomatch", Meta().SearchQuery);
         }
 
-        static void Type(TestScene scene, StudioStringInputField field, string text)
-        {
-            field.inputField.ActivateInputField();
-            scene.Frames(1);
-            field.inputField.text = text;
-            scene.Frames(1);
-            field.inputField.DeactivateInputField();
-            scene.Frames(2);
-        }
-
         [Fact]
         public void H6_LiveServoRegistersOnDriverAndPinCollisionIsRefused()
         {
             using TestScene scene = new TestScene();
             using DriverStandIn driver = new DriverStandIn();
-            NewProject(scene);
+            scene.NewProject();
             Until(scene, SerialControllerStatus.Connected);
-            Servo servo = Spawn<Servo>(scene);
-            GoLive(scene, servo);
+            Servo servo = scene.Spawn(new Servo());
+            GoLive(servo);
             Assert.True(servo.live);
             Assert.True(Arrives(scene, driver, "regPinServo,"));
 
-            using Ui.Events events = new Ui.Events();
-            Servo twin = Spawn<Servo>(scene);
+            EventLog events = new EventLog();
+            Servo twin = scene.Spawn(new Servo());
             Assert.Equal(servo.GetSerialIdentifier(), twin.GetSerialIdentifier());
-            GoLive(scene, twin);
+            GoLive(twin);
             Assert.False(twin.live);
             Assert.Contains(events.Of<UIEvent_ShowGenericModal>(), e => e.modalData.bodyText.Contains(servo.Name));
             scene.Frames(5);
@@ -141,10 +115,10 @@ namespace JalveVio.Tests
         {
             using TestScene scene = new TestScene();
             using DriverStandIn driver = new DriverStandIn();
-            NewProject(scene);
+            scene.NewProject();
             Until(scene, SerialControllerStatus.Connected);
-            Servo servo = Spawn<Servo>(scene);
-            GoLive(scene, servo);
+            Servo servo = scene.Spawn(new Servo());
+            GoLive(servo);
             Assert.True(Arrives(scene, driver, "regPinServo,"));
 
             MotorSliderViewCanvas slider = Ui.Make<MotorSliderViewCanvas>();
@@ -160,13 +134,13 @@ namespace JalveVio.Tests
         {
             using TestScene scene = new TestScene();
             using DriverStandIn driver = new DriverStandIn();
-            NewProject(scene);
+            scene.NewProject();
             Until(scene, SerialControllerStatus.Connected);
-            Stepper stepper = Spawn<Stepper>(scene);
-            MotorStatusPanel panel = GoLive(scene, stepper);
+            Stepper stepper = scene.Spawn(new Stepper());
+            MotorStatusPanel panel = GoLive(stepper);
             Assert.True(stepper.live);
 
-            using Ui.Events events = new Ui.Events();
+            EventLog events = new EventLog();
             panel.SynchronizeMotor();
             Assert.False(stepper.synchronized);
             UIEvent_BeginMotorSynchronization begin = Assert.Single(events.Of<UIEvent_BeginMotorSynchronization>());
@@ -183,7 +157,7 @@ namespace JalveVio.Tests
         public void HandshakeWrongVersionListenOnlyAndTimeout()
         {
             using TestScene scene = new TestScene();
-            NewProject(scene);
+            scene.NewProject();
             SerialController c = Comms.GetDefaultController();
             using (DriverStandIn old = new DriverStandIn("0.3.9"))
             {

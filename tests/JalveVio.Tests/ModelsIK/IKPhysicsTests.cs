@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using JalveVio.Bottango;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
@@ -81,7 +80,7 @@ namespace JalveVio.Tests
             scene.Frames(2);
             Assert.Equal(ToolsManager.Tool.Move, ToolsManager.Instance.activeTool);
 
-            Gizmo g = GizmoOf<IKTargetTransformGizmo>(t => t.chain == chain);
+            Gizmo g = TestScene.GizmoOf<IKTargetTransformGizmo>(t => t.chain == chain);
             Vector3 target = chain.partView.transform.position + new Vector3(0.5f, -0.3f, 0);
             Assert.True(g.BeginDrag(0));
             for (int i = 0; i < 5; i++)
@@ -95,11 +94,11 @@ namespace JalveVio.Tests
             Assert.True((tip.partView.transform.position - target).magnitude < 0.15f);
             foreach (ArticulationJoint j in new[] { j1, j2 })
             {
-                Assert.InRange(Mv(j), 0f, 1f);
-                Assert.NotEqual(0.5f, Mv(j), 3);
+                Assert.InRange(TestScene.Movement(j), 0f, 1f);
+                Assert.NotEqual(0.5f, TestScene.Movement(j), 3);
                 Assert.NotEmpty(AnimationManager.Instance.selectedAnimationClip.GetAnimationTrackForAnimatable(j).GetAllKeyframes());
             }
-            Assert.Equal(0f, Mv(j2), 3);
+            Assert.Equal(0f, TestScene.Movement(j2), 3);
         }
 
         [Fact]
@@ -131,7 +130,7 @@ namespace JalveVio.Tests
         {
             PhysicsChain chain = new PhysicsChain(b, new List<ArticulationJoint>());
             EventsManager.Instance.SendEvent(new UIEvent_PhysicsChainCreated(chain));
-            PhysicsChainRootConfigCell cell = Cell<PhysicsChainRootConfigCell>();
+            PhysicsChainRootConfigCell cell = Ui.Make<PhysicsChainRootConfigCell>();
             cell.Configure(b);
             return chain;
         }
@@ -140,7 +139,7 @@ namespace JalveVio.Tests
         public void ChainCellsAddRemoveConfigureAndDeleteWithUndo()
         {
             using TestScene scene = new TestScene();
-            Rec rec = new Rec();
+            EventLog rec = new EventLog();
             var (b, j1, j2, tip) = Arm();
             PhysicsChain chain = NewChain(b);
             PhysicsChainRootConfigCell cell = Object.FindObjectOfType<PhysicsChainRootConfigCell>();
@@ -155,16 +154,10 @@ namespace JalveVio.Tests
             Object.Destroy(cell.gameObject);
             scene.Frames(1);
 
-            PhysicsChainNodeConfigCell node = Cell<PhysicsChainNodeConfigCell>();
+            PhysicsChainNodeConfigCell node = Ui.Make<PhysicsChainNodeConfigCell>();
             node.Configure(j1);
             float mass = j1.associatedNode.configuration.Mass;
-            TMPro.TMP_InputField field = ((StudioFloatInputField)typeof(PhysicsChainNodeConfigCell).GetField("massInput", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(node)).inputField;
-            field.ActivateInputField();
-            scene.Frames(1);
-            field.text = "7.5";
-            scene.Frames(2);
-            field.DeactivateInputField();
-            scene.Frames(1);
+            scene.Type(Fields.Get<StudioFloatInputField>(node, "massInput").inputField, "7.5");
             Assert.Equal(7.5f, j1.associatedNode.configuration.Mass);
             StudioUndo.Instance.Undo();
             Assert.Equal(mass, j1.associatedNode.configuration.Mass);
@@ -181,7 +174,7 @@ namespace JalveVio.Tests
             Object.Destroy(node.gameObject);
             scene.Frames(1);
 
-            cell = Cell<PhysicsChainRootConfigCell>();
+            cell = Ui.Make<PhysicsChainRootConfigCell>();
             cell.Configure(b);
             cell.DeleteChain();
             rec.Last<UIEvent_ShowGenericModal>().modalData.onButtonRightAction();
@@ -196,7 +189,7 @@ namespace JalveVio.Tests
         public void SimulationRunsOverTheClipAndLagsBehindTheAnimation()
         {
             using TestScene scene = new TestScene();
-            Rec rec = new Rec();
+            EventLog rec = new EventLog();
             GameObject go = new GameObject("Tools");
             go.SetActive(false);
             AnimationToolsPanel tools = go.AddComponent<AnimationToolsPanel>();

@@ -15,7 +15,7 @@ namespace JalveVio.Tests
         public void ImportObjAddsMediaAndBadFilesReachTheErrorPath()
         {
             using TestScene scene = new TestScene();
-            Rec rec = new Rec();
+            EventLog rec = new EventLog();
             CustomModelMedia media = Import(scene, rec, "arm.obj");
             Assert.True(rec.Has<UIEvent_CustomModelLoadBegan>() && rec.Has<UIEvent_CustomModelMediaAdded>());
             Assert.True(media.initialized);
@@ -40,7 +40,7 @@ namespace JalveVio.Tests
         public void CreateCellSpawnsOnePartPerModelNodeAsOneUndoStep()
         {
             using TestScene scene = new TestScene();
-            Rec rec = new Rec();
+            EventLog rec = new EventLog();
             CustomModelMedia media = Import(scene, rec, "arm.obj");
             GameObject go = new GameObject("Create");
             go.SetActive(false);
@@ -67,7 +67,7 @@ namespace JalveVio.Tests
         public void SoloEditsMovePivotsScaleSplitCollapseAndHide()
         {
             using TestScene scene = new TestScene();
-            Rec rec = new Rec();
+            EventLog rec = new EventLog();
             CustomModelMedia media = Import(scene, rec, "arm.obj");
             CustomModelManager.Instance.SpawnPartsForMediaPath(media.mediaPath);
             scene.Frames(1);
@@ -119,17 +119,18 @@ namespace JalveVio.Tests
         public void MediaCellRelinksRefreshesAndRemovesTheModel()
         {
             using TestScene scene = new TestScene();
-            Rec rec = new Rec();
+            EventLog rec = new EventLog();
             CustomModelMedia media = Import(scene, rec, "arm.obj");
             CustomModelManager.Instance.SpawnPartsForMediaPath(media.mediaPath);
             scene.Frames(1);
-            MediaSubcell cell = Cell<MediaSubcell>();
+            MediaSubcell cell = Ui.Make<MediaSubcell>();
             cell.Configure(media.mediaPath, CustomModelManager.Instance, null);
             cell.SetValidExtensions(new[] { "fbx", "obj" });
 
             string moved = scene.PathTo("moved.obj");
             File.WriteAllText(moved, Obj);
-            Choose(moved, cell.HandlePathChangeClick);
+            TestScene.Answer(moved);
+            cell.HandlePathChangeClick();
             Assert.True(scene.FramesUntil(() => rec.Has<UIEvent_MediaPathChanged>(), 5));
             cell.UpdatePath(rec.Last<UIEvent_MediaPathChanged>().newPath);
             Assert.Equal(moved, media.mediaPath.GetPath(true));

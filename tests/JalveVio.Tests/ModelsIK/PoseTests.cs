@@ -15,7 +15,7 @@ namespace JalveVio.Tests
         /// Records a pose as its (missing) inspector cell would: begin editing, turn the joint with
         /// its handle, take the pose-eligible jogs, commit as one undo step, end editing.
         /// </summary>
-        static void Record(TestScene scene, Rec rec, TargetPose pose, ArticulationJoint j, float degrees)
+        static void Record(TestScene scene, EventLog rec, TargetPose pose, ArticulationJoint j, float degrees)
         {
             Dictionary<IAnimatable, IAnimatableDriverTarget> old = pose.GetCurrentPose(false);
             EventsManager.Instance.SendEvent(new UIEvent_BeginSetTargetPose(pose));
@@ -41,7 +41,7 @@ namespace JalveVio.Tests
         public void TargetPoseRecordsTheJointHandleAndExpressesIt()
         {
             using TestScene scene = new TestScene();
-            Rec rec = new Rec();
+            EventLog rec = new EventLog();
             StructureCube b = Spawn(new StructureCube(), null, Vector3.zero);
             ArticulationJoint j = Joint(b, Vector3.zero);
             TargetPose pose = Spawn(new TargetPose(), null, Vector3.zero);
@@ -51,16 +51,16 @@ namespace JalveVio.Tests
 
             Jogger.SendJog(new Jogger.JogParams(new List<IAnimatableDriverTarget> { j.GetAnimatableDriver().GetHomeTarget() }) { instant = true });
             scene.Frames(60);
-            Assert.Equal(0.5f, Mv(j), 3);
+            Assert.Equal(0.5f, TestScene.Movement(j), 3);
             pose.ExpressPose();
-            Assert.True(scene.FramesUntil(() => Mathf.Abs(Mv(j) - 0.75f) < 1e-3f, 5));
+            Assert.True(scene.FramesUntil(() => Mathf.Abs(TestScene.Movement(j) - 0.75f) < 1e-3f, 5));
 
             StudioUndo.Instance.Undo();
             Assert.False(pose.PoseHasTargets(true));
             StudioUndo.Instance.Redo();
             Assert.Equal(0.75f, PoseMv(pose, j).Value, 3);
 
-            TargetPoseCell cell = Cell<TargetPoseCell>();
+            TargetPoseCell cell = Ui.Make<TargetPoseCell>();
             cell.Configure(pose);
             cell.DeleteAnimatable(new List<IAnimatable> { j });
             Assert.Null(PoseMv(pose, j));
@@ -68,7 +68,7 @@ namespace JalveVio.Tests
             Assert.Equal(0.75f, PoseMv(pose, j).Value, 3);
         }
 
-        static (ArticulationJoint, TargetPose, TargetPose, PoseBlend, PoseBlendCell) Blend(TestScene scene, Rec rec)
+        static (ArticulationJoint, TargetPose, TargetPose, PoseBlend, PoseBlendCell) Blend(TestScene scene, EventLog rec)
         {
             StructureCube b = Spawn(new StructureCube(), null, Vector3.zero);
             ArticulationJoint j = Joint(b, Vector3.zero);
@@ -77,7 +77,7 @@ namespace JalveVio.Tests
             PoseBlend blend = Spawn(new PoseBlend(), null, Vector3.zero);
             Record(scene, rec, low, j, -90);
             Record(scene, rec, high, j, 90);
-            PoseBlendCell cell = Cell<PoseBlendCell>();
+            PoseBlendCell cell = Ui.Make<PoseBlendCell>();
             cell.Configure(blend);
             foreach (TargetPose pose in new[] { low, high })
             {
@@ -92,7 +92,7 @@ namespace JalveVio.Tests
         public void PoseBlendCellAddsPosesAndSwitchesDimensionsWithUndo()
         {
             using TestScene scene = new TestScene();
-            Rec rec = new Rec();
+            EventLog rec = new EventLog();
             var (j, low, high, blend, cell) = Blend(scene, rec);
             Assert.Equal(new[] { low, high }, blend.weightPoints.ConvertAll(p => p.targetPose));
             Assert.Equal(new Vector2(0.5f, 0), blend.weightPoints[0].position);
@@ -121,16 +121,16 @@ namespace JalveVio.Tests
         public void DrivingABlendMovesItsPosesAndKeysIt()
         {
             using TestScene scene = new TestScene();
-            EventsManager.Instance.SendEvent(new UIEvent_NewProjectLoaded());
-            Rec rec = new Rec();
+            scene.NewProject();
+            EventLog rec = new EventLog();
             var (j, low, high, blend, cell) = Blend(scene, rec);
             PoseBlendViewPrefab view = blend.partView.GetComponentInChildren<PoseBlendViewPrefab>();
             view.OnSlide(0.25f);
             scene.Frames(60);
-            Assert.Equal(0.25f, Mv(j), 2);
+            Assert.Equal(0.25f, TestScene.Movement(j), 2);
             view.OnSlide(1f);
             scene.Frames(60);
-            Assert.Equal(1f, Mv(j), 2);
+            Assert.Equal(1f, TestScene.Movement(j), 2);
 
             EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate);
             scene.Frames(60);
@@ -144,14 +144,14 @@ namespace JalveVio.Tests
             Assert.Null(clip.GetAnimationTrackForAnimatable(j));
 
             Playhead(scene, 0);
-            Assert.True(scene.FramesUntil(() => Mv(j) < 0.01f, 5));
+            Assert.True(scene.FramesUntil(() => TestScene.Movement(j) < 0.01f, 5));
             GameObject tools = new GameObject("Tools");
             tools.SetActive(false);
             rec.events.Clear();
             tools.AddComponent<AnimationToolsPanel>().HandlePlayClicked();
-            Assert.True(scene.FramesUntil(() => Mv(j) > 0.2f, 5));
-            Assert.True(Mv(j) < 0.8f && AnimationManager.Instance.animationPlayer.Playing);
-            Assert.True(scene.FramesUntil(() => Mv(j) > 0.999f, 5));
+            Assert.True(scene.FramesUntil(() => TestScene.Movement(j) > 0.2f, 5));
+            Assert.True(TestScene.Movement(j) < 0.8f && AnimationManager.Instance.animationPlayer.Playing);
+            Assert.True(scene.FramesUntil(() => TestScene.Movement(j) > 0.999f, 5));
             Assert.False(rec.Has<UIEvent_AnimationStoppedPlaying>());
         }
     }

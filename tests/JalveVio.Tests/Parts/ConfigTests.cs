@@ -23,28 +23,12 @@ namespace JalveVio.Tests
                 "testButton", PartsKit.Button(), "signalInput", IntField());
         }
 
-        /// <summary>Focuses the field, types the text over frames and leaves it, as the user does.</summary>
-        static void Type(TestScene scene, TMP_InputField field, string text)
-        {
-            field.ActivateInputField();
-            scene.Frames(1);
-            field.text = text;
-            scene.Frames(1);
-            field.DeactivateInputField();
-            scene.Frames(1);
-        }
-
-        static float Movement(Motor motor)
-        {
-            return (motor.GetAnimatableDriver().GetCurrentTarget() as MovementDriverTarget).targetMovement;
-        }
-
         [Fact]
         public void R11_ServoSignalRangeHomeAndTest()
         {
             using TestScene scene = new TestScene();
-            PartsKit.NewProject(scene);
-            Servo servo = PartsKit.Create(scene, new Servo());
+            scene.NewProject();
+            Servo servo = scene.Spawn(new Servo());
             List<object> fields = new List<object> { "titleText", new GameObject().AddComponent<TextMeshProUGUI>(), "motorParent", new GameObject(), "stepperParent", new GameObject() };
             foreach (string prefix in new[] { "motor", "stepper" })
             {
@@ -52,21 +36,21 @@ namespace JalveVio.Tests
             }
             MotorConfigurationPanel panel = PartsKit.Ui<MotorConfigurationPanel>(fields.ToArray());
             panel.Configure();
-            MotorConfigurationGizmo home = PartsKit.Get<MotorConfigurationGizmo>(panel, "motorHomeGizmo");
-            MotorConfigurationGizmo max = PartsKit.Get<MotorConfigurationGizmo>(panel, "motorMaxGizmo");
+            MotorConfigurationGizmo home = Fields.Get<MotorConfigurationGizmo>(panel, "motorHomeGizmo");
+            MotorConfigurationGizmo max = Fields.Get<MotorConfigurationGizmo>(panel, "motorMaxGizmo");
             scene.Frames(1);
-            Assert.Equal("1500", PartsKit.Get<StudioIntInputField>(home, "signalInput").inputField.text);
+            Assert.Equal("1500", Fields.Get<StudioIntInputField>(home, "signalInput").inputField.text);
 
-            Type(scene, PartsKit.Get<StudioIntInputField>(max, "signalInput").inputField, "2400");
-            Type(scene, PartsKit.Get<StudioIntInputField>(home, "signalInput").inputField, "2100");
+            scene.Type(Fields.Get<StudioIntInputField>(max, "signalInput").inputField, "2400");
+            scene.Type(Fields.Get<StudioIntInputField>(home, "signalInput").inputField, "2100");
             Assert.Equal(2400, servo.MaximumPWM);
             Assert.Equal(2100, servo.HomePWM);
-            Assert.True(PartsKit.Get<JalveVio.Core.UI.JalveVioButton>(home, "testButton").desiredInteractableState);
+            Assert.True(Fields.Get<JalveVio.Core.UI.JalveVioButton>(home, "testButton").desiredInteractableState);
 
             max.HandleTest();
             Assert.Equal(2400, panel.lastTestedSignal);
-            Assert.True(scene.FramesUntil(() => Movement(servo) == 1f, 5));
-            Assert.False(PartsKit.Get<JalveVio.Core.UI.JalveVioButton>(max, "testButton").desiredInteractableState);
+            Assert.True(scene.FramesUntil(() => TestScene.Movement(servo) == 1f, 5));
+            Assert.False(Fields.Get<JalveVio.Core.UI.JalveVioButton>(max, "testButton").desiredInteractableState);
 
             PartsKit.Undo(scene);
             Assert.Equal(1500, servo.HomePWM);
@@ -83,8 +67,8 @@ namespace JalveVio.Tests
         public void R12_StepperConnectionPinsAndTypeUndoRedo()
         {
             using TestScene scene = new TestScene();
-            PartsKit.NewProject(scene);
-            Stepper stepper = PartsKit.Create(scene, new Stepper());
+            scene.NewProject();
+            Stepper stepper = scene.Spawn(new Stepper());
             StudioStringInputField address = new GameObject("Address").AddComponent<StudioStringInputField>();
             address.inputField = address.gameObject.AddComponent<TMP_InputField>();
             StepperConnectionCell cell = PartsKit.Ui<StepperConnectionCell>("connectionTypeDropdown", new GameObject().AddComponent<TMP_Dropdown>(),
@@ -94,7 +78,7 @@ namespace JalveVio.Tests
             cell.Configure(stepper);
             Assert.True(cell.stepDirParent.activeSelf);
 
-            Type(scene, cell.pinStep.inputField, "7");
+            scene.Type(cell.pinStep.inputField, "7");
             Assert.Equal("7", stepper.GetSerialIdentifier());
             cell.ChangeClockwiseSignalOnStepDir(0);
             SerializedStepDirStepperHardwareConfiguration stepDir = (SerializedStepDirStepperHardwareConfiguration)stepper.serializedMotorHardwareConfiguration;
@@ -103,7 +87,7 @@ namespace JalveVio.Tests
             SerializedPinStepperHardwareConfiguration pins = Assert.IsType<SerializedPinStepperHardwareConfiguration>(stepper.serializedMotorHardwareConfiguration);
             Assert.Equal(100, pins.MaxClockSteps);
             Assert.True(cell.pinParent.activeSelf && !cell.stepDirParent.activeSelf);
-            Type(scene, cell.pinAPos.inputField, "9");
+            scene.Type(cell.pinAPos.inputField, "9");
             Assert.Equal("9", stepper.GetSerialIdentifier());
 
             PartsKit.Undo(scene);
@@ -125,9 +109,9 @@ namespace JalveVio.Tests
         public void R13_JointAxisAndMotorLinkReballanceUndoRedo()
         {
             using TestScene scene = new TestScene();
-            PartsKit.NewProject(scene);
-            ArticulationJoint joint = PartsKit.Create(scene, new ArticulationJoint());
-            Servo servo = PartsKit.Create(scene, new Servo(), joint);
+            scene.NewProject();
+            ArticulationJoint joint = scene.Spawn(new ArticulationJoint());
+            Servo servo = scene.Spawn(new Servo(), joint);
             TMP_Dropdown dropdown = new GameObject().AddComponent<TMP_Dropdown>();
             ArticulationJointAxisCell cell = PartsKit.Ui<ArticulationJointAxisCell>("axisDropdown", dropdown);
             cell.Configure(joint);
@@ -166,15 +150,15 @@ namespace JalveVio.Tests
         public void R14_EventHomeAndSpeedUndoRedo()
         {
             using TestScene scene = new TestScene();
-            PartsKit.NewProject(scene);
-            CurvedEventCaster curved = PartsKit.Create(scene, new CurvedEventCaster());
-            OnOffEventCaster onOff = PartsKit.Create(scene, new OnOffEventCaster());
+            scene.NewProject();
+            CurvedEventCaster curved = scene.Spawn(new CurvedEventCaster());
+            OnOffEventCaster onOff = scene.Spawn(new OnOffEventCaster());
             EventHomeConfigurationCell curvedCell = PartsKit.Ui<EventHomeConfigurationCell>("homeMovementGroup", new GameObject(), "homeOnOffGroup", new GameObject(), "movementInputField", FloatField());
             curvedCell.Configure(curved);
             float oldHome = curved.HomeMovement;
-            Type(scene, curvedCell.movementInputField.inputField, "0.25");
+            scene.Type(curvedCell.movementInputField.inputField, "0.25");
             Assert.Equal(0.25f, curved.HomeMovement);
-            Assert.True(scene.FramesUntil(() => (curved.GetAnimatableDriver().GetCurrentTarget() as MovementDriverTarget).targetMovement == 0.25f, 5));
+            Assert.True(scene.FramesUntil(() => TestScene.Movement(curved) == 0.25f, 5));
             Object.Destroy(curvedCell.gameObject);
             JalveVio.Core.UI.JalveVioToggle toggle = new GameObject().AddComponent<JalveVio.Core.UI.JalveVioToggle>();
             EventHomeConfigurationCell onOffCell = PartsKit.Ui<EventHomeConfigurationCell>("homeMovementGroup", new GameObject(), "homeOnOffGroup", new GameObject(), "homeOnOffToggle", toggle);
@@ -185,7 +169,7 @@ namespace JalveVio.Tests
             onOffCell.SetOnAtHome(!onOff.onAtHome);
             bool on = onOff.onAtHome;
             Assert.True(scene.FramesUntil(() => (onOff.GetAnimatableDriver().GetCurrentTarget() as OnOffDriverTarget).on == on, 5));
-            Type(scene, speed.maxSpeedInput.inputField, "4");
+            scene.Type(speed.maxSpeedInput.inputField, "4");
             Assert.Equal(0.25f, curved.MaxNormalizedSpeed, 4);
 
             PartsKit.Undo(scene);

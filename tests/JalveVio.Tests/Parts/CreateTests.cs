@@ -12,7 +12,7 @@ namespace JalveVio.Tests
         static void CreateUndoRedo(TestScene scene, HierarchyPanel panel, Part part)
         {
             List<Part> before = PartsKit.Selected();
-            PartsKit.Create(scene, part, null, new Vector3(1, 0, 2));
+            scene.Spawn(part, null, new Vector3(1, 0, 2));
             Assert.Contains(part, PartDepot.Instance.GetTopLevelParts());
             Assert.Equal(new Vector3(1, 0, 2), part.partView.transform.localPosition);
             Assert.NotNull(PartsKit.Row(panel, part));
@@ -33,7 +33,7 @@ namespace JalveVio.Tests
         public void R1_MotorCreatedOnDefaultDriverUndoRedo()
         {
             using TestScene scene = new TestScene();
-            PartsKit.NewProject(scene);
+            scene.NewProject();
             HierarchyPanel panel = PartsKit.Hierarchy();
             SerialController driver = SerialCommsManager.Instance.GetDefaultController();
             foreach (EffectorPart motor in new EffectorPart[] { new Servo(), new Stepper(), new CustomMotor() })
@@ -50,7 +50,7 @@ namespace JalveVio.Tests
         public void R2_StructureCreatedUndoRedo()
         {
             using TestScene scene = new TestScene();
-            PartsKit.NewProject(scene);
+            scene.NewProject();
             HierarchyPanel panel = PartsKit.Hierarchy();
             foreach (Part part in new Part[] { new StructureCube(), new StructureSphere(), new StructureCylinder(), new EmptyPoint() })
             {
@@ -63,7 +63,7 @@ namespace JalveVio.Tests
         public void R3_EventCreatedOnDefaultDriverUndoRedo()
         {
             using TestScene scene = new TestScene();
-            PartsKit.NewProject(scene);
+            scene.NewProject();
             HierarchyPanel panel = PartsKit.Hierarchy();
             SerialController driver = SerialCommsManager.Instance.GetDefaultController();
             foreach (EventCaster caster in new EventCaster[] { new CurvedEventCaster(), new OnOffEventCaster(), new TriggerEventCaster() })

@@ -14,9 +14,9 @@ namespace JalveVio.Tests
         public void R6_GizmoMoveRotateResizeUndoRedo()
         {
             using TestScene scene = new TestScene();
-            PartsKit.NewProject(scene);
-            Part cube = PartsKit.Create(scene, new StructureCube());
-            Part child = PartsKit.Create(scene, new StructureSphere(), cube, new Vector3(0, 0, 2));
+            scene.NewProject();
+            Part cube = scene.Spawn(new StructureCube());
+            Part child = scene.Spawn(new StructureSphere(), cube, new Vector3(0, 0, 2));
             StudioSelectionManager.Instance.PartSelectionSet.SetSelection(cube);
 
             Gizmo move = PartsKit.GizmoOf(cube);
@@ -60,10 +60,10 @@ namespace JalveVio.Tests
         public void R8_DuplicateSelectionWithChildrenUndoRedo()
         {
             using TestScene scene = new TestScene();
-            PartsKit.NewProject(scene);
-            Part cube = PartsKit.Create(scene, new StructureCube(), null, new Vector3(1, 0, 0));
-            Servo servo = PartsKit.Create(scene, new Servo(), cube);
-            PartsKit.Create(scene, new OnOffEventCaster(), cube);
+            scene.NewProject();
+            Part cube = scene.Spawn(new StructureCube(), null, new Vector3(1, 0, 0));
+            Servo servo = scene.Spawn(new Servo(), cube);
+            scene.Spawn(new OnOffEventCaster(), cube);
             StudioSelectionManager.Instance.PartSelectionSet.SetSelection(cube);
             ToolsDuplicate tools = PartsKit.Ui<ToolsDuplicate>("duplicateButton", new GameObject().AddComponent<UnityEngine.UI.Button>());
             scene.Frames(1);
@@ -96,11 +96,11 @@ namespace JalveVio.Tests
         public void R9_DeleteSelectedAfterConfirmUndoRedo()
         {
             using TestScene scene = new TestScene();
-            PartsKit.NewProject(scene);
+            scene.NewProject();
             HierarchyPanel panel = PartsKit.Hierarchy();
-            Part cube = PartsKit.Create(scene, new StructureCube());
-            Servo servo = PartsKit.Create(scene, new Servo(), cube);
-            Part other = PartsKit.Create(scene, new EmptyPoint());
+            Part cube = scene.Spawn(new StructureCube());
+            Servo servo = scene.Spawn(new Servo(), cube);
+            Part other = scene.Spawn(new EmptyPoint());
             StudioSelectionManager.Instance.PartSelectionSet.SetSelection(cube);
             SerialController driver = SerialCommsManager.Instance.GetDefaultController();
             EventLog log = new EventLog();
@@ -131,9 +131,9 @@ namespace JalveVio.Tests
         public void R10_RenameRecolorHideThroughUndo()
         {
             using TestScene scene = new TestScene();
-            PartsKit.NewProject(scene);
-            Part cube = PartsKit.Create(scene, new StructureCube());
-            Part child = PartsKit.Create(scene, new StructureSphere(), cube);
+            scene.NewProject();
+            Part cube = scene.Spawn(new StructureCube());
+            Part child = scene.Spawn(new StructureSphere(), cube);
 
             PartNameChangeCommandState name = new PartNameChangeCommandState(cube);
             cube.Name = name.newName = "Arm";
@@ -148,11 +148,11 @@ namespace JalveVio.Tests
             }
             Assert.Equal("Arm", cube.partView.gameObject.name);
             Assert.False(child.partView.ShouldBeVisible());
-            Assert.False(PartsKit.Get<GameObject>(child.partView, "modelParent").activeSelf);
+            Assert.False(Fields.Get<GameObject>(child.partView, "modelParent").activeSelf);
 
             PartsKit.Undo(scene);
             Assert.True(cube.Visible);
-            Assert.True(PartsKit.Get<GameObject>(child.partView, "modelParent").activeSelf);
+            Assert.True(Fields.Get<GameObject>(child.partView, "modelParent").activeSelf);
             PartsKit.Undo(scene);
             Assert.Equal(oldColor, cube.Color);
             PartsKit.Undo(scene);
@@ -162,7 +162,7 @@ namespace JalveVio.Tests
             PartsKit.Redo(scene);
             Assert.Equal("Arm", cube.Name);
             Assert.Equal(Color.red, cube.Color);
-            Assert.False(PartsKit.Get<GameObject>(cube.partView, "modelParent").activeSelf);
+            Assert.False(Fields.Get<GameObject>(cube.partView, "modelParent").activeSelf);
         }
     }
 }

@@ -12,13 +12,13 @@ namespace JalveVio.Tests
         public void R4_InsertJointAboveSelectedParts()
         {
             using TestScene scene = new TestScene();
-            PartsKit.NewProject(scene);
-            Part first = PartsKit.Create(scene, new EmptyPoint());
-            Part a = PartsKit.Create(scene, new StructureCube(), null, new Vector3(0, 0, 0));
-            Part b = PartsKit.Create(scene, new StructureSphere(), null, new Vector3(2, 0, 4));
+            scene.NewProject();
+            Part first = scene.Spawn(new EmptyPoint());
+            Part a = scene.Spawn(new StructureCube(), null, new Vector3(0, 0, 0));
+            Part b = scene.Spawn(new StructureSphere(), null, new Vector3(2, 0, 4));
             StudioSelectionManager.Instance.PartSelectionSet.SetSelection(new List<ISelectable> { a, b });
             CreateCellInsertJoint cell = PartsKit.Ui<CreateCellInsertJoint>("spawnButton", PartsKit.Button());
-            Assert.True(PartsKit.Get<JalveVio.Core.UI.JalveVioButton>(cell, "spawnButton").desiredInteractableState);
+            Assert.True(Fields.Get<JalveVio.Core.UI.JalveVioButton>(cell, "spawnButton").desiredInteractableState);
 
             cell.DoCreate(false);
             scene.Frames(1);
@@ -47,11 +47,11 @@ namespace JalveVio.Tests
         public void R5_SelectRowsInHierarchyUndoRestoresEarlierSelection()
         {
             using TestScene scene = new TestScene();
-            PartsKit.NewProject(scene);
+            scene.NewProject();
             HierarchyPanel panel = PartsKit.Hierarchy();
-            Part a = PartsKit.Create(scene, new StructureCube());
-            Part b = PartsKit.Create(scene, new Servo());
-            Part c = PartsKit.Create(scene, new StructureSphere(), a);
+            Part a = scene.Spawn(new StructureCube());
+            Part b = scene.Spawn(new Servo());
+            Part c = scene.Spawn(new StructureSphere(), a);
             Assert.Equal(new List<Part> { c }, PartsKit.Selected());
 
             PartsKit.Row(panel, b).view.OnPointerClick(null);
@@ -75,12 +75,12 @@ namespace JalveVio.Tests
         public void R7_ReparentInTreeKeepsWorldPoseUndoRedo()
         {
             using TestScene scene = new TestScene();
-            PartsKit.NewProject(scene);
+            scene.NewProject();
             HierarchyPanel panel = PartsKit.Hierarchy();
-            Part parent = PartsKit.Create(scene, new StructureCube(), null, new Vector3(1, 2, 3));
+            Part parent = scene.Spawn(new StructureCube(), null, new Vector3(1, 2, 3));
             parent.SetHomeLocalRotation(Quaternion.Euler(0, 90, 0));
-            Part child = PartsKit.Create(scene, new StructureSphere(), null, new Vector3(1, 2, 5));
-            Part other = PartsKit.Create(scene, new EmptyPoint());
+            Part child = scene.Spawn(new StructureSphere(), null, new Vector3(1, 2, 5));
+            Part other = scene.Spawn(new EmptyPoint());
 
             panel.treeView.ReparentItem(PartsKit.Row(panel, child), PartsKit.Row(panel, parent), true);
             scene.Frames(1);

@@ -23,10 +23,10 @@ namespace JalveVio.Tests
         public void ChildLockKeepsChildrenWorldPoseAndUndoesThemWithParent()
         {
             using TestScene scene = new TestScene();
-            PartsKit.NewProject(scene);
-            Part parent = PartsKit.Create(scene, new StructureCube());
-            Part child = PartsKit.Create(scene, new StructureSphere(), parent, new Vector3(0, 0, 2));
-            Part grandchild = PartsKit.Create(scene, new EmptyPoint(), child, new Vector3(1, 0, 0));
+            scene.NewProject();
+            Part parent = scene.Spawn(new StructureCube());
+            Part child = scene.Spawn(new StructureSphere(), parent, new Vector3(0, 0, 2));
+            Part grandchild = scene.Spawn(new EmptyPoint(), child, new Vector3(1, 0, 0));
             ToolsManager.Instance.SetChildLock(true);
 
             Drag(parent, g => g.DragOffset(new Vector3(3, 0, 0), 3));
@@ -64,17 +64,17 @@ namespace JalveVio.Tests
         public void LockedPartsRefuseMovesDragsInsertAndDuplicate()
         {
             using TestScene scene = new TestScene();
-            PartsKit.NewProject(scene);
+            scene.NewProject();
             HierarchyPanel panel = PartsKit.Hierarchy();
             ToolsDuplicate tools = PartsKit.Ui<ToolsDuplicate>("duplicateButton", new GameObject().AddComponent<UnityEngine.UI.Button>());
             CreateCellInsertJoint insert = PartsKit.Ui<CreateCellInsertJoint>("spawnButton", PartsKit.Button());
             scene.Frames(1);
-            Part other = PartsKit.Create(scene, new StructureCube());
-            Part locked = PartsKit.Create(scene, new StructureSphere(), null, new Vector3(1, 0, 0));
+            Part other = scene.Spawn(new StructureCube());
+            Part locked = scene.Spawn(new StructureSphere(), null, new Vector3(1, 0, 0));
             locked.Locked = true;
             EventsManager.Instance.SendEvent(new UIEvent_PartLockChanged(locked));
             StudioSelectionManager.Instance.PartSelectionSet.SetSelection(other);
-            int undoCount = PartsKit.Get<Stack<ICommandState>>(StudioUndo.Instance, "undoStack").Count;
+            int undoCount = Fields.Get<Stack<ICommandState>>(StudioUndo.Instance, "undoStack").Count;
 
             Drag(locked, g => g.DragOffset(new Vector3(2, 0, 0), 2));
             ToolsManager.Instance.SetActiveTool(ToolsManager.Tool.Rotate);
@@ -84,7 +84,7 @@ namespace JalveVio.Tests
             PartsKit.Near(Quaternion.identity, locked.HomeLocalRotation);
 
             Assert.False(tools.duplicateButton.interactable);
-            Assert.False(PartsKit.Get<JalveVio.Core.UI.JalveVioButton>(insert, "spawnButton").desiredInteractableState);
+            Assert.False(Fields.Get<JalveVio.Core.UI.JalveVioButton>(insert, "spawnButton").desiredInteractableState);
             insert.DoCreate(false);
             Assert.Empty(PartDepot.Instance.GetParts<ArticulationJoint>());
 
@@ -93,23 +93,23 @@ namespace JalveVio.Tests
             row.OnBeginDrag(null);
             row.OnEndDrag(new UnityEngine.EventSystems.PointerEventData(null) { position = Vector2.zero });
             Assert.Equal(new List<Part> { other, locked }, PartDepot.Instance.GetTopLevelParts());
-            Assert.Equal(undoCount, PartsKit.Get<Stack<ICommandState>>(StudioUndo.Instance, "undoStack").Count);
+            Assert.Equal(undoCount, Fields.Get<Stack<ICommandState>>(StudioUndo.Instance, "undoStack").Count);
         }
 
         [Fact]
         public void DeleteUnlinksMotorPhysicsAndIKAndUndoRelinks()
         {
             using TestScene scene = new TestScene();
-            PartsKit.NewProject(scene);
-            StructureCube root = PartsKit.Create(scene, new StructureCube());
-            ArticulationJoint joint = PartsKit.Create(scene, new ArticulationJoint(), root);
-            StructureSphere tip = PartsKit.Create(scene, new StructureSphere(), joint);
-            Servo servo = PartsKit.Create(scene, new Servo());
+            scene.NewProject();
+            StructureCube root = scene.Spawn(new StructureCube());
+            ArticulationJoint joint = scene.Spawn(new ArticulationJoint(), root);
+            StructureSphere tip = scene.Spawn(new StructureSphere(), joint);
+            Servo servo = scene.Spawn(new Servo());
             MotorJointLink link = new MotorJointLink(joint, servo);
             link.RegisterWithJointAndMotor();
             PhysicsChain chain = new PhysicsChain(root, new List<ArticulationJoint> { joint });
             EventsManager.Instance.SendEvent(new UIEvent_PhysicsChainCreated(chain));
-            IKChain ik = PartsKit.Create(scene, new IKChain());
+            IKChain ik = scene.Spawn(new IKChain());
             ik.rootJoint = joint;
             ik.TipPoint = tip;
 
@@ -138,16 +138,16 @@ namespace JalveVio.Tests
         public void SelectionUndoRestoresEarlierSelectionInAnyModeWithoutDirtying()
         {
             using TestScene scene = new TestScene();
-            PartsKit.NewProject(scene);
+            scene.NewProject();
             HierarchyPanel panel = PartsKit.Hierarchy();
-            Part a = PartsKit.Create(scene, new StructureCube());
-            Part b = PartsKit.Create(scene, new StructureSphere());
-            int count = PartsKit.Get<Stack<ICommandState>>(StudioUndo.Instance, "undoStack").Count;
+            Part a = scene.Spawn(new StructureCube());
+            Part b = scene.Spawn(new StructureSphere());
+            int count = Fields.Get<Stack<ICommandState>>(StudioUndo.Instance, "undoStack").Count;
             EventLog log = new EventLog();
 
             panel.treeView.SetSelection(new List<TonicTreeViewItem> { PartsKit.Row(panel, a), PartsKit.Row(panel, b) });
             panel.treeView.SetSelection(new List<TonicTreeViewItem> { PartsKit.Row(panel, b), PartsKit.Row(panel, a) });
-            Assert.Equal(count + 1, PartsKit.Get<Stack<ICommandState>>(StudioUndo.Instance, "undoStack").Count);
+            Assert.Equal(count + 1, Fields.Get<Stack<ICommandState>>(StudioUndo.Instance, "undoStack").Count);
             Assert.False(log.Last<UIEvent_UndoStackChanged>().effectsWriteStatus);
 
             EventsManager.Instance.SendEvent(new UIEvent_SetModeAnimate());

@@ -15,17 +15,17 @@ namespace JalveVio.Tests
         /// <summary>The media menu with its audio row template.</summary>
         static MediaMenu Menu(TestScene scene)
         {
-            GameObject holder = PlayRig.Child(scene.root, "Media Menu", true);
+            GameObject holder = Fields.Child(scene.root, "Media Menu", true);
             holder.SetActive(false);
             MediaMenu menu = holder.AddComponent<MediaMenu>();
-            GameObject row = PlayRig.Child(holder, "Audio Row", true);
+            GameObject row = Fields.Child(holder, "Audio Row", true);
             MediaSubcell cell = row.AddComponent<MediaSubcell>();
-            PlayRig.Set(cell, "titleText", PlayRig.Child(row, "Title", true).AddComponent<TextMeshProUGUI>());
-            PlayRig.Set(cell, "pathText", PlayRig.Child(row, "Path", true).AddComponent<TextMeshProUGUI>());
-            PlayRig.Set(menu, "audioTrackSubcellTemplate", row);
-            PlayRig.Set(menu, "customModelSubcellTemplate", PlayRig.Child(holder, "Model Row", true));
-            PlayRig.Set(menu, "noAudioWarning", PlayRig.Child(holder, "No Audio"));
-            PlayRig.Set(menu, "noModelsWarning", PlayRig.Child(holder, "No Models"));
+            Fields.Set(cell, "titleText", Fields.Child(row, "Title", true).AddComponent<TextMeshProUGUI>());
+            Fields.Set(cell, "pathText", Fields.Child(row, "Path", true).AddComponent<TextMeshProUGUI>());
+            Fields.Set(menu, "audioTrackSubcellTemplate", row);
+            Fields.Set(menu, "customModelSubcellTemplate", Fields.Child(holder, "Model Row", true));
+            Fields.Set(menu, "noAudioWarning", Fields.Child(holder, "No Audio"));
+            Fields.Set(menu, "noModelsWarning", Fields.Child(holder, "No Models"));
             holder.SetActive(true);
             menu.Configure();
             return menu;
@@ -34,7 +34,7 @@ namespace JalveVio.Tests
         static BotAudioEffector Import(TestScene scene, MediaMenu menu, string path)
         {
             int before = AudioManager.Instance.audioEffectors.Count;
-            PlayRig.Choose(path);
+            TestScene.Answer(path);
             menu.AddAudioTrack();
             scene.FramesUntil(() => AudioManager.Instance.audioEffectors.Count > before, 0.5f);
             return AudioManager.Instance.audioEffectors.Count > before ? AudioManager.Instance.audioEffectors[before] : null;
@@ -58,13 +58,13 @@ namespace JalveVio.Tests
             GameObject row = new GameObject("Audio Track Cell");
             row.SetActive(false);
             AnimationTrackCellAudio cell = row.AddComponent<AnimationTrackCellAudio>();
-            PlayRig.Set(cell, "animationTrack", track);
+            Fields.Set(cell, "animationTrack", track);
             EventsManager.Instance.SendEvent(new UIEvent_AttemptSetPlaytime(frame));
             cell.HandleAddKeyframeClicked();
             return (AudioKeyframe)track.GetKeyframeFromFrame(frame);
         }
 
-        static GenericModalData Modal(PlayEvents events)
+        static GenericModalData Modal(EventLog events)
         {
             return events.Last<UIEvent_ShowGenericModal>().modalData;
         }
@@ -76,16 +76,16 @@ namespace JalveVio.Tests
             PlayRig rig = new PlayRig(scene);
             MediaMenu menu = Menu(scene);
             EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Media);
-            PlayEvents events = new PlayEvents();
+            EventLog events = new EventLog();
 
-            BotAudioEffector effector = Import(scene, menu, PlayRig.Wav(scene.PathTo("voice.wav"), 0.75f));
+            BotAudioEffector effector = Import(scene, menu, scene.Wav("voice.wav", 0.75f));
 
             Assert.NotNull(effector);
             Assert.Equal(0.75f, effector.length, 3);
             Assert.Equal(0.75f, effector.audioSource.clip.length, 3);
             Assert.Same(effector, events.Last<UIEvent_AudioEffectorAdded>().audioEffector);
             MediaSubcell row = Assert.Single(Rows(menu));
-            Assert.Equal("voice.wav", ((TextMeshProUGUI)row.GetType().GetField("titleText", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(row)).text);
+            Assert.Equal("voice.wav", Fields.Get<TextMeshProUGUI>(row, "titleText").text);
 
             StudioUndo.Instance.Undo();
             scene.Frames(1);
@@ -99,8 +99,8 @@ namespace JalveVio.Tests
             using TestScene scene = new TestScene();
             PlayRig rig = new PlayRig(scene);
             MediaMenu menu = Menu(scene);
-            PlayEvents events = new PlayEvents();
-            string wav = PlayRig.Wav(scene.PathTo("a.wav"), 0.5f);
+            EventLog events = new EventLog();
+            string wav = scene.Wav("a.wav", 0.5f);
             File.Copy(wav, scene.PathTo("a.mp3"));
             File.WriteAllText(scene.PathTo("noise.wav"), "not audio at all");
 
@@ -123,14 +123,14 @@ namespace JalveVio.Tests
             using TestScene scene = new TestScene();
             PlayRig rig = new PlayRig(scene);
             MediaMenu menu = Menu(scene);
-            BotAudioEffector effector = Import(scene, menu, PlayRig.Wav(scene.PathTo("short.wav"), 0.5f));
+            BotAudioEffector effector = Import(scene, menu, scene.Wav("short.wav", 0.5f));
             AudioKeyframe key = PlaceAudio(effector, 30);
             PlayRig.Anim.AddAnimationClip(new BotAnimationClip(30, 90, "Other"));
             PlaceAudio(effector, 0);
-            PlayEvents events = new PlayEvents();
-            string longer = PlayRig.Wav(scene.PathTo("long.wav"), 1.25f);
+            EventLog events = new EventLog();
+            string longer = scene.Wav("long.wav", 1.25f);
 
-            PlayRig.Choose(longer);
+            TestScene.Answer(longer);
             Rows(menu)[0].HandlePathChangeClick();
             scene.Frames(2);
             Assert.Equal(longer, effector.mediaPath.GetPath(true));
@@ -163,7 +163,7 @@ namespace JalveVio.Tests
         {
             using TestScene scene = new TestScene();
             PlayRig rig = new PlayRig(scene);
-            BotAudioEffector effector = Import(scene, Menu(scene), PlayRig.Wav(scene.PathTo("a.wav"), 0.6f));
+            BotAudioEffector effector = Import(scene, Menu(scene), scene.Wav("a.wav", 0.6f));
 
             AudioKeyframe key = PlaceAudio(effector, 45);
             Assert.Equal(45, key.Frame);
@@ -182,7 +182,7 @@ namespace JalveVio.Tests
         {
             using TestScene scene = new TestScene();
             PlayRig rig = new PlayRig(scene);
-            BotAudioEffector effector = Import(scene, Menu(scene), PlayRig.Wav(scene.PathTo("a.wav"), 0.5f));
+            BotAudioEffector effector = Import(scene, Menu(scene), scene.Wav("a.wav", 0.5f));
             PlaceAudio(effector, 30);
             PlayRig.Anim.selectedAnimationClip.durationInFrames = 60;
             PlayRig.Player.workAreaEnd = 60;
@@ -209,7 +209,7 @@ namespace JalveVio.Tests
         {
             using TestScene scene = new TestScene();
             PlayRig rig = new PlayRig(scene);
-            BotAudioEffector effector = Import(scene, Menu(scene), PlayRig.Wav(scene.PathTo("a.wav"), 0.5f));
+            BotAudioEffector effector = Import(scene, Menu(scene), scene.Wav("a.wav", 0.5f));
             PlaceAudio(effector, 15);
             PlayRig.Anim.selectedAnimationClip.durationInFrames = 30;
             PlayRig.Player.workAreaEnd = 30;
@@ -220,7 +220,7 @@ namespace JalveVio.Tests
 
             GameObject row = new GameObject("Audio Status Cell");
             HardwareStatusMenuAudioCell cell = row.AddComponent<HardwareStatusMenuAudioCell>();
-            PlayRig.Set(cell, "audioEffector", effector);
+            Fields.Set(cell, "audioEffector", effector);
             cell.SetLive(true);
             Assert.True(effector.live);
 

@@ -1,7 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
-using System.Reflection;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
@@ -9,19 +6,10 @@ using JalveVio.Core.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using static JalveVio.Tests.Fields;
 
 namespace JalveVio.Tests
 {
-    /// <summary>Records every event sent while registered.</summary>
-    class PlayEvents : IEventResponder
-    {
-        public readonly List<BaseEvent> all = new List<BaseEvent>();
-        public PlayEvents() { EventsManager.Instance.RegisterResponder(this); }
-        public void HandleEvent(BaseEvent e) { all.Add(e); }
-        public int Count<T>() { return all.FindAll(e => e is T).Count; }
-        public T Last<T>() where T : BaseEvent { return (T)all.FindLast(e => e is T); }
-    }
-
     /// <summary>
     /// The animate panel's tool bar and ruler in their plainest form, over a new project, with the
     /// parts the playback tests drive.
@@ -42,7 +30,7 @@ namespace JalveVio.Tests
         public PlayRig(TestScene scene)
         {
             this.scene = scene;
-            EventsManager.Instance.SendEvent(new UIEvent_NewProjectLoaded());
+            scene.NewProject();
             SerialCommsManager.Instance.SetLive(false);
             EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate);
             GameObject ui = Child(scene.root, "Animate Panel", true);
@@ -116,16 +104,6 @@ namespace JalveVio.Tests
             return handle;
         }
 
-        /// <summary>A servo made as the create tab makes parts.</summary>
-        public Servo AddServo()
-        {
-            Servo servo = new Servo();
-            PartSpawnArguments arguments = new PartSpawnArguments { part = servo, isNew = true, localRot = Quaternion.identity };
-            PartSpawner.Instance.SpawnNew(new List<PartSpawnArguments> { arguments }, false, servo, true);
-            scene.Frames(1);
-            return servo;
-        }
-
         /// <summary>Moves the playhead to the frame and keys the servo there, as an edit jog does.</summary>
         public void Key(Servo servo, int frame, float movement)
         {
@@ -150,11 +128,6 @@ namespace JalveVio.Tests
             }, seconds);
         }
 
-        public static float Pose(Servo servo)
-        {
-            return ((MovementDriverTarget)servo.GetAnimatableDriver().GetCurrentTarget()).targetMovement;
-        }
-
         /// <summary>The curve's value for the servo's track at the playtime.</summary>
         public static float Curve(Servo servo, float playtime)
         {
@@ -166,58 +139,6 @@ namespace JalveVio.Tests
         public static PointerEventData At(float x)
         {
             return new PointerEventData(EventSystem.current) { position = new Vector2(x, 0) };
-        }
-
-        /// <summary>Writes a mono 16-bit PCM WAV of the given length.</summary>
-        public static string Wav(string path, float seconds, int rate = 8000)
-        {
-            int samples = (int)(seconds * rate);
-            using (BinaryWriter w = new BinaryWriter(File.Create(path)))
-            {
-                w.Write("RIFF".ToCharArray()); w.Write(36 + samples * 2); w.Write("WAVE".ToCharArray());
-                w.Write("fmt ".ToCharArray()); w.Write(16); w.Write((short)1); w.Write((short)1);
-                w.Write(rate); w.Write(rate * 2); w.Write((short)2); w.Write((short)16);
-                w.Write("data".ToCharArray()); w.Write(samples * 2);
-                for (int i = 0; i < samples; i++)
-                {
-                    w.Write((short)(Math.Sin(i * 0.1) * 8000));
-                }
-            }
-            return path;
-        }
-
-        /// <summary>Answers the next file dialog with the path, as the user typing it.</summary>
-        public static void Choose(string path)
-        {
-            Console.SetIn(new StringReader(path + "\n"));
-        }
-
-        public static GameObject Child(GameObject parent, string name, bool rect = false)
-        {
-            GameObject child = rect ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
-            child.transform.SetParent(parent.transform, false);
-            return child;
-        }
-
-        public static void Set(object target, string name, object value)
-        {
-            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo field = t.GetField(name, flags);
-                if (field != null)
-                {
-                    field.SetValue(target, value);
-                    return;
-                }
-                PropertyInfo property = t.GetProperty(name, flags | BindingFlags.DeclaredOnly);
-                if (property != null)
-                {
-                    property.SetValue(target, value);
-                    return;
-                }
-            }
-            throw new MissingMemberException(target.GetType().Name, name);
         }
     }
 }

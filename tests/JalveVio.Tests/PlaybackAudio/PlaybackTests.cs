@@ -1,6 +1,7 @@
 using System;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
+using JalveVio.Core.Events;
 using UnityEngine;
 using Xunit;
 
@@ -13,25 +14,25 @@ namespace JalveVio.Tests
         {
             using TestScene scene = new TestScene();
             PlayRig rig = new PlayRig(scene);
-            Servo servo = rig.AddServo();
+            Servo servo = scene.Spawn(new Servo());
             BotAnimationClip first = PlayRig.Anim.selectedAnimationClip;
             rig.Key(servo, 0, 0.2f);
             BotAnimationClip second = new BotAnimationClip(30, 60, "Second");
             PlayRig.Anim.AddAnimationClip(second);
             rig.Key(servo, 0, 0.9f);
-            PlayEvents events = new PlayEvents();
+            EventLog events = new EventLog();
 
             new AnimationStateChangeRequest { targetClip = first }.Excecute();
             rig.Settle();
 
             Assert.Same(first, PlayRig.Anim.selectedAnimationClip);
             Assert.Same(first, events.Last<UIEvent_BotAnimationClipSelected>().selectedClip);
-            Assert.Equal(0.2f, PlayRig.Pose(servo), 3);
+            Assert.Equal(0.2f, TestScene.Movement(servo), 3);
 
             new AnimationStateChangeRequest { targetClip = second, shouldPlay = true }.Excecute();
             Assert.True(rig.Until(() => PlayRig.Player.Playing));
             Assert.Same(second, PlayRig.Anim.selectedAnimationClip);
-            Assert.Equal(0.9f, PlayRig.Pose(servo), 3);
+            Assert.Equal(0.9f, TestScene.Movement(servo), 3);
         }
 
         [Fact]
@@ -39,13 +40,13 @@ namespace JalveVio.Tests
         {
             using TestScene scene = new TestScene();
             PlayRig rig = new PlayRig(scene);
-            Servo servo = rig.AddServo();
+            Servo servo = scene.Spawn(new Servo());
             BotAnimationClip clip = new BotAnimationClip(30, 15, "Short") { loop = true };
             PlayRig.Anim.AddAnimationClip(clip);
             rig.Key(servo, 0, 0.2f);
             rig.Key(servo, 15, 0.8f);
             rig.Key(servo, 0, 0.2f);
-            PlayEvents events = new PlayEvents();
+            EventLog events = new EventLog();
 
             rig.tools.HandlePlayClicked();
             Assert.True(rig.Until(() => PlayRig.Player.Playing));
@@ -55,7 +56,7 @@ namespace JalveVio.Tests
             {
                 if (PlayRig.Player.Playing && MovementManager.Instance.inProgressSequence != null)
                 {
-                    Assert.Equal(PlayRig.Curve(servo, PlayRig.Player.GetCurrentPlaytime()), PlayRig.Pose(servo), 3);
+                    Assert.Equal(PlayRig.Curve(servo, PlayRig.Player.GetCurrentPlaytime()), TestScene.Movement(servo), 3);
                     checkedFrames++;
                 }
             }));
@@ -65,9 +66,9 @@ namespace JalveVio.Tests
             rig.tools.HandlePlayClicked();
             Assert.False(PlayRig.Player.Playing);
             Assert.True(rig.playIcon.activeSelf && !rig.pauseIcon.activeSelf);
-            float stoppedAt = PlayRig.Pose(servo);
+            float stoppedAt = TestScene.Movement(servo);
             rig.Until(() => false, 0.2f);
-            Assert.Equal(stoppedAt, PlayRig.Pose(servo));
+            Assert.Equal(stoppedAt, TestScene.Movement(servo));
         }
 
         [Fact]
@@ -75,13 +76,13 @@ namespace JalveVio.Tests
         {
             using TestScene scene = new TestScene();
             PlayRig rig = new PlayRig(scene);
-            Servo servo = rig.AddServo();
+            Servo servo = scene.Spawn(new Servo());
             PlayRig.Anim.AddAnimationClip(new BotAnimationClip(30, 9, "Short"));
             rig.Key(servo, 0, 0.3f);
             rig.Key(servo, 9, 0.7f);
-            EventsManager().SendEvent(new UIEvent_AttemptSetPlaytime(3));
+            EventsManager.Instance.SendEvent(new UIEvent_AttemptSetPlaytime(3));
             rig.Settle();
-            PlayEvents events = new PlayEvents();
+            EventLog events = new EventLog();
 
             rig.tools.HandlePlayClicked();
             Assert.True(rig.Until(() => events.Count<UIEvent_AnimationStoppedPlaying>() > 0));
@@ -90,7 +91,7 @@ namespace JalveVio.Tests
             Assert.False(PlayRig.Player.Playing);
             Assert.Equal(1, events.Count<UIEvent_AnimationBeganPlaying>());
             Assert.Equal(9, PlayRig.Anim.SelectedFrame);
-            Assert.Equal(0.7f, PlayRig.Pose(servo), 3);
+            Assert.Equal(0.7f, TestScene.Movement(servo), 3);
         }
 
         [Fact]
@@ -98,11 +99,11 @@ namespace JalveVio.Tests
         {
             using TestScene scene = new TestScene();
             PlayRig rig = new PlayRig(scene);
-            Servo servo = rig.AddServo();
+            Servo servo = scene.Spawn(new Servo());
             rig.Key(servo, 0, 0.1f);
             rig.Key(servo, 60, 0.7f);
             rig.Key(servo, 120, 0.3f);
-            EventsManager().SendEvent(new UIEvent_AttemptSetPlaytime(0));
+            EventsManager.Instance.SendEvent(new UIEvent_AttemptSetPlaytime(0));
             rig.Settle();
             float rulerEnd = rig.ruler.GetRectTransformPositionFromFrame(300);
             Assert.True(rulerEnd > 0);
@@ -112,8 +113,8 @@ namespace JalveVio.Tests
             rig.rulerClicks.OnPointerUp(PlayRig.At(rulerEnd * 90 / 300f));
             rig.Settle();
             Assert.Equal(90, PlayRig.Anim.SelectedFrame);
-            Assert.Equal(PlayRig.Curve(servo, 3f), PlayRig.Pose(servo), 3);
-            Assert.NotEqual(0.7f, PlayRig.Pose(servo), 2);
+            Assert.Equal(PlayRig.Curve(servo, 3f), TestScene.Movement(servo), 3);
+            Assert.NotEqual(0.7f, TestScene.Movement(servo), 2);
 
             rig.tools.GoToNextFrame();
             Assert.Equal(91, PlayRig.Anim.SelectedFrame);
@@ -123,12 +124,12 @@ namespace JalveVio.Tests
             rig.tools.GoToPreviousFrame();
             rig.Settle();
             Assert.Equal(59, PlayRig.Anim.SelectedFrame);
-            Assert.Equal(PlayRig.Curve(servo, 59 / 30f), PlayRig.Pose(servo), 3);
+            Assert.Equal(PlayRig.Curve(servo, 59 / 30f), TestScene.Movement(servo), 3);
 
             rig.tools.TrySetSelectedFrame("00:02:00");
             rig.Settle();
             Assert.Equal(60, PlayRig.Anim.SelectedFrame);
-            Assert.Equal(0.7f, PlayRig.Pose(servo), 3);
+            Assert.Equal(0.7f, TestScene.Movement(servo), 3);
             rig.tools.TrySetSelectedFrame("two seconds");
             Assert.Equal(60, PlayRig.Anim.SelectedFrame);
 
@@ -144,24 +145,24 @@ namespace JalveVio.Tests
         {
             using TestScene scene = new TestScene();
             PlayRig rig = new PlayRig(scene);
-            Servo servo = rig.AddServo();
+            Servo servo = scene.Spawn(new Servo());
             rig.Key(servo, 0, 0.0f);
             rig.Key(servo, 300, 1.0f);
-            PlayEvents events = new PlayEvents();
+            EventLog events = new EventLog();
 
-            EventsManager().SendEvent(new UIEvent_AttemptSetPlaytime(30));
+            EventsManager.Instance.SendEvent(new UIEvent_AttemptSetPlaytime(30));
             rig.tools.SetWorkAreaStart();
-            EventsManager().SendEvent(new UIEvent_AttemptSetPlaytime(45));
+            EventsManager.Instance.SendEvent(new UIEvent_AttemptSetPlaytime(45));
             rig.tools.SetWorkAreaEnd();
             Assert.Equal((30, 45), (PlayRig.Player.workAreaStart, PlayRig.Player.workAreaEnd));
             Assert.Equal(2, events.Count<UIEvent_AnimtionViewPlayRangeChanged>());
 
-            EventsManager().SendEvent(new UIEvent_AttemptSetPlaytime(200));
+            EventsManager.Instance.SendEvent(new UIEvent_AttemptSetPlaytime(200));
             rig.Settle();
             rig.tools.HandlePlayClicked();
             Assert.True(rig.Until(() => events.Count<UIEvent_AnimationStoppedPlaying>() > 0));
             Assert.Equal(45, PlayRig.Anim.SelectedFrame);
-            Assert.Equal(PlayRig.Curve(servo, 1.5f), PlayRig.Pose(servo), 3);
+            Assert.Equal(PlayRig.Curve(servo, 1.5f), TestScene.Movement(servo), 3);
 
             float frameWidth = rig.ruler.GetRectTransformPositionFromFrame(300) / 300f;
             rig.areaEnd.OnDrag(PlayRig.At(frameWidth * 10));
@@ -172,13 +173,13 @@ namespace JalveVio.Tests
             rig.areaStart.OnDrag(PlayRig.At(frameWidth * 20));
             Assert.Equal((20, 100), (PlayRig.Player.workAreaStart, PlayRig.Player.workAreaEnd));
 
-            EventsManager().SendEvent(new UIEvent_AttemptSetPlaytime(250));
+            EventsManager.Instance.SendEvent(new UIEvent_AttemptSetPlaytime(250));
             rig.tools.SetWorkAreaStart();
             Assert.Equal((250, 300), (PlayRig.Player.workAreaStart, PlayRig.Player.workAreaEnd));
-            EventsManager().SendEvent(new UIEvent_AttemptSetPlaytime(300));
+            EventsManager.Instance.SendEvent(new UIEvent_AttemptSetPlaytime(300));
             rig.tools.SetWorkAreaStart();
             Assert.Equal(250, PlayRig.Player.workAreaStart);
-            EventsManager().SendEvent(new UIEvent_AttemptSetPlaytime(10));
+            EventsManager.Instance.SendEvent(new UIEvent_AttemptSetPlaytime(10));
             rig.tools.SetWorkAreaEnd();
             Assert.Equal((0, 10), (PlayRig.Player.workAreaStart, PlayRig.Player.workAreaEnd));
         }
@@ -188,7 +189,7 @@ namespace JalveVio.Tests
         {
             using TestScene scene = new TestScene();
             PlayRig rig = new PlayRig(scene);
-            PlayEvents events = new PlayEvents();
+            EventLog events = new EventLog();
             float dopeEnd = rig.ruler.GetRectTransformPositionFromFrame(300);
 
             rig.tools.SetGraph(true);
@@ -211,11 +212,6 @@ namespace JalveVio.Tests
             Assert.True(rig.ruler.GetRectTransformPositionFromFrame(300) > dopeEnd * 2);
             rig.ruler.HandleScroll(Vector2.zero);
             Assert.Equal(zooms + 1, events.Count<UIEvent_AnimationTimeFrameZoomChanged>());
-        }
-
-        static JalveVio.Core.Events.EventsManager EventsManager()
-        {
-            return JalveVio.Core.Events.EventsManager.Instance;
         }
     }
 }

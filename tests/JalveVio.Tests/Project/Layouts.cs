@@ -1,25 +1,16 @@
 using System.Collections.Generic;
-using System.Reflection;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.CoreAnimation;
-using JalveVio.Core.Events;
 using JalveVio.Core.UI;
 using TMPro;
 using UnityEngine;
+using static JalveVio.Tests.Fields;
 
 namespace JalveVio.Tests
 {
-    /// <summary>Plain menu layouts the tests put in the scene, and an event recorder.</summary>
+    /// <summary>Plain menu layouts the tests put in the scene.</summary>
     static class Layouts
     {
-        public class Recorder : IEventResponder
-        {
-            public readonly List<BaseEvent> events = new List<BaseEvent>();
-            public Recorder() { EventsManager.Instance.RegisterResponder(this); }
-            public void HandleEvent(BaseEvent e) { events.Add(e); }
-            public T Last<T>() where T : BaseEvent { return (T)events.FindLast(e => e is T); }
-        }
-
         public static MenuSpawner_Home Home(GameObject root)
         {
             GameObject menu = Prefab(root, "Home Menu");
@@ -103,40 +94,6 @@ namespace JalveVio.Tests
             GameObject holder = Child(root, name + " Prefab");
             holder.SetActive(false);
             return Child(holder, name);
-        }
-
-        public static GameObject Child(GameObject parent, string name)
-        {
-            GameObject child = new GameObject(name);
-            child.transform.SetParent(parent.transform, false);
-            return child;
-        }
-
-        public static void Set(object target, string field, object value)
-        {
-            for (System.Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-                if (f != null)
-                {
-                    f.SetValue(target, value);
-                    return;
-                }
-            }
-            throw new System.MissingFieldException(field);
-        }
-
-        public static object Get(object target, string field)
-        {
-            for (System.Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-                if (f != null)
-                {
-                    return f.GetValue(target);
-                }
-            }
-            throw new System.MissingFieldException(field);
         }
     }
 }

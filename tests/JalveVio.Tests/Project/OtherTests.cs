@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using JalveVio.Bottango.Articulation;
@@ -15,15 +14,15 @@ namespace JalveVio.Tests
     {
         static ExportAnimationStage_Export ExportStage(GameObject root, StudioExportConfig config)
         {
-            AnimationExportMenu menu = Layouts.Child(root, "Export Menu").AddComponent<AnimationExportMenu>();
+            AnimationExportMenu menu = Fields.Child(root, "Export Menu").AddComponent<AnimationExportMenu>();
             menu.exportConfig = config;
-            GameObject go = Layouts.Child(root, "Export Stage");
+            GameObject go = Fields.Child(root, "Export Stage");
             ExportAnimationStage_Export stage = go.AddComponent<ExportAnimationStage_Export>();
-            GameObject template = Layouts.Child(go, "Driver Cell");
+            GameObject template = Fields.Child(go, "Driver Cell");
             ExportAnimationStage_ExportDriverCell cell = template.AddComponent<ExportAnimationStage_ExportDriverCell>();
-            Layouts.Set(cell, "driverName", Layouts.Child(template, "Name").AddComponent<TextMeshProUGUI>());
-            Layouts.Set(cell, "memSize", Layouts.Child(template, "Size").AddComponent<TextMeshProUGUI>());
-            Layouts.Set(stage, "driverTemplate", template);
+            Fields.Set(cell, "driverName", Fields.Child(template, "Name").AddComponent<TextMeshProUGUI>());
+            Fields.Set(cell, "memSize", Fields.Child(template, "Size").AddComponent<TextMeshProUGUI>());
+            Fields.Set(stage, "driverTemplate", template);
             stage.Configure(menu);
             return stage;
         }
@@ -50,10 +49,10 @@ namespace JalveVio.Tests
             Assert.Equal("Default Driver", row[0].text);
             Assert.EndsWith(" bytes", row[1].text);
 
-            Layouts.Recorder rec = new Layouts.Recorder();
+            EventLog rec = new EventLog();
             string folder = p.scene.PathTo("export");
             Directory.CreateDirectory(folder);
-            ProjectScene.Answer(folder);
+            TestScene.Answer(folder);
             stage.Export();
             string h = File.ReadAllText(Path.Combine(folder, "GeneratedCommandStreams.h"));
             string cpp = File.ReadAllText(Path.Combine(folder, "GeneratedCommandStreams.cpp"));
@@ -75,7 +74,7 @@ namespace JalveVio.Tests
             Assert.Single(rec.events.OfType<UIEvent_HideExportModal>());
 
             File.WriteAllText(Path.Combine(folder, "GeneratedCommandStreams.cpp"), "old");
-            ProjectScene.Answer(folder);
+            TestScene.Answer(folder);
             stage.Export();
             Assert.Equal("old", File.ReadAllText(Path.Combine(folder, "GeneratedCommandStreams.cpp")));
             rec.Last<UIEvent_ShowGenericModal>().modalData.onButtonRightAction();
@@ -107,8 +106,8 @@ namespace JalveVio.Tests
         {
             using ProjectScene p = new ProjectScene();
             ExceptionPanelSpawner spawner = Layouts.Exceptions(p.scene.root);
-            p.New();
-            p.Spawn(new Servo()).Name = "Unsaved";
+            p.scene.NewProject();
+            p.scene.Spawn(new Servo()).Name = "Unsaved";
             p.Frames(110);
             EventsManager.Instance.SendEvent(new UIEvent_SupressExceptionWarnings(true));
             Debug.LogError("hidden");
@@ -118,22 +117,22 @@ namespace JalveVio.Tests
             DelayedCallManager.Instance.NextFrameCall(() => throw new System.InvalidOperationException("Boom"));
             p.Frames(2);
             ExceptionPanel panel = (ExceptionPanel)spawner.GetClone();
-            string text = ((TMP_InputField)Layouts.Get(panel, "stackTraceText")).text;
+            string text = Fields.Get<TMP_InputField>(panel, "stackTraceText").text;
             Assert.Contains("InvalidOperationException: Boom", text);
             Assert.Contains("Version: " + Application.version, text, System.StringComparison.OrdinalIgnoreCase);
             panel.Copy();
             Assert.Equal(text, GUIUtility.systemCopyBuffer);
-            Assert.True(((GameObject)Layouts.Get(panel, "autosaveSection")).activeSelf);
-            Assert.True(((GameObject)Layouts.Get(panel, "saveButton")).activeSelf);
+            Assert.True(Fields.Get<GameObject>(panel, "autosaveSection").activeSelf);
+            Assert.True(Fields.Get<GameObject>(panel, "saveButton").activeSelf);
 
             string path = p.scene.PathTo("Crash_autosave.btngo");
-            ProjectScene.Answer(path);
+            TestScene.Answer(path);
             panel.ExportAutoSave();
             Assert.Contains("\"Unsaved\"", File.ReadAllText(path));
-            Assert.Contains(path, ((TextMeshProUGUI)Layouts.Get(panel, "savePathText")).text);
-            p.Spawn(new Servo()).Name = "After Crash";
+            Assert.Contains(path, Fields.Get<TextMeshProUGUI>(panel, "savePathText").text);
+            p.scene.Spawn(new Servo()).Name = "After Crash";
             p.Frames(110);
-            ProjectScene.Answer(p.scene.PathTo("Later_autosave.btngo"));
+            TestScene.Answer(p.scene.PathTo("Later_autosave.btngo"));
             panel.ExportAutoSave();
             Assert.DoesNotContain("After Crash", File.ReadAllText(p.scene.PathTo("Later_autosave.btngo")));
             panel.OnQuit();
@@ -146,16 +145,15 @@ namespace JalveVio.Tests
             using ProjectScene p = new ProjectScene();
             p.Robot();
             ModeTabs tabs = Layouts.Tabs(p.scene.root);
-            float Servo() => ((MovementDriverTarget)p.servo.GetAnimatableDriver().GetCurrentTarget()).targetMovement;
-            ToolsManager.Instance.SetActiveTool(ToolsManager.Tool.Rotate);
-            float home = Servo();
+                        ToolsManager.Instance.SetActiveTool(ToolsManager.Tool.Rotate);
+            float home = TestScene.Movement(p.servo);
             Assert.NotEqual(0.8f, home, 3);
 
             tabs.HandleClick(Layouts.Tab(tabs, ModeTabs.ModeType.Animate));
             Assert.Equal(EventsDispatcherManager.Mode.Animate, EventsDispatcherManager.Instance.GetCurrentMode());
             Assert.Equal((ToolsManager.Tool.View, CommandStateDomain.Animate), (ToolsManager.Instance.activeTool, StudioUndo.Instance.currentDomain));
             Assert.True(DeleteBlockerHack.Instance.blockDelete);
-            Assert.True(p.scene.FramesUntil(() => System.Math.Abs(Servo() - 0.8f) < 0.001f));
+            Assert.True(p.scene.FramesUntil(() => System.Math.Abs(TestScene.Movement(p.servo) - 0.8f) < 0.001f));
             Assert.Equal(Color.white, Layouts.Tab(tabs, ModeTabs.ModeType.Animate).text.color);
 
             var steps = new[] { (ModeTabs.ModeType.Audio, EventsDispatcherManager.Mode.Media, CommandStateDomain.Audio), (ModeTabs.ModeType.Driver, EventsDispatcherManager.Mode.Hardware, CommandStateDomain.Driver), (ModeTabs.ModeType.Configure, EventsDispatcherManager.Mode.Configure, CommandStateDomain.Configure) };
@@ -173,15 +171,15 @@ namespace JalveVio.Tests
         public void UndoAndRedoButtonsRevertAndReapplyAnEditOnlyInItsOwnMode()
         {
             using ProjectScene p = new ProjectScene();
-            p.New();
-            GameObject go = Layouts.Child(p.scene.root, "Undo Group");
+            p.scene.NewProject();
+            GameObject go = Fields.Child(p.scene.root, "Undo Group");
             go.SetActive(false);
             ToolsUndoGroup group = go.AddComponent<ToolsUndoGroup>();
-            group.undoButton = Layouts.Child(go, "Undo").AddComponent<UnityEngine.UI.Button>();
-            group.redoButton = Layouts.Child(go, "Redo").AddComponent<UnityEngine.UI.Button>();
+            group.undoButton = Fields.Child(go, "Undo").AddComponent<UnityEngine.UI.Button>();
+            group.redoButton = Fields.Child(go, "Redo").AddComponent<UnityEngine.UI.Button>();
             go.SetActive(true);
             Assert.False(group.undoButton.interactable);
-            Servo servo = p.Spawn(new Servo());
+            Servo servo = p.scene.Spawn(new Servo());
             Assert.True(group.undoButton.interactable);
             Assert.True(StudioSaveLoad.UnsavedChanged);
 
@@ -219,24 +217,19 @@ namespace JalveVio.Tests
                 t.transform.SetParent(go.transform, false);
                 JalveVio.Ixdevia.UI.ToolGroupToggle toggle = t.AddComponent<JalveVio.Ixdevia.UI.ToolGroupToggle>();
                 toggle.toolGroup = group;
-                Layouts.Set(group, name, toggle);
+                Fields.Set(group, name, toggle);
             }
             go.SetActive(true);
             return group;
-        }
-
-        static RTG.Gizmo GizmoOf(Part part)
-        {
-            return RTG.RTGizmosEngine.Get.Gizmos.Single(g => g.IsEnabled && g.GetFirstBehaviourOfType<PartTransformGizmo>()?.TargetObject == part.partView.gameObject);
         }
 
         [Fact]
         public void ToolToggleClicksSetTheSelectedPartsGizmoAndChildLockKeepsChildrenInPlace()
         {
             using ProjectScene p = new ProjectScene();
-            p.New();
-            Servo servo = p.Spawn(new Servo());
-            ArticulationJoint joint = p.Spawn(new ArticulationJoint(), servo, new Vector3(0, 0.5f, 0));
+            p.scene.NewProject();
+            Servo servo = p.scene.Spawn(new Servo());
+            ArticulationJoint joint = p.scene.Spawn(new ArticulationJoint(), servo, new Vector3(0, 0.5f, 0));
             StudioSelectionManager.Instance.PartSelectionSet.SetSelection(servo);
             var handles = Group<JalveVio.Ixdevia.UI.ToolsHandlesGroup>(p.scene.root, "viewToggle", "moveToggle", "rotateToggle", "scaleToggle");
             var pivot = Group<JalveVio.Ixdevia.UI.ToolsPivotGroup>(p.scene.root, "groupToggle", "individualToggle");
@@ -248,14 +241,14 @@ namespace JalveVio.Tests
             axis.localToggle.HandleClick();
             pivot.groupToggle.HandleClick();
             Assert.Equal((ToolsManager.Tool.Rotate, ToolsManager.Space.Local, ToolsManager.Pivot.Group), (ToolsManager.Instance.activeTool, ToolsManager.Instance.activeSpace, ToolsManager.Instance.activePivot));
-            RTG.Gizmo rotate = GizmoOf(servo);
+            RTG.Gizmo rotate = PartsKit.GizmoOf(servo);
             Assert.NotNull(rotate.GetFirstBehaviourOfType<RTG.RotationGizmo>());
             Assert.Equal(RTG.GizmoSpace.Local, rotate.GetFirstBehaviourOfType<PartTransformGizmo>().TransformSpace);
 
             handles.moveToggle.HandleClick();
             childLock.childLockToggle.HandleClick();
             Assert.True(ToolsManager.Instance.childLockActive);
-            RTG.Gizmo move = GizmoOf(servo);
+            RTG.Gizmo move = PartsKit.GizmoOf(servo);
             Assert.False(rotate.IsEnabled);
             Vector3 jointAt = joint.partView.transform.position;
             move.BeginDrag(1);
@@ -278,9 +271,9 @@ namespace JalveVio.Tests
         public void CameraFocusesTheNewPartTurnsToAClickedAxisCapAndStaysStillWhenLocked()
         {
             using ProjectScene p = new ProjectScene();
-            p.New();
+            p.scene.NewProject();
             CameraControl cam = CameraControl.Instance;
-            p.Spawn(new Servo(), null, new Vector3(3, 0, 0));
+            p.scene.Spawn(new Servo(), null, new Vector3(3, 0, 0));
             p.Frames(30);
             Assert.Equal(new Vector3(3, 0, 0), cam.Target.position);
 
@@ -290,7 +283,7 @@ namespace JalveVio.Tests
             Assert.True(new Vector3(3, cam.Distance, 0) == cam.transform.position);
 
             cam.SetLock(true);
-            p.Spawn(new Servo(), null, new Vector3(-3, 0, 0));
+            p.scene.Spawn(new Servo(), null, new Vector3(-3, 0, 0));
             p.Frames(30);
             Assert.Equal(new Vector3(3, 0, 0), cam.Target.position);
             cam.SetLock(false);
@@ -305,7 +298,7 @@ namespace JalveVio.Tests
             MenuSpawner_Home home = Layouts.Home(p.scene.root);
             GameObject about = Layouts.Prefab(p.scene.root, "About Menu");
             AboutMenu aboutMenu = about.AddComponent<AboutMenu>();
-            Layouts.Set(aboutMenu, "versionText", Layouts.Child(about, "Version").AddComponent<TextMeshProUGUI>());
+            Fields.Set(aboutMenu, "versionText", Fields.Child(about, "Version").AddComponent<TextMeshProUGUI>());
             MenuSpawner_About aboutSpawner = Layouts.Spawner<MenuSpawner_About>(p.scene.root, aboutMenu);
             home.Show();
             HomeMenu menu = (HomeMenu)home.GetClone();
@@ -316,7 +309,7 @@ namespace JalveVio.Tests
             {
                 menu.ShowAbout();
                 AboutMenu shown = (AboutMenu)aboutSpawner.GetClone();
-                Assert.Equal(Application.version, ((TextMeshProUGUI)Layouts.Get(shown, "versionText")).text);
+                Assert.Equal(Application.version, Fields.Get<TextMeshProUGUI>(shown, "versionText").text);
                 shown.OpenEULA();
                 shown.OpenPrivacy();
                 shown.Close();
@@ -338,7 +331,7 @@ namespace JalveVio.Tests
         public void AFailedUpdateCheckLeavesTheVersionUnknownOnTheHomeScreen()
         {
             using ProjectScene p = new ProjectScene();
-            Layouts.Recorder rec = new Layouts.Recorder();
+            EventLog rec = new EventLog();
             p.scene.FramesUntil(() => false, 1);
             MenuSpawner_Home home = Layouts.Home(p.scene.root);
             home.Show();

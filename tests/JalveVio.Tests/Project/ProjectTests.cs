@@ -36,13 +36,13 @@ namespace JalveVio.Tests
             using ProjectScene p = new ProjectScene();
             p.Robot();
             ToolsFile file = Layouts.File(p.scene.root);
-            Assert.True(((GameObject)Layouts.Get(file, "saveUnsavedWorkImage")).activeSelf);
-            Layouts.Recorder rec = new Layouts.Recorder();
+            Assert.True(Fields.Get<GameObject>(file, "saveUnsavedWorkImage").activeSelf);
+            EventLog rec = new EventLog();
             string first = p.scene.PathTo("Robot.btngo");
-            ProjectScene.Answer(first);
+            TestScene.Answer(first);
             file.HandleSaveClicked();
-            Assert.Equal("Robot", ((TMPro.TextMeshProUGUI)Layouts.Get(file, "fileName")).text);
-            Assert.True(((GameObject)Layouts.Get(file, "saveImage")).activeSelf);
+            Assert.Equal("Robot", Fields.Get<TMPro.TextMeshProUGUI>(file, "fileName").text);
+            Assert.True(Fields.Get<GameObject>(file, "saveImage").activeSelf);
             string text = File.ReadAllText(first);
             Assert.Contains("\"saveVersion\": \"6\"", text);
             Assert.Contains("\"$type\": \"ProjectHolder, Assembly-CSharp\"", text);
@@ -52,7 +52,7 @@ namespace JalveVio.Tests
             Assert.Equal(first, StudioSaveLoad.GetRecentProjects().recentItems[0]);
 
             string second = p.scene.PathTo("Robot 2.btngo");
-            ProjectScene.Answer(second);
+            TestScene.Answer(second);
             Assert.True(StudioSaveLoad.SerializeProject(true));
             Assert.Equal(second, StudioSaveLoad.FilePath);
             Assert.True(File.Exists(second));
@@ -60,7 +60,7 @@ namespace JalveVio.Tests
             Assert.True(File.Exists(StudioSaveLoad.GetAutoSavePath()));
             Assert.Equal(new[] { second, first }, StudioSaveLoad.GetRecentProjects().recentItems);
 
-            ProjectScene.Answer("");
+            TestScene.Answer("");
             Assert.False(StudioSaveLoad.SerializeProject(true));
             Assert.Equal(second, StudioSaveLoad.FilePath);
         }
@@ -70,7 +70,7 @@ namespace JalveVio.Tests
         {
             using ProjectScene p = new ProjectScene();
             string path = p.Robot().scene.PathTo("Robot.btngo");
-            ProjectScene.Answer(path);
+            TestScene.Answer(path);
             StudioSaveLoad.SerializeProject(false);
             StudioSaveLoad.ClearProject();
             MenuSpawner_Home home = Layouts.Home(p.scene.root);
@@ -78,8 +78,8 @@ namespace JalveVio.Tests
             p.Frames(1);
             Assert.Empty(PartDepot.Instance.GetAllParts());
 
-            Layouts.Recorder rec = new Layouts.Recorder();
-            ProjectScene.Answer(path);
+            EventLog rec = new EventLog();
+            TestScene.Answer(path);
             ((HomeMenu)home.GetClone()).OpenProject();
             p.Frames(2);
             Assert.Equal("Robot", rec.Last<UIEvent_FileOpened>().fileName);
@@ -131,19 +131,19 @@ namespace JalveVio.Tests
             p.Robot();
             ModeTabs tabs = Layouts.Tabs(p.scene.root);
             MenuSpawner_Home home = Layouts.Home(p.scene.root);
-            Layouts.Recorder rec = new Layouts.Recorder();
+            EventLog rec = new EventLog();
             Assert.True(StudioSaveLoad.UnsavedChanged);
 
             tabs.HandleClose();
             GenericModalData ask = rec.Last<UIEvent_ShowGenericModal>().modalData;
             Assert.Equal(("Save", "Don't Save"), (ask.buttonRightText, ask.buttonLeftText));
-            ProjectScene.Answer("");
+            TestScene.Answer("");
             ask.onButtonRightAction();
             Assert.Same(ask, rec.Last<UIEvent_ShowGenericModal>().modalData);
             Assert.Equal(2, PartDepot.Instance.GetAllParts().Count);
 
             string path = p.scene.PathTo("Closed.btngo");
-            ProjectScene.Answer(path);
+            TestScene.Answer(path);
             ask.onButtonRightAction();
             p.Frames(1);
             Assert.True(File.Exists(path));
@@ -155,7 +155,7 @@ namespace JalveVio.Tests
 
             StudioSaveLoad.DeserializeProjectFromPath(path);
             p.Frames(2);
-            p.Spawn(new Servo()).Name = "Dropped";
+            p.scene.Spawn(new Servo()).Name = "Dropped";
             int modals = rec.events.Count(e => e is UIEvent_ShowGenericModal);
             tabs.HandleClose();
             rec.Last<UIEvent_ShowGenericModal>().modalData.onButtonLeftAction();
@@ -201,10 +201,10 @@ namespace JalveVio.Tests
             using ProjectScene p = new ProjectScene();
             p.Robot();
             string path = p.scene.PathTo("Round.btngo");
-            ProjectScene.Answer(path);
+            TestScene.Answer(path);
             StudioSaveLoad.SerializeProject(false);
             AnimationManager.Instance.AddAnimationClip(new BotAnimationClip(60, 90, "Idle") { loop = true });
-            AudioManager.Instance.AddMediaFromPath(new MediaPath(p.Wav("beep.wav")));
+            AudioManager.Instance.AddMediaFromPath(new MediaPath(p.scene.Wav("beep.wav", 0.25f)));
             Assert.True(p.scene.FramesUntil(() => AudioManager.Instance.audioEffectors.Count == 1));
             SerialCommsManager.Instance.controllerMetaData[SerialCommsManager.Instance.CreateController("Head Board")].LiveOnLaunch = false;
             ProjectDefaults.Instance.defaults.apiPort = 59300;
@@ -225,10 +225,10 @@ namespace JalveVio.Tests
         {
             using ProjectScene p = new ProjectScene();
             string path = p.Robot().scene.PathTo("Robot.btngo");
-            ProjectScene.Answer(path);
+            TestScene.Answer(path);
             StudioSaveLoad.SerializeProject(false);
             string auto = p.scene.PathTo("Robot_autosave.btngo");
-            p.Spawn(new Servo()).Name = "Extra";
+            p.scene.Spawn(new Servo()).Name = "Extra";
             p.Frames(110);
             Assert.Contains("Extra", File.ReadAllText(auto));
             Assert.DoesNotContain("Extra", File.ReadAllText(path));
@@ -255,9 +255,9 @@ namespace JalveVio.Tests
         {
             using ProjectScene p = new ProjectScene();
             string path = p.Robot().scene.PathTo("Robot.btngo");
-            ProjectScene.Answer(path);
+            TestScene.Answer(path);
             StudioSaveLoad.SerializeProject(false);
-            Layouts.Recorder rec = new Layouts.Recorder();
+            EventLog rec = new EventLog();
             string bad = p.scene.PathTo("bad.btngo");
             foreach (string text in new[] { "not json", File.ReadAllText(path).Replace("\"Name\": \"Joint\"", "\"Nme\": \"Joint\"") })
             {

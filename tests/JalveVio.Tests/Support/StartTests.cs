@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using JalveVio.Core.Events;
 using JalveVio.Core.UI;
 using UnityEngine;
@@ -8,21 +7,11 @@ namespace JalveVio.Tests
 {
     public class StartTests
     {
-        class Recorder : IEventResponder
-        {
-            public readonly List<BaseEvent> events = new List<BaseEvent>();
-            public void HandleEvent(BaseEvent baseEvent)
-            {
-                events.Add(baseEvent);
-            }
-        }
-
         [Fact]
         public void StartSendsStartEventsOnceAndShowsTheEULAUntilAccepted()
         {
             using TestScene scene = new TestScene(start: false);
-            Recorder recorder = new Recorder();
-            EventsManager.Instance.RegisterResponder(recorder);
+            EventLog recorder = new EventLog();
             scene.Frames(2);
             int start = recorder.events.FindIndex(e => e is UIEvent_AppStart);
             int config = recorder.events.FindIndex(e => e is UIEvent_AppInitialConfig);

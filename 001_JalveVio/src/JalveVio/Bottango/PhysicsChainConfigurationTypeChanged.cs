@@ -24,7 +24,6 @@ namespace JalveVio.Bottango
             oldType = chain.configType;
             oldRootConfiguration = chain.root.configuration;
             oldNodeConfigurations = GetNodeConfigurations();
-            Capture();
         }
 
         /// <summary>

@@ -19,9 +19,9 @@ namespace JalveVio.Bottango.ArticulationView
         public Part part { get; protected set; }
 
         /// <summary>
-        /// Colliders used to pick the part; null until the view or a subclass sets them.
+        /// Colliders used to pick the part; subclasses set them.
         /// </summary>
-        public List<Collider> partColliders;
+        public List<Collider> partColliders = new List<Collider>();
 
         protected internal GameObject modelParent;
         protected PartSerializationDepot partSerializationDepot;
@@ -32,7 +32,7 @@ namespace JalveVio.Bottango.ArticulationView
         protected List<Gizmo> allCreatedGizmos = new List<Gizmo>();
         protected Dictionary<Gizmo, ObjectTransformGizmo> gizmosToTransformGizmo = new Dictionary<Gizmo, ObjectTransformGizmo>();
         /// <summary>
-        /// A gizmo created disabled; ShowHandle enables it when it is first shown.
+        /// A gizmo a subclass created disabled; ShowHandle enables whichever gizmo it shows.
         /// </summary>
         protected Gizmo enableHackGizmo;
         protected Gizmo activeGizmo;
@@ -46,15 +46,7 @@ namespace JalveVio.Bottango.ArticulationView
         protected virtual void Awake()
         {
             partSerializationDepot = GetComponent<PartSerializationDepot>();
-            if (partSerializationDepot != null)
-            {
-                modelParent = partSerializationDepot.modelParent;
-            }
-            if (modelParent == null)
-            {
-                modelParent = new GameObject("Model");
-                modelParent.transform.SetParent(transform, false);
-            }
+            modelParent = partSerializationDepot.modelParent;
 
             highlight = GetComponent<HighlightEffect>();
             if (highlight == null)
@@ -98,16 +90,8 @@ namespace JalveVio.Bottango.ArticulationView
         {
             part = arguments.part;
 
-            if (partColliders == null)
-            {
-                partColliders = new List<Collider>();
-            }
-
-            if (partSerializationDepot != null)
-            {
-                gameObject.layer = partSerializationDepot.normalLayer;
-                highlight.profile = partSerializationDepot.highlightProfile;
-            }
+            gameObject.layer = partSerializationDepot.normalLayer;
+            highlight.profile = partSerializationDepot.highlightProfile;
             highlight.highlighted = false;
 
             UpdateName();
@@ -223,10 +207,7 @@ namespace JalveVio.Bottango.ArticulationView
         {
             isSelected = true;
             highlight.highlighted = true;
-            if (partSerializationDepot != null)
-            {
-                gameObject.layer = partSerializationDepot.priorityLayer;
-            }
+            gameObject.layer = partSerializationDepot.priorityLayer;
             ShowHandle();
         }
 
@@ -234,10 +215,7 @@ namespace JalveVio.Bottango.ArticulationView
         {
             isSelected = false;
             highlight.highlighted = false;
-            if (partSerializationDepot != null)
-            {
-                gameObject.layer = partSerializationDepot.normalLayer;
-            }
+            gameObject.layer = partSerializationDepot.normalLayer;
             HideHandle();
         }
 
@@ -295,10 +273,6 @@ namespace JalveVio.Bottango.ArticulationView
             }
 
             activeGizmo = gizmo;
-            if (enableHackGizmo == gizmo)
-            {
-                enableHackGizmo = null;
-            }
             gizmo.SetEnabled(true);
             RefreshActiveGizmo();
         }

@@ -16,12 +16,7 @@ namespace JalveVio.Bottango.ArticulationView
         /// </summary>
         public override void Configure(PartSpawnArguments arguments)
         {
-            if (mat == null)
-            {
-                mat = (partSerializationDepot != null && partSerializationDepot.mat != null)
-                    ? new Material(partSerializationDepot.mat)
-                    : new Material((Shader)null);
-            }
+            mat = new Material(partSerializationDepot.mat);
 
             base.Configure(arguments);
         }

@@ -36,15 +36,6 @@ namespace JalveVio.Bottango.UI
             }
         }
 
-        /// <summary>
-        /// The dispatcher of each mode; one left unset is looked up in the scene by its type.
-        /// </summary>
-        public UIEventsDispatcher configureDispatcher;
-        public UIEventsDispatcher animateDispatcher;
-        public UIEventsDispatcher mediaDispatcher;
-        public UIEventsDispatcher hardwareDispatcher;
-        public UIEventsDispatcher modelSoloDispatcher;
-
         private Mode currentMode = Mode.Configure;
 
         /// <summary>
@@ -114,25 +105,16 @@ namespace JalveVio.Bottango.UI
             switch (mode)
             {
                 case Mode.Configure:
-                    return Find<UIEventsDispatcher_Configure>(ref configureDispatcher);
+                    return FindObjectOfType<UIEventsDispatcher_Configure>();
                 case Mode.Animate:
-                    return Find<UIEventsDispatcher_Animate>(ref animateDispatcher);
+                    return FindObjectOfType<UIEventsDispatcher_Animate>();
                 case Mode.Media:
-                    return Find<UIEventsDispatcher_Media>(ref mediaDispatcher);
+                    return FindObjectOfType<UIEventsDispatcher_Media>();
                 case Mode.Hardware:
-                    return Find<UIEventsDispatcher_Hardware>(ref hardwareDispatcher);
+                    return FindObjectOfType<UIEventsDispatcher_Hardware>();
                 default:
-                    return Find<UIEventsDispatcher_ModelSolo>(ref modelSoloDispatcher);
+                    return FindObjectOfType<UIEventsDispatcher_ModelSolo>();
             }
-        }
-
-        private static UIEventsDispatcher Find<T>(ref UIEventsDispatcher dispatcher) where T : UIEventsDispatcher
-        {
-            if (dispatcher == null)
-            {
-                dispatcher = FindObjectOfType<T>();
-            }
-            return dispatcher;
         }
 
         private static BaseEvent CreateModeEvent(Mode mode)

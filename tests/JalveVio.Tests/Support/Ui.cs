@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using JalveVio.Core.Events;
 using UnityEngine;
 
 namespace JalveVio.Tests
@@ -9,7 +8,7 @@ namespace JalveVio.Tests
     /// <summary>
     /// A menu piece as a layout would hold it: each unset serialized scene reference points at the
     /// enclosing piece of that type, or else at a plain child holding that component (a few levels
-    /// deep); then the piece is activated.
+    /// deep), and an unset object list is empty; then the piece is activated.
     /// </summary>
     static class Ui
     {
@@ -43,7 +42,11 @@ namespace JalveVio.Tests
                     }
                     if (f.FieldType == typeof(GameObject))
                     {
-                        f.SetValue(c, Child(c, f.Name));
+                        f.SetValue(c, Fields.Child(c.gameObject, f.Name));
+                    }
+                    else if (f.FieldType == typeof(List<GameObject>) && f.GetValue(c) == null)
+                    {
+                        f.SetValue(c, new List<GameObject>());
                     }
                     else if (typeof(Component).IsAssignableFrom(f.FieldType) && Enclosing(c, f.FieldType) is Component enclosing)
                     {
@@ -51,7 +54,7 @@ namespace JalveVio.Tests
                     }
                     else if (typeof(Component).IsAssignableFrom(f.FieldType) && Concrete(f.FieldType) is Type type)
                     {
-                        GameObject child = Child(c, f.Name);
+                        GameObject child = Fields.Child(c.gameObject, f.Name);
                         Component added = type == typeof(Transform) ? child.transform : child.AddComponent(type);
                         f.SetValue(c, added);
                         Fill(added, depth - 1);
@@ -75,39 +78,6 @@ namespace JalveVio.Tests
         static Type Concrete(Type type)
         {
             return type.IsAbstract ? Array.Find(type.Assembly.GetTypes(), t => !t.IsAbstract && type.IsAssignableFrom(t)) : type;
-        }
-
-        static GameObject Child(Component c, string name)
-        {
-            GameObject child = new GameObject(name);
-            child.transform.SetParent(c.transform, false);
-            return child;
-        }
-
-        /// <summary>Records the events sent while it lives.</summary>
-        public sealed class Events : IEventResponder, IDisposable
-        {
-            public readonly List<BaseEvent> all = new List<BaseEvent>();
-
-            public Events()
-            {
-                EventsManager.Instance.RegisterResponder(this);
-            }
-
-            public void HandleEvent(BaseEvent baseEvent)
-            {
-                all.Add(baseEvent);
-            }
-
-            public List<E> Of<E>() where E : BaseEvent
-            {
-                return all.FindAll(e => e is E).ConvertAll(e => (E)e);
-            }
-
-            public void Dispose()
-            {
-                EventsManager.Instance?.RegisterResponder(this, false);
-            }
         }
     }
 }
