@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using JalveVio.Bottango;
 using JalveVio.Bottango.Articulation;
@@ -11,72 +12,72 @@ namespace JalveVio.Tests
 {
     public class PoseTests
     {
-        /// <summary>
-        /// Records a pose as its (missing) inspector cell would: begin editing, turn the joint with
-        /// its handle, take the pose-eligible jogs, commit as one undo step, end editing.
-        /// </summary>
-        static void Record(TestScene scene, EventLog rec, TargetPose pose, ArticulationJoint j, float degrees)
+        /// <summary>Records a pose through its inspector cell: begin editing, jog the parts, save.</summary>
+        static TargetPoseCell Record(TestScene scene, TargetPose pose, Action jog)
         {
-            Dictionary<IAnimatable, IAnimatableDriverTarget> old = pose.GetCurrentPose(false);
-            EventsManager.Instance.SendEvent(new UIEvent_BeginSetTargetPose(pose));
-            pose.StartSettingPose(true);
-            rec.events.Clear();
-            Turn(scene, j, degrees);
-            foreach (UIEvent_PoseEligableJogBegan jog in rec.events.FindAll(e => e is UIEvent_PoseEligableJogBegan))
-            {
-                Dictionary<IAnimatable, IAnimatableDriverTarget> targets = new Dictionary<IAnimatable, IAnimatableDriverTarget>();
-                jog.targets.ForEach(t => targets[t.GetAnimatableDriver().GetAnimatable()] = t);
-                pose.ProcessTargets(targets);
-            }
-            TargetPoseAnimatablePoseDataCommitedCommandState commit = new TargetPoseAnimatablePoseDataCommitedCommandState(pose, old) { newPose = pose.GetCurrentPose(true) };
-            commit.Apply();
-            StudioUndo.Instance.RegisterCommandState(commit);
-            EventsManager.Instance.SendEvent(new UIEvent_EndSetTargetPose());
+            TargetPoseCell cell = Ui.Make<TargetPoseCell>();
+            cell.Configure(pose);
+            cell.HandleBeginEditClicked();
+            jog();
+            cell.HandleSaveClicked();
             scene.Frames(60);
+            return cell;
         }
 
         static float? PoseMv(TargetPose pose, IAnimatable a) => (pose.GetTargetForAnimatable(a, false) as MovementDriverTarget)?.targetMovement;
 
         [Fact]
-        public void TargetPoseRecordsTheJointHandleAndExpressesIt()
+        public void TargetPoseCellRecordsTheJointHandleAndMotorSliderAndExpressesThem()
         {
             using TestScene scene = new TestScene();
-            EventLog rec = new EventLog();
+            scene.NewProject();
             StructureCube b = Spawn(new StructureCube(), null, Vector3.zero);
             ArticulationJoint j = Joint(b, Vector3.zero);
+            Servo s = Spawn(new Servo(), null, Vector3.zero);
             TargetPose pose = Spawn(new TargetPose(), null, Vector3.zero);
-            Record(scene, rec, pose, j, 22.5f);
-            Assert.Equal(0.75f, PoseMv(pose, j).Value, 3);
-            Assert.True(rec.Has<UIEvent_TargetPoseChangesCommited>());
+            MotorSliderViewCanvas slider = s.partView.GetComponentInChildren<MotorSliderViewCanvas>(true);
+            TargetPoseCell cell = Record(scene, pose, () =>
+            {
+                Turn(scene, j, 27);
+                slider.OnSlideBegin();
+                slider.HandleSlide(0.3f);
+                slider.OnSlideEnd();
+            });
+            Assert.Equal(0.8f, PoseMv(pose, j).Value, 3);
+            Assert.Equal(0.3f, PoseMv(pose, s).Value, 3);
 
-            Jogger.SendJog(new Jogger.JogParams(new List<IAnimatableDriverTarget> { j.GetAnimatableDriver().GetHomeTarget() }) { instant = true });
+            Jogger.SendJog(new Jogger.JogParams(new List<IAnimatableDriverTarget> { j.GetAnimatableDriver().GetHomeTarget(), s.GetAnimatableDriver().GetHomeTarget() }) { instant = true });
             scene.Frames(60);
             Assert.Equal(0.5f, TestScene.Movement(j), 3);
             pose.ExpressPose();
-            Assert.True(scene.FramesUntil(() => Mathf.Abs(TestScene.Movement(j) - 0.75f) < 1e-3f, 5));
+            Assert.True(scene.FramesUntil(() => Mathf.Abs(TestScene.Movement(j) - 0.8f) < 1e-3f && Mathf.Abs(TestScene.Movement(s) - 0.3f) < 1e-3f, 5));
 
             StudioUndo.Instance.Undo();
             Assert.False(pose.PoseHasTargets(true));
             StudioUndo.Instance.Redo();
-            Assert.Equal(0.75f, PoseMv(pose, j).Value, 3);
+            Assert.Equal(0.8f, PoseMv(pose, j).Value, 3);
+            Assert.Equal(0.3f, PoseMv(pose, s).Value, 3);
 
-            TargetPoseCell cell = Ui.Make<TargetPoseCell>();
-            cell.Configure(pose);
+            cell.HandleBeginEditClicked();
+            Turn(scene, j, -45);
+            cell.HandleDiscardClicked();
+            Assert.Equal(0.8f, PoseMv(pose, j).Value, 3);
+
             cell.DeleteAnimatable(new List<IAnimatable> { j });
             Assert.Null(PoseMv(pose, j));
             StudioUndo.Instance.Undo();
-            Assert.Equal(0.75f, PoseMv(pose, j).Value, 3);
+            Assert.Equal(0.8f, PoseMv(pose, j).Value, 3);
         }
 
-        static (ArticulationJoint, TargetPose, TargetPose, PoseBlend, PoseBlendCell) Blend(TestScene scene, EventLog rec)
+        static (ArticulationJoint, TargetPose, TargetPose, PoseBlend, PoseBlendCell) Blend(TestScene scene)
         {
             StructureCube b = Spawn(new StructureCube(), null, Vector3.zero);
             ArticulationJoint j = Joint(b, Vector3.zero);
             TargetPose low = Spawn(new TargetPose(), null, Vector3.zero);
             TargetPose high = Spawn(new TargetPose(), null, Vector3.zero);
             PoseBlend blend = Spawn(new PoseBlend(), null, Vector3.zero);
-            Record(scene, rec, low, j, -90);
-            Record(scene, rec, high, j, 90);
+            Record(scene, low, () => Turn(scene, j, -90));
+            Record(scene, high, () => Turn(scene, j, 90));
             PoseBlendCell cell = Ui.Make<PoseBlendCell>();
             cell.Configure(blend);
             foreach (TargetPose pose in new[] { low, high })
@@ -92,8 +93,7 @@ namespace JalveVio.Tests
         public void PoseBlendCellAddsPosesAndSwitchesDimensionsWithUndo()
         {
             using TestScene scene = new TestScene();
-            EventLog rec = new EventLog();
-            var (j, low, high, blend, cell) = Blend(scene, rec);
+            var (j, low, high, blend, cell) = Blend(scene);
             Assert.Equal(new[] { low, high }, blend.weightPoints.ConvertAll(p => p.targetPose));
             Assert.Equal(new Vector2(0.5f, 0), blend.weightPoints[0].position);
             Assert.Equal(new Vector2(0.5f, 1), blend.weightPoints[1].position);
@@ -123,7 +123,7 @@ namespace JalveVio.Tests
             using TestScene scene = new TestScene();
             scene.NewProject();
             EventLog rec = new EventLog();
-            var (j, low, high, blend, cell) = Blend(scene, rec);
+            var (j, low, high, blend, cell) = Blend(scene);
             PoseBlendViewPrefab view = blend.partView.GetComponentInChildren<PoseBlendViewPrefab>();
             view.OnSlide(0.25f);
             scene.Frames(60);
