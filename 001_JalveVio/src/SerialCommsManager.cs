@@ -179,8 +179,8 @@ public class SerialCommsManager : MonoBehaviour, IEventResponder, ISerialControl
     {
         Utils.Log("Create controller with name: " + name);
 
-        var newController = serialCoordinator.CreateController(() => { return name; });
         var metaData = new SerialControllerMetaData(name);
+        var newController = serialCoordinator.CreateController(() => { return metaData.Name; });
         controllerMetaData.Add(newController, metaData);
 
         EventsManager.Instance.SendEvent(new UIEvent_ControllerCreated(newController, metaData));

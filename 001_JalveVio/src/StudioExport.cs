@@ -223,8 +223,8 @@ public static class StudioExport
             streamDeclarations += "\n";
             string streamName = (uniqueNames[i] + COMMAND_STREAM_SUFFIX).ToUpperInvariant();
             string streamNameLoop = streamName + "_LOOP";
-            // The duration comes from GetAnimationDurationInMs, which rounds to whole seconds. The
-            // loop length beside it is the longest jog curve in milliseconds.
+            // The duration comes from GetAnimationDurationInMs, in milliseconds. The loop length
+            // beside it is the longest jog curve in milliseconds.
             string animationLength = GetAnimationDurationInMs(exportConfig.selectedClips[i]).ToString(CultureInfo.InvariantCulture);
             string loopLength = loopDurations[i].ToString(CultureInfo.InvariantCulture);
             streamDeclarations += string.Format(stramDeclaration.text, uniqueNames[i], streamName, animationLength, streamNameLoop, loopLength);
@@ -383,11 +383,10 @@ public static class StudioExport
     }
 
     /// <summary>
-    /// Rounds the clip length in seconds to whole seconds before scaling. For example, 90 frames at
-    /// 60 FPS is 1.5 s, which banker's rounding turns into 2, so the result is 2000 ms.
+    /// The clip length in whole milliseconds. For example, 90 frames at 60 FPS is 1500 ms.
     /// </summary>
     private static long GetAnimationDurationInMs(BotAnimationClip clip)
     {
-        return (long)(Math.Round((double)((float)clip.durationInFrames / (float)clip.FPS)) * 1000);
+        return (long)Math.Round((double)((float)clip.durationInFrames / (float)clip.FPS) * 1000);
     }
 }

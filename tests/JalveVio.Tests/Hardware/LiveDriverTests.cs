@@ -77,6 +77,7 @@ namespace JalveVio.Tests
             StudioStringInputField query = Fields.Get<StudioStringInputField>(details, "queryInput");
             scene.Type(name.inputField, "Arm");
             Assert.Equal("Arm", Meta().Name);
+            Assert.Equal("Arm", c.Name);
             scene.Type(query.inputField, "nomatch");
             Until(scene, SerialControllerStatus.NoPort);
             Assert.False(c.IsStarted);

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
+using JalveVio.Core.Events;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -123,6 +124,13 @@ namespace JalveVio.Tests
             link.RegisterWithJointAndMotor();
             joint.ModifyOffset(135, ArticulationJoint.OffsetType.Maximum);
             Assert.True(link.HasHomeConflict());
+            StudioSelectionManager.Instance.PartSelectionSet.SetSelection(joint);
+            JointHomeMismatchModal prefab = Ui.Make<JointHomeMismatchModal>(Layouts.Prefab(scene.root, "Home Mismatch").transform);
+            MenuSpawner_JointHomeMismatchModal modal = Layouts.Spawner<MenuSpawner_JointHomeMismatchModal>(scene.root, prefab);
+            EventsManager.Instance.SendEvent(new ShowMotorConflictResolutionModal());
+            ((JointHomeMismatchModal)modal.GetClone()).Cancel();
+            scene.Frames(1);
+            Assert.False(modal.IsShown);
             link.Reballance();
             Assert.Equal(1250, servo.HomePWM);
             Assert.False(link.HasHomeConflict());

@@ -64,6 +64,8 @@ namespace JalveVio.Tests
             Part cube = scene.Spawn(new StructureCube(), null, new Vector3(1, 0, 0));
             Servo servo = scene.Spawn(new Servo(), cube);
             scene.Spawn(new OnOffEventCaster(), cube);
+            ArticulationJoint joint = scene.Spawn(new ArticulationJoint(), cube);
+            new MotorJointLink(joint, servo).RegisterWithJointAndMotor();
             StudioSelectionManager.Instance.PartSelectionSet.SetSelection(cube);
             ToolsDuplicate tools = PartsKit.Ui<ToolsDuplicate>("duplicateButton", new GameObject().AddComponent<UnityEngine.UI.Button>());
             scene.Frames(1);
@@ -77,16 +79,19 @@ namespace JalveVio.Tests
             Servo servoCopy = Assert.IsType<Servo>(PartDepot.Instance.GetAllChildParts(copy)[0]);
             EffectorPart eventCopy = Assert.IsType<OnOffEventCaster>(PartDepot.Instance.GetAllChildParts(copy)[1]);
             Assert.NotSame(servo, servoCopy);
+            ArticulationJoint jointCopy = Assert.IsType<ArticulationJoint>(PartDepot.Instance.GetAllChildParts(copy)[2]);
+            Assert.Same(servoCopy, jointCopy.motorLink.motor);
+            Assert.Same(jointCopy.motorLink, Assert.Single(servoCopy.jointLinks));
             SerialController driver = SerialCommsManager.Instance.GetDefaultController();
             Assert.Contains(servoCopy, SerialCommsManager.Instance.controllerMetaData[driver].Effectors);
 
             PartsKit.Undo(scene);
             Assert.Equal(new List<Part> { cube }, PartDepot.Instance.GetTopLevelParts());
-            Assert.Equal(3, PartDepot.Instance.GetAllParts().Count);
+            Assert.Equal(4, PartDepot.Instance.GetAllParts().Count);
             Assert.DoesNotContain(servoCopy, SerialCommsManager.Instance.controllerMetaData[driver].Effectors);
             Assert.Equal(new List<Part> { cube }, PartsKit.Selected());
             PartsKit.Redo(scene);
-            Assert.Equal(6, PartDepot.Instance.GetAllParts().Count);
+            Assert.Equal(8, PartDepot.Instance.GetAllParts().Count);
             Assert.Equal(new List<Part> { copy }, PartsKit.Selected());
             Assert.Contains(servoCopy, SerialCommsManager.Instance.controllerMetaData[driver].Effectors);
             Assert.Contains(eventCopy, SerialCommsManager.Instance.controllerMetaData[driver].Effectors);

@@ -82,7 +82,7 @@ namespace JalveVio.Tests
         }
 
         [Fact]
-        public void ExportStreamNamesAreUniqueAndDurationsRoundToWholeSeconds()
+        public void ExportStreamNamesAreUniqueAndDurationsKeepTheClipLength()
         {
             using ProjectScene p = new ProjectScene();
             p.Robot();
@@ -94,8 +94,8 @@ namespace JalveVio.Tests
             Assert.Equal(new[] { "stream_Wave", "stream_Wave_loop", "stream_Wave1", "stream_Wave1_loop", "stream_Wave2", "stream_Wave2_loop", "stream_Wave11", "stream_Wave11_loop" },
                 result.hFile.Split('\n').Where(l => l.StartsWith("extern const CommandStream stream")).Select(l => l.Split(' ')[3].TrimEnd(';')));
             string cpp = result.cppFiles.Single().cppFile;
-            Assert.Contains("const CommandStream stream_Wave1 = { STREAM_WAVE1_CHAR_STREAM, 2000 };", cpp);
-            Assert.Contains("const CommandStream stream_Wave2 = { STREAM_WAVE2_CHAR_STREAM, 4000 };", cpp);
+            Assert.Contains("const CommandStream stream_Wave1 = { STREAM_WAVE1_CHAR_STREAM, 2500 };", cpp);
+            Assert.Contains("const CommandStream stream_Wave2 = { STREAM_WAVE2_CHAR_STREAM, 3500 };", cpp);
             Assert.Contains("const CommandStream stream_Wave11 = { STREAM_WAVE11_CHAR_STREAM, 1000 };", cpp);
             Assert.Contains("case 2:\n            return loopStream ? &stream_Wave2_loop : &stream_Wave2;", cpp);
             Assert.Contains("// 2: Wa ve!", cpp);

@@ -334,9 +334,8 @@ namespace JalveVio.Bottango.Articulation
                         {
                             newMotor = cloneMap[oldMotor] as Motor;
                         }
-                        // The link is kept only through its constructor's side effects; the local
-                        // itself is unused.
                         var newLink = new MotorJointLink(cloneMap[part] as ArticulationJoint, newMotor);
+                        newLink.RegisterWithJointAndMotor();
                     }
                     
                 }

@@ -143,13 +143,9 @@ namespace JalveVio.Bottango.UI
             selectedResolutionType = validResolutions[value];
             UpdateValues();
         }
-        /// <summary>
-        /// Sends the Show event, not the Hide event, so the spawner shows the modal rather than
-        /// closing it.
-        /// </summary>
         public void Cancel()
         {
-            EventsManager.Instance.SendEvent(new ShowMotorConflictResolutionModal());
+            EventsManager.Instance.SendEvent(new HideMotorConflictResolutionModal());
         }
 
         public void Apply()
