@@ -2,8 +2,8 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 
 /// <summary>
-/// A "create" cell of the create tab. Clicking it creates its item in place; dragging it out and
-/// releasing creates the item where it was dropped.
+/// A "create" cell of the create tab. Clicking it creates its item in place; dragging it out creates
+/// the item as the drag begins, and the item follows the mouse until release.
 /// </summary>
 public abstract class CreateCell : MonoBehaviour, IPointerClickHandler, IBeginDragHandler, IDragHandler, IEndDragHandler
 {
@@ -22,6 +22,7 @@ public abstract class CreateCell : MonoBehaviour, IPointerClickHandler, IBeginDr
     public void OnBeginDrag(PointerEventData eventData)
     {
         dragging = true;
+        DoCreate(true);
     }
 
     public void OnDrag(PointerEventData eventData)
@@ -31,6 +32,5 @@ public abstract class CreateCell : MonoBehaviour, IPointerClickHandler, IBeginDr
     public void OnEndDrag(PointerEventData eventData)
     {
         dragging = false;
-        DoCreate(true);
     }
 }

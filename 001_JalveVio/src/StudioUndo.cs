@@ -123,25 +123,33 @@ public class StudioUndo : MonoBehaviour, IEventResponder
         return domain == CommandStateDomain.Any || currentDomain == CommandStateDomain.Any || domain == currentDomain;
     }
 
+    /// <summary>
+    /// The checkpoint ends as it began even when a listener throws; the error then goes on to the caller.
+    /// </summary>
     private void RunCheckpoint(Stack<ICommandState> from, Stack<ICommandState> to, UIEvent_UndoStackChanged.StackChangeType changeType)
     {
         inProgress = true;
-        EventsManager.Instance.SendEvent(new UndoCheckpointBegan());
-
-        ICommandState commandState = from.Pop();
-        if (changeType == UIEvent_UndoStackChanged.StackChangeType.Revert)
+        try
         {
-            commandState.Revert();
-        }
-        else
-        {
-            commandState.Apply();
-        }
-        to.Push(commandState);
-        SendChanged(commandState, changeType);
+            EventsManager.Instance.SendEvent(new UndoCheckpointBegan());
 
-        inProgress = false;
-        EventsManager.Instance.SendEvent(new UndoCheckpointEnded());
+            ICommandState commandState = from.Pop();
+            if (changeType == UIEvent_UndoStackChanged.StackChangeType.Revert)
+            {
+                commandState.Revert();
+            }
+            else
+            {
+                commandState.Apply();
+            }
+            to.Push(commandState);
+            SendChanged(commandState, changeType);
+        }
+        finally
+        {
+            inProgress = false;
+            EventsManager.Instance.SendEvent(new UndoCheckpointEnded());
+        }
     }
 
     /// <summary>
@@ -169,20 +177,30 @@ public class StudioUndo : MonoBehaviour, IEventResponder
         }
         else if (baseEvent is UIEvent_SetModeConfigure || baseEvent is UIEvent_SetModeModelSolo)
         {
-            currentDomain = CommandStateDomain.Configure;
+            SetDomain(CommandStateDomain.Configure);
         }
         else if (baseEvent is UIEvent_SetModeAnimate)
         {
-            currentDomain = CommandStateDomain.Animate;
+            SetDomain(CommandStateDomain.Animate);
         }
         else if (baseEvent is UIEvent_SetModeMedia)
         {
-            currentDomain = CommandStateDomain.Audio;
+            SetDomain(CommandStateDomain.Audio);
         }
         else if (baseEvent is UIEvent_SetModeHardware)
         {
-            currentDomain = CommandStateDomain.Driver;
+            SetDomain(CommandStateDomain.Driver);
         }
+    }
+
+    /// <summary>
+    /// Enters the domain and lets the undo buttons refresh (they do on UndoCheckpointEnded), since
+    /// what can be undone or redone follows the domain.
+    /// </summary>
+    private void SetDomain(CommandStateDomain domain)
+    {
+        currentDomain = domain;
+        EventsManager.Instance.SendEvent(new UndoCheckpointEnded());
     }
 
     #region Command lookups

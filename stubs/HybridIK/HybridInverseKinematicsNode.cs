@@ -32,6 +32,8 @@ public class HybridInverseKinematicsNode : MonoBehaviour
     private const int MaxIterations = 64;
     private const float PositionTolerance = 1e-4f;
     private const float RotationTolerance = 0.05f;
+    /// <summary>The squared reach of the chain: weighs the end's rotation against its distance when matching both.</summary>
+    private float rotationWeight;
 
     private void Update()
     {
@@ -111,6 +113,12 @@ public class HybridInverseKinematicsNode : MonoBehaviour
         }
         Transform end = nodes[nodes.Count - 1].jointTransform;
         bool matchRotation = mode == IKMode.Orientation && constrainEndOrientation;
+        float reach = 0f;
+        for (int i = 1; i < nodes.Count; i++)
+        {
+            reach += Vector3.Distance(nodes[i].jointTransform.position, nodes[i - 1].jointTransform.position);
+        }
+        rotationWeight = reach * reach;
 
         for (int iteration = 0; iteration < MaxIterations; iteration++)
         {
@@ -154,16 +162,19 @@ public class HybridInverseKinematicsNode : MonoBehaviour
         Transform t = node.jointTransform;
         Vector3 toEnd = end.position - t.position;
         Vector3 toTarget = targetTransform.position - t.position;
-        Quaternion rotationError = targetTransform.rotation * Quaternion.Inverse(end.rotation);
         DynamicJointLimitHinge hinge = enableJointLimits ? t.GetComponent<DynamicJointLimitHinge>() : null;
 
         if (hinge == null)
         {
-            Quaternion swing = toEnd.sqrMagnitude < 1e-12f || toTarget.sqrMagnitude < 1e-12f ? Quaternion.identity : Quaternion.FromToRotation(toEnd, toTarget);
             if (matchRotation)
             {
-                swing = Quaternion.Slerp(swing, rotationError, 0.5f);
+                foreach (Vector3 axis in new[] { Vector3.right, Vector3.up, Vector3.forward })
+                {
+                    t.rotation = Quaternion.AngleAxis(MatchAngle(t, end, axis), axis) * t.rotation;
+                }
+                return;
             }
+            Quaternion swing = toEnd.sqrMagnitude < 1e-12f || toTarget.sqrMagnitude < 1e-12f ? Quaternion.identity : Quaternion.FromToRotation(toEnd, toTarget);
             t.rotation = swing * t.rotation;
             return;
         }
@@ -175,13 +186,30 @@ public class HybridInverseKinematicsNode : MonoBehaviour
             return;
         }
         Vector3 worldAxis = (t.rotation * localAxis).normalized;
-        float delta = HybridIKMath.PlaneAngle(toEnd, toTarget, worldAxis);
-        if (matchRotation)
-        {
-            delta = 0.5f * (delta + HybridIKMath.TwistAngle(rotationError, worldAxis));
-        }
+        float delta = matchRotation ? MatchAngle(t, end, worldAxis) : HybridIKMath.PlaneAngle(toEnd, toTarget, worldAxis);
         float current = HybridIKMath.TwistAngle(Quaternion.Inverse(node.initialLocalRotation) * t.localRotation, localAxis);
         float next = hinge.ClampAngle(current + delta);
         t.localRotation = node.initialLocalRotation * Quaternion.AngleAxis(next, localAxis);
+    }
+
+    /// <summary>
+    /// The turn (degrees) of the joint about the world axis that best brings the end to the target's
+    /// position and rotation together: it maximises toTarget . R toEnd + rotationWeight * sum of
+    /// (target axis . R end axis), both of the form a cos + b sin of the turn.
+    /// </summary>
+    private float MatchAngle(Transform t, Transform end, Vector3 axis)
+    {
+        Vector3 toEnd = end.position - t.position;
+        Vector3 toTarget = targetTransform.position - t.position;
+        float cos = Vector3.Dot(toTarget, Vector3.ProjectOnPlane(toEnd, axis));
+        float sin = Vector3.Dot(toTarget, Vector3.Cross(axis, toEnd));
+        foreach (Vector3 basis in new[] { Vector3.right, Vector3.up, Vector3.forward })
+        {
+            Vector3 u = end.rotation * basis;
+            Vector3 d = targetTransform.rotation * basis;
+            cos += rotationWeight * Vector3.Dot(d, Vector3.ProjectOnPlane(u, axis));
+            sin += rotationWeight * Vector3.Dot(d, Vector3.Cross(axis, u));
+        }
+        return Mathf.Atan2(sin, cos) * Mathf.Rad2Deg;
     }
 }

@@ -69,6 +69,29 @@ namespace JalveVio.Tests
         }
 
         [Fact]
+        public void TurningTheIKTargetWithMatchRotationTurnsTheTipWithIt()
+        {
+            using TestScene scene = new TestScene();
+            var (b, j1, j2, tip) = Arm();
+            IKChain chain = Chain(j1, tip);
+            new IKMatchRotationCommandState(chain, false, true).Apply();
+            EventsManager.Instance.SendEvent(new UIEvent_IKMatchRotationChanged());
+            scene.Frames(1);
+            StudioSelectionManager.Instance.PartSelectionSet.SetSelection(chain);
+            EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate);
+            ToolsManager.Instance.SetActiveTool(ToolsManager.Tool.Rotate);
+            scene.Frames(2);
+
+            Gizmo g = TestScene.GizmoOf<IKTargetTransformGizmo>(t => t.chain == chain);
+            Assert.True(g.BeginDrag(0));
+            g.DragRotation(Quaternion.Euler(0, 0, 20), 20);
+            Transform target = chain.partView.transform;
+            Assert.InRange(Quaternion.Angle(tip.partView.transform.rotation, target.rotation), 0f, 1f);
+            Assert.InRange((tip.partView.transform.position - target.position).magnitude, 0.1f, 0.13f);
+            g.EndDrag();
+        }
+
+        [Fact]
         public void DraggingTheIKTargetSolvesAndKeysJointsWithinLimits()
         {
             using TestScene scene = new TestScene();
@@ -151,18 +174,19 @@ namespace JalveVio.Tests
             Assert.Equal(4, chain.root.configuration.simpleValue);
             cell.SetConfigType(1);
             Assert.Equal(PhysicsChain.ConfigType.Advanced, chain.configType);
-            Object.Destroy(cell.gameObject);
-            scene.Frames(1);
 
             PhysicsChainNodeConfigCell node = Ui.Make<PhysicsChainNodeConfigCell>();
             node.Configure(j1);
             float mass = j1.associatedNode.configuration.Mass;
             scene.Type(Fields.Get<StudioFloatInputField>(node, "massInput").inputField, "7.5");
             Assert.Equal(7.5f, j1.associatedNode.configuration.Mass);
-            StudioUndo.Instance.Undo();
+            // The root cell, still shown, throws on the mass change; undo and redo stay usable.
+            Assert.ThrowsAny<System.Exception>(StudioUndo.Instance.Undo);
             Assert.Equal(mass, j1.associatedNode.configuration.Mass);
-            StudioUndo.Instance.Redo();
+            Assert.ThrowsAny<System.Exception>(StudioUndo.Instance.Redo);
             Assert.Equal(7.5f, j1.associatedNode.configuration.Mass);
+            Object.Destroy(cell.gameObject);
+            scene.Frames(1);
 
             node.RemoveNode();
             rec.Last<UIEvent_ShowGenericModal>().modalData.onButtonRightAction();

@@ -30,6 +30,21 @@ namespace JalveVio.Tests
         }
 
         [Fact]
+        public void DraggingTheInsertJointCellOutCreatesAtTheDragsBeginAndFollowsUntilRelease()
+        {
+            using TestScene scene = new TestScene();
+            scene.NewProject();
+            CreateCellInsertJoint insert = PartsKit.Ui<CreateCellInsertJoint>("spawnButton", PartsKit.Button());
+            Part cube = scene.Spawn(new StructureCube());
+            StudioSelectionManager.Instance.PartSelectionSet.SetSelection(cube);
+            insert.OnBeginDrag(null);
+            ArticulationJoint joint = Assert.Single(PartDepot.Instance.GetParts<ArticulationJoint>());
+            Assert.Same(joint, Fields.Get<Part>(PartSpawner.Instance, "partForDrag"));
+            insert.OnEndDrag(null);
+            Assert.Single(PartDepot.Instance.GetParts<ArticulationJoint>());
+        }
+
+        [Fact]
         public void R1_MotorCreatedOnDefaultDriverUndoRedo()
         {
             using TestScene scene = new TestScene();

@@ -194,10 +194,11 @@ namespace JalveVio.Tests
             Assert.Same(servo, SerialCommsManager.Instance.controllerMetaData.Values.Single().Effectors.Single());
 
             EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Animate);
-            Assert.False(StudioUndo.Instance.UndoAvailable);
+            Assert.Equal((false, false), (StudioUndo.Instance.UndoAvailable, group.undoButton.interactable));
             group.HandleUndoClicked();
             Assert.Single(PartDepot.Instance.GetAllParts());
             EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Configure);
+            Assert.True(group.undoButton.interactable);
             group.HandleUndoClicked();
             Assert.Empty(PartDepot.Instance.GetAllParts());
         }

@@ -245,7 +245,9 @@ namespace JalveVio.Tests
             p.Frames(110);
             Assert.Contains("While Playing", File.ReadAllText(auto));
 
-            Application.Quit();
+            JalveVioHost.Program.Quit();
+            p.Frames(1);
+            Assert.True(EngineLoop.QuitRequested);
             Assert.False(File.Exists(auto));
             Assert.True(File.Exists(path));
         }

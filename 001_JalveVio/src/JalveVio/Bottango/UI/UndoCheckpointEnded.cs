@@ -3,7 +3,8 @@ using JalveVio.Core.Events;
 namespace JalveVio.Bottango.UI
 {
   /// <summary>
-  /// Sent by StudioUndo after an undo or redo has run. This event carries no data.
+  /// Sent by StudioUndo after an undo or redo has run, and when its domain changes. This event
+  /// carries no data.
   /// </summary>
   public class UndoCheckpointEnded : BaseEvent
   {
