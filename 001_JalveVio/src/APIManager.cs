@@ -135,13 +135,14 @@ public class APIManager : MonoBehaviour, IEventResponder
             try
             {
                 // GetContext blocks this background thread until a request arrives; once
-                // CloseServer stops the listener it throws, and that exception is what ends this
-                // loop.
+                // CloseServer stops the listener it throws, and that ends this loop. A request
+                // that fails while the listener still listens (one it has already refused itself)
+                // is skipped.
                 requestAction = ProcessRequest(listener.GetContext());
             }
             catch (Exception e)
             {
-                keepGoing = false;
+                keepGoing = listener is HttpListener current && current.IsListening;
             }
             //now back on the main thread, perform any actions that need to happen
             yield return Ninja.JumpToUnity;

@@ -391,6 +391,8 @@ public class AudioManager : MonoBehaviour, IEventResponder, IMediaProvider
     public void RemoveMedia(MediaPath mediaPath)
     {
         var effector = GetAudioEffectorForPath(mediaPath);
+        // Built before the tracks go, so it records them for undo.
+        var deletedCommand = new AudioEffectorDeletedCommandState(effector);
         if (effector != null) 
         {
             if (effector.audioSource != null) 
@@ -428,5 +430,6 @@ public class AudioManager : MonoBehaviour, IEventResponder, IMediaProvider
         }
 
         EventsManager.Instance.SendEvent(new UIEvent_AudioEffectorRemoved(effector));
+        StudioUndo.Instance.RegisterCommandState(deletedCommand);
     }
 }

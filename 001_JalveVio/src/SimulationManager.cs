@@ -217,7 +217,7 @@ public class SimulationManager : MonoBehaviour, IEventResponder
                 float animated = GetAnimatedOffset(clip, view.node.nodeJoint, time);
                 if (frame > 0)
                 {
-                    Step(view, animated, frameSeconds);
+                    Step(view, clip, time - frameSeconds, frameSeconds);
                 }
                 view.frameCaptures.Add(new PhysicsChainNodeView.FrameCapture
                 {
@@ -242,16 +242,17 @@ public class SimulationManager : MonoBehaviour, IEventResponder
     }
 
     /// <summary>
-    /// Advances one node by the given seconds with semi-implicit Euler sub-steps small enough for
-    /// the spring. Rotation offsets are worked in radians so the torque limit acts in N·m.
+    /// Advances one node by the given seconds from startTime with semi-implicit Euler sub-steps
+    /// small enough for the spring, each driven toward the animated offset at its own time.
+    /// Rotation offsets are worked in radians so the torque limit acts in N·m.
     /// </summary>
-    private void Step(PhysicsChainNodeView view, float target, float seconds)
+    private void Step(PhysicsChainNodeView view, BotAnimationClip clip, float startTime, float seconds)
     {
         ArticulationJoint joint = view.node.nodeJoint;
         PhysicsChainConfiguration config = view.node.parentChain.GetConfigurationForNode(view.node);
         if (config == null)
         {
-            view.offset = target;
+            view.offset = GetAnimatedOffset(clip, joint, startTime + seconds);
             view.velocity = 0f;
             return;
         }
@@ -264,7 +265,6 @@ public class SimulationManager : MonoBehaviour, IEventResponder
         float mass = Mathf.Max(config.Mass, 0.01f);
         float x = view.offset * toPhysics;
         float v = view.velocity * toPhysics;
-        float xTarget = target * toPhysics;
 
         float naturalFrequency = Mathf.Sqrt(config.Stiffness / mass);
         float maxStep = naturalFrequency > 0f ? Mathf.Min(MAX_STEP_SECONDS, 0.5f / naturalFrequency) : MAX_STEP_SECONDS;
@@ -273,6 +273,7 @@ public class SimulationManager : MonoBehaviour, IEventResponder
 
         for (int i = 0; i < steps; i++)
         {
+            float xTarget = GetAnimatedOffset(clip, joint, startTime + i * dt) * toPhysics;
             float drive = config.Stiffness * (xTarget - x) - config.Damping * v;
             drive = Mathf.Clamp(drive, -config.Torque, config.Torque);
             float acceleration = (drive - config.Friction * v) / mass;

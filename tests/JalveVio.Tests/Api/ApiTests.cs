@@ -222,6 +222,9 @@ namespace JalveVio.Tests
             Api api = new Api(scene).Live();
             scene.NewProject();
             Assert.True(SerialCommsManager.Instance.live);
+            using TcpClient bare = new TcpClient("127.0.0.1", api.port);
+            bare.GetStream().Write(System.Text.Encoding.ASCII.GetBytes("POST /Stop/ HTTP/1.1\r\nHost: 127.0.0.1:" + api.port + "\r\n\r\n"));
+            Assert.True(scene.FramesUntil(() => bare.Available > 0));
             Assert.Equal(202, api.Send("POST", "/Stop/").code);
             Assert.True(scene.FramesUntil(() => !SerialCommsManager.Instance.live));
         }

@@ -216,6 +216,7 @@ namespace JalveVio.Tests
             Assert.Equal(-45f, frames[0].animatedOffset, 1);
             Assert.Equal(45f, frames[10].animatedOffset, 1);
             Assert.True(frames[10].localOffset > 1f);
+            Assert.True(frames[6].simulatedOffset < frames[6].animatedOffset);
             Assert.True(frames[10].simulatedOffset > -45f && frames[10].simulatedOffset < 45f);
             Assert.True(frames.Last().localOffset < frames[10].localOffset);
             Assert.All(SimulationManager.Instance.GetNodeViewForArticulationJoint(j2).frameCaptures, f => Assert.Equal(0f, f.animatedOffset, 3));

@@ -156,6 +156,13 @@ namespace JalveVio.Tests
             {
                 Assert.Null(clip.GetAnimationTrackForAnimatable(effector));
             }
+
+            EventsDispatcherManager.Instance.SetMode(EventsDispatcherManager.Mode.Media);
+            StudioUndo.Instance.Undo();
+            scene.Frames(2);
+            Assert.Same(effector, Assert.Single(AudioManager.Instance.audioEffectors));
+            Assert.Single(Rows(menu));
+            Assert.All(PlayRig.Anim.animationClips, clip => Assert.NotNull(clip.GetAnimationTrackForAnimatable(effector)));
         }
 
         [Fact]

@@ -138,6 +138,11 @@ namespace JalveVio.Tests
             Assert.Equal(300, PlayRig.Anim.SelectedFrame);
             rig.tools.GoToNextKeyframe();
             Assert.Equal(300, PlayRig.Anim.SelectedFrame);
+            rig.tools.TrySetSelectedFrame("00:20:00");
+            Assert.Equal(300, PlayRig.Anim.SelectedFrame);
+            rig.tools.TrySetSelectedFrame("0");
+            rig.tools.GoToPreviousFrame();
+            Assert.Equal(0, PlayRig.Anim.SelectedFrame);
         }
 
         [Fact]

@@ -5,8 +5,9 @@ using UnityEngine;
 namespace JalveVio.Bottango.UI
 {
   /// <summary>
-  /// Asks AnimationPlayer to move the playhead, either to a frame or to a playtime in seconds.
-  /// A frame request for the frame already selected is ignored; a playtime request always jogs.
+  /// Asks AnimationPlayer to move the playhead, either to a frame or to a playtime in seconds,
+  /// bounded to the selected clip (frame 0 to its duration). A frame request for the frame already
+  /// selected is ignored; a playtime request always jogs.
   /// </summary>
   public class UIEvent_AttemptSetPlaytime : BaseEvent
   {
@@ -23,8 +24,8 @@ namespace JalveVio.Bottango.UI
     /// </summary>
     public UIEvent_AttemptSetPlaytime(int frame)
     {
-      this.frame = frame;
-      playtime = (float)frame / AnimationManager.Instance.selectedAnimationClip.FPS;
+      this.frame = Mathf.Clamp(frame, 0, AnimationManager.Instance.selectedAnimationClip.durationInFrames);
+      playtime = (float)this.frame / AnimationManager.Instance.selectedAnimationClip.FPS;
       usePlaytime = false;
     }
 
@@ -34,12 +35,12 @@ namespace JalveVio.Bottango.UI
     /// </summary>
     public UIEvent_AttemptSetPlaytime(float playtime, bool usePlaytime, bool isScrubDrag = false)
     {
-      this.playtime = playtime;
+      this.playtime = Mathf.Clamp(playtime, 0f, AnimationManager.Instance.selectedAnimationClip.DurationInSeconds);
       this.usePlaytime = usePlaytime;
       this.isScrubDrag = isScrubDrag;
       if (!usePlaytime)
       {
-        frame = Mathf.RoundToInt(playtime * AnimationManager.Instance.selectedAnimationClip.FPS);
+        frame = Mathf.RoundToInt(this.playtime * AnimationManager.Instance.selectedAnimationClip.FPS);
       }
     }
   }
