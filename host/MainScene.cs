@@ -46,6 +46,7 @@ namespace JalveVioHost
             Set(customModelSpawner, "spawnParent", Child(root, "Custom Models"));
             KeyframeDragHandler keyframeDragHandler = Add<KeyframeDragHandler>(root);
             TimeStampView timeStampView = BuildTimeStampView(root);
+            Set(Add<AnimationPanel>(root), "timeStampView", timeStampView);
             AnimationKeyframesView_Graph graphView = Add<AnimationKeyframesView_Graph>(root);
             graphView.yMinMaxPosition = new Vector2(0, 100);
             Set(graphView, "timeStampView", timeStampView);
@@ -241,7 +242,7 @@ namespace JalveVioHost
 
         /// <summary>
         /// The timeline ruler: a 330 wide viewport (300 of ruler at zoom 0), its label templates and
-        /// spacers. It draws itself on its first Update.
+        /// spacers. The animate panel configures and draws it when it comes up.
         /// </summary>
         static TimeStampView BuildTimeStampView(GameObject root)
         {

@@ -5,12 +5,19 @@ using JalveVio.Core.Events;
 using UnityEngine;
 
 /// <summary>
-/// The animate panel that holds the dope, graph and simulate views. It follows which view is
-/// active from the view-entered events, and passes track changes on to its keyframe views.
+/// The animate panel that holds the ruler, the track list and the dope, graph and simulate views.
+/// It configures and draws the ruler when it comes up, follows which view is active from the
+/// view-entered events (showing or hiding the track list's rows to match), and passes track
+/// changes on to its keyframe views.
 /// </summary>
 public class AnimationPanel : MonoBehaviour, IEventResponder
 {
     [SerializeField] private List<AnimationKeyframesView> keyframesViews = new List<AnimationKeyframesView>();
+    [SerializeField] private TimeStampView timeStampView;
+    /// <summary>
+    /// The track list; a panel without one only follows the active view.
+    /// </summary>
+    [SerializeField] private AnimationTracksView tracksView;
 
     public ActiveAnimationView activeAnimationView = ActiveAnimationView.Dope;
 
@@ -34,6 +41,12 @@ public class AnimationPanel : MonoBehaviour, IEventResponder
         EventsManager.Instance.RegisterResponder(this, true);
     }
 
+    private void Start()
+    {
+        timeStampView.Configure();
+        timeStampView.Redraw();
+    }
+
     private void OnDestroy()
     {
         if (EventsManager.Instance != null)
@@ -47,14 +60,26 @@ public class AnimationPanel : MonoBehaviour, IEventResponder
         if (baseEvent is UIEvent_AnimationViewEnteredDope)
         {
             activeAnimationView = ActiveAnimationView.Dope;
+            if (tracksView != null)
+            {
+                tracksView.EnterDope();
+            }
         }
         else if (baseEvent is UIEvent_AnimationViewEnteredGraph)
         {
             activeAnimationView = ActiveAnimationView.Graph;
+            if (tracksView != null)
+            {
+                tracksView.EnterGraph();
+            }
         }
         else if (baseEvent is UIEvent_AnimationViewEnteredSimulate)
         {
             activeAnimationView = ActiveAnimationView.Simulate;
+            if (tracksView != null)
+            {
+                tracksView.EnterSimulate();
+            }
         }
     }
 

@@ -56,12 +56,14 @@ namespace JalveVio.Tests
 
             Anim.Send(new UIEvent_AnimationViewEnteredGraph());
             a.Select(k30);
-            drag.LockY = true;
+            AnimationKeyframeAxisDragLockSelector locks = Anim.Make<AnimationKeyframeAxisDragLockSelector>("timeLockToggle", typeof(JalveVioToggle), "valueLockToggle", typeof(JalveVioToggle));
+            locks.Configure();
+            locks.HandleTimeLockClick(true);
             drag.HandleDragStart(new Vector2(X(30, true), 20), false, 30, 0.2f);
             drag.HandleDrag(new Vector2(X(45, true), 50));
             Assert.Equal((30, 0.5f), (k30.Frame, k30.Movement));
-            drag.LockX = true;
-            Assert.False(drag.LockY);
+            locks.HandleValueLockClick(true);
+            Assert.False(Fields.Get<JalveVioToggle>(locks, "timeLockToggle").isOn);
             drag.HandleDrag(new Vector2(X(40, true), 90));
             drag.HandleDragEnd();
             Assert.Equal((40, 0.5f), (k30.Frame, k30.Movement));
@@ -121,21 +123,28 @@ namespace JalveVio.Tests
             a.Go(40);
             tools.AddMarker();
             List<AnimationMarker> m = new List<AnimationMarker>(a.clip.markers);
-            a.sel.AnimationMakerSelectionSet.RegisterSelectableView(m[2], new KeyView(m[2]));
-            a.sel.AnimationMakerSelectionSet.SetSelection(new List<ISelectable> { m[0], m[1] });
             AnimationMarkersDragHandler drag = Anim.Make<AnimationMarkersDragHandler>("timeStampView", Object.FindObjectOfType<TimeStampView>());
-            drag.HandleDragStart(new Vector2(X(20), 0), 20);
-            drag.HandleDrag(new Vector2(X(40), 0));
+            List<AnimationMarkerView> v = m.ConvertAll(marker => Anim.Make<AnimationMarkerView>("dragHandler", drag, "container", typeof(RectTransform)));
+            for (int i = 0; i < 3; i++)
+            {
+                v[i].Configure(m[i]);
+            }
+            v[1].OnPointerDown(PlayRig.At(X(20)));
+            Assert.Same(m[1], Assert.Single(a.sel.AnimationMakerSelectionSet.currentSelection));
+            a.sel.AnimationMakerSelectionSet.SetSelection(new List<ISelectable> { m[0], m[1] });
+            v[1].OnPointerDown(PlayRig.At(X(20)));
+            v[1].OnBeginDrag(PlayRig.At(X(20)));
+            v[1].OnDrag(PlayRig.At(X(40)));
             Assert.Equal((30, 40), (m[0].frame, m[1].frame));
             Assert.DoesNotContain(m[2], a.clip.markers);
-            drag.HandleDrag(new Vector2(X(0), 0));
+            v[1].OnDrag(PlayRig.At(X(0)));
             Assert.Equal((0, 10), (m[0].frame, m[1].frame));
-            drag.HandleDragEnd();
+            v[1].OnEndDrag(PlayRig.At(X(0)));
             Assert.Contains(m[2], a.clip.markers);
-            a.sel.AnimationMakerSelectionSet.RegisterSelectableView(m[2], new KeyView(m[2]));
-            drag.HandleDragStart(new Vector2(X(10), 0), 10);
-            drag.HandleDrag(new Vector2(X(40), 0));
-            drag.HandleDragEnd();
+            v[2].Configure(m[2]);
+            v[0].OnBeginDrag(PlayRig.At(X(0)));
+            v[0].OnDrag(PlayRig.At(X(30)));
+            v[0].OnEndDrag(PlayRig.At(X(30)));
             Assert.Equal(new[] { 30, 40 }, new[] { m[0].frame, m[1].frame });
             Assert.DoesNotContain(m[2], a.clip.markers);
             a.undo.Undo();

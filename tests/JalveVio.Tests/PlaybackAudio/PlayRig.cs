@@ -89,9 +89,8 @@ namespace JalveVio.Tests
             areaStart = Handle(rulerObject, false);
             areaEnd = Handle(rulerObject, true);
 
+            Set(panel, "timeStampView", ruler);
             ui.SetActive(true);
-            ruler.Configure();
-            ruler.Redraw();
             scene.Frames(1);
         }
 

@@ -191,9 +191,17 @@ namespace JalveVio.Tests
             PlayRig rig = new PlayRig(scene);
             EventLog events = new EventLog();
             float dopeEnd = rig.ruler.GetRectTransformPositionFromFrame(300);
+            AnimationTracksView tracks = Ui.Make<AnimationTracksView>(rig.panel.transform);
+            tracks.Configure();
+            Fields.Set(rig.panel, "tracksView", tracks);
+            AudioManager.Instance.AddMediaFromPath(new MediaPath(scene.Wav("a.wav", 0.5f)));
+            scene.FramesUntil(() => AudioManager.Instance.audioEffectors.Count > 0, 2);
+            BotAnimationTrack audio = AudioManager.Instance.audioEffectors[0].CreateNewTrack(PlayRig.Anim.selectedAnimationClip);
+            PlayRig.Anim.AddTrack(audio);
+            TonicTreeViewItemView row = Fields.Get<TonicTreeView>(tracks, "treeView").GetItem(new AnimationTrackCellTreeViewItemData(audio)).view;
 
             rig.tools.SetGraph(true);
-            Assert.True(rig.panel.InGraph);
+            Assert.True(rig.panel.InGraph && row.IsHidden);
             Assert.True(rig.handleSelector.activeSelf);
             Assert.Equal(1, events.Count<UIEvent_AnimationViewEnteredGraph>());
             Assert.Equal(dopeEnd - 55, rig.ruler.GetRectTransformPositionFromFrame(300), 2);
@@ -203,14 +211,15 @@ namespace JalveVio.Tests
             rig.tools.SetSim(true);
             Assert.True(rig.panel.InSimulate);
             rig.tools.SetDope(true);
-            Assert.True(rig.panel.InDope && !rig.handleSelector.activeSelf);
+            Assert.True(rig.panel.InDope && !rig.handleSelector.activeSelf && !row.IsHidden);
             Assert.Equal(1, events.Count<UIEvent_AnimationViewEnteredDope>());
 
             int zooms = events.Count<UIEvent_AnimationTimeFrameZoomChanged>();
-            rig.ruler.UpdateScaleSlider(1f);
+            TimeStampView ruler = scene.root.GetComponentInChildren<TimeStampView>();
+            ruler.UpdateScaleSlider(1f);
             Assert.Equal(zooms + 1, events.Count<UIEvent_AnimationTimeFrameZoomChanged>());
-            Assert.True(rig.ruler.GetRectTransformPositionFromFrame(300) > dopeEnd * 2);
-            rig.ruler.HandleScroll(Vector2.zero);
+            Assert.Equal(150 * 300, ruler.GetRectTransformPositionFromFrame(300), 0);
+            ruler.HandleScroll(Vector2.zero);
             Assert.Equal(zooms + 1, events.Count<UIEvent_AnimationTimeFrameZoomChanged>());
         }
     }
