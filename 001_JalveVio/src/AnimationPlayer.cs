@@ -600,7 +600,8 @@ public class AnimationPlayer : IEventResponder
     /// <summary>
     /// Start "playing" the animation, which basically just means begining a MovementSequence
     /// </summary>
-    public void StartPlay()
+    /// <param name="looping">a loop's restart, which always begins at the work area start</param>
+    public void StartPlay(bool looping = false)
     {
         // Repeated play requests while playing or pre-jogging are ignored.
         if (scrubState == ScrubState.Playing || scrubState == ScrubState.PrePlayJog) { return; }
@@ -631,11 +632,12 @@ public class AnimationPlayer : IEventResponder
         }
 
         // Play starts from the selected frame when it is inside the work area; otherwise it jumps
-        // to the work area start, but only if some track has keyframes.
+        // to the work area start, but only if some track has keyframes. A loop always restarts there.
         if (selectedFrame >= workAreaStart && selectedFrame < workAreaEnd)
         {
             moveToStart = false;
         }
+        moveToStart |= looping;
 
         int previousFrame = selectedFrame;
 
@@ -737,7 +739,7 @@ public class AnimationPlayer : IEventResponder
         // selected.
         if (clipCompleted && playExcecutedClip.loop && playExcecutedClip == GetClip())
         {
-            StartPlay();
+            StartPlay(true);
         }
         else
         {

@@ -122,7 +122,7 @@ namespace JalveVio.Tests
             Assert.Equal(ArticulationJoint.AxisType.PosX, joint.axis);
             MotorJointLink link = new MotorJointLink(joint, servo);
             link.RegisterWithJointAndMotor();
-            joint.ModifyOffset(135, ArticulationJoint.OffsetType.Maximum);
+            joint.ModifyOffset(120, ArticulationJoint.OffsetType.Maximum);
             Assert.True(link.HasHomeConflict());
             StudioSelectionManager.Instance.PartSelectionSet.SetSelection(joint);
             JointHomeMismatchModal prefab = Ui.Make<JointHomeMismatchModal>(Layouts.Prefab(scene.root, "Home Mismatch").transform);
@@ -131,8 +131,20 @@ namespace JalveVio.Tests
             ((JointHomeMismatchModal)modal.GetClone()).Cancel();
             scene.Frames(1);
             Assert.False(modal.IsShown);
+            EventsManager.Instance.SendEvent(new ShowMotorConflictResolutionModal());
+            ((JointHomeMismatchModal)modal.GetClone()).Apply();
+            scene.Frames(1);
+            Assert.Equal((-120f, 120f, false, false), (joint.offsetMin, joint.offsetMax, link.HasHomeConflict(), modal.IsShown));
+            PartsKit.Undo(scene);
+            Assert.Equal((-45f, 120f), (joint.offsetMin, joint.offsetMax));
+            EventsManager.Instance.SendEvent(new ShowMotorConflictResolutionModal());
+            JointHomeMismatchModal secondModal = (JointHomeMismatchModal)modal.GetClone();
+            secondModal.SetStrategy(1);
+            secondModal.Apply();
+            Assert.Equal((-45f, 45f), (joint.offsetMin, joint.offsetMax));
+            PartsKit.Undo(scene);
             link.Reballance();
-            Assert.Equal(1250, servo.HomePWM);
+            Assert.Equal(1273, servo.HomePWM);
             Assert.False(link.HasHomeConflict());
 
             PartsKit.Undo(scene);
@@ -143,7 +155,7 @@ namespace JalveVio.Tests
             PartsKit.Redo(scene);
             Assert.Equal((int)ArticulationJoint.AxisType.PosX, dropdown.value);
             PartsKit.Redo(scene);
-            Assert.Equal(1250, servo.HomePWM);
+            Assert.Equal(1273, servo.HomePWM);
         }
     
         static StudioFloatInputField FloatField()

@@ -69,6 +69,18 @@ namespace JalveVio.Tests
             float stoppedAt = TestScene.Movement(servo);
             rig.Until(() => false, 0.2f);
             Assert.Equal(stoppedAt, TestScene.Movement(servo));
+
+            PlayRig.Anim.AddAnimationClip(new BotAnimationClip(30, 15, "Empty") { loop = true });
+            EventLog emptyEvents = new EventLog();
+            rig.tools.HandlePlayClicked();
+            int wraps = 0, lastFrame = 0;
+            Assert.True(rig.Until(() => emptyEvents.Count<UIEvent_AnimationBeganPlaying>() >= 4, 5, () =>
+            {
+                wraps += PlayRig.Anim.SelectedFrame < lastFrame ? 1 : 0;
+                lastFrame = PlayRig.Anim.SelectedFrame;
+            }));
+            Assert.True(wraps >= 2 && PlayRig.Player.Playing);
+            rig.tools.HandlePlayClicked();
         }
 
         [Fact]

@@ -150,6 +150,15 @@ namespace JalveVio.Bottango.UI
 
         public void Apply()
         {
+            HomeResolutionResult result = new HomeResolutionResult(joint.motorLink, selectedResolutionType);
+            bool changeMin = selectedResolutionType == ResolutionType.ChangeJointMin;
+            ArticulationJoint.OffsetType offsetType = changeMin ? ArticulationJoint.OffsetType.Minimum : ArticulationJoint.OffsetType.Maximum;
+
+            JointOffsetChangedCommandState command = new JointOffsetChangedCommandState(joint, changeMin ? joint.offsetMin : joint.offsetMax, offsetType);
+            joint.ModifyOffset(changeMin ? result.jointOffsetMin : result.jointOffsetMax, offsetType);
+            command.newValue = changeMin ? joint.offsetMin : joint.offsetMax;
+            StudioUndo.Instance.RegisterCommandState(command);
+
             EventsManager.Instance.SendEvent(new HideMotorConflictResolutionModal());
         }
 
