@@ -276,8 +276,8 @@ public class AnimationCopyPaste
     }
 
     /// <summary>
-    /// Shifts the keyframes so the earliest lands on the selected frame, adds them to track, and
-    /// collects the undo state for that change.
+    /// Shifts the keyframes so the earliest of all copied keyframes lands on the selected frame,
+    /// adds them to track, and collects the undo state for that change.
     /// </summary>
     PasteResult AddKeyframesToTrack(BotAnimationTrack track, List<BotKeyframe> keyframes)
     {
@@ -290,7 +290,7 @@ public class AnimationCopyPaste
 
         BotKeyframe firstKeyframe = keyframes[0];
 
-        foreach (BotKeyframe keyframe in keyframes)
+        foreach (BotKeyframe keyframe in copiedKeyframes)
         {
             if (keyframe.Frame < firstKeyframe.Frame)
             {
