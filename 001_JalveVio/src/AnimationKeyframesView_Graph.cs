@@ -357,9 +357,9 @@ public class AnimationKeyframesView_Graph : AnimationKeyframesView
         // The layout is rebuilt right away so yMin and yMax already sit at their new places when
         // UpdateYMinMaxPositon reads them next.
         LayoutRebuilder.ForceRebuildLayoutImmediate(yAxisRectTransform);
+        UpdateYMinMaxPositon();
 
-        // The hint uses the min/max positions from before this rebuild; callers refresh them
-        // afterwards.
+        // The hint uses the min/max positions read after this rebuild.
         if(height > 0)
         {
             graphRangeHint.alpha = 1;
