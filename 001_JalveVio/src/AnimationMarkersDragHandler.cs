@@ -189,6 +189,7 @@ public class AnimationMarkersDragHandler : MonoBehaviour {
             if(unobscuredClipMarkers.Count > 0) {
                 foreach(var marker in unobscuredClipMarkers) {
                     obscuredClipMarkers.Remove(marker);
+                    finalDeletedCommandState.clipMarkers.Remove(marker);
                 }
                 AnimationManager.Instance.selectedAnimationClip.RestoreMarkers(unobscuredClipMarkers);
             }
