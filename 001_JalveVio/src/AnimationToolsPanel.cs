@@ -506,7 +506,7 @@ public class AnimationToolsPanel : MonoBehaviour, IEventResponder
 
     public void Update()
     {
-        if (supressKeyboard)
+        if (supressKeyboard || InputFieldSelectionHelper.AnyInputFieldSelected())
         {
             return;
         }
