@@ -53,7 +53,7 @@ public class AnimationTrackCellBlend : AnimationTrackCell
         {
             
             parent1D.SetActive(false);
-            parent2D.SetActive(false);
+            parent2D.SetActive(true);
             ConfigureInputField(movementInputFieldY2D, true);
             ConfigureInputField(movementInputFieldX, false);
             expandImageGO.SetActive(true);
@@ -97,18 +97,25 @@ public class AnimationTrackCellBlend : AnimationTrackCell
 
             //jog or not the position
             List<IAnimatableDriverTarget> jogTargets = new List<IAnimatableDriverTarget>();
-            // The value is passed in the third argument slot and the other slots are null, for
-            // both the X and the Y field.
-            jogTargets.Add(new DimensionalMovementDriverTarget(poseBlend.GetAnimatableDriver(), null, newMovement, null));
-            Jogger.SendJog(jogTargets);
+            // The value is passed in the Y slot for the Y field and the X slot for the X field, and
+            // the other slots are null.
+            jogTargets.Add(isY
+                ? new DimensionalMovementDriverTarget(poseBlend.GetAnimatableDriver(), null, newMovement, null)
+                : new DimensionalMovementDriverTarget(poseBlend.GetAnimatableDriver(), newMovement, null, null));
+            // The jog keeps the other axis where the blend is now.
+            DimensionalMovementDriverTarget current = poseBlend.GetAnimatableDriver().GetCurrentTarget() as DimensionalMovementDriverTarget;
+            Jogger.SendJog(new List<IAnimatableDriverTarget> { isY
+                ? new DimensionalMovementDriverTarget(poseBlend.GetAnimatableDriver(), current.targetMovementX, newMovement, null)
+                : new DimensionalMovementDriverTarget(poseBlend.GetAnimatableDriver(), newMovement, current.targetMovementY, null) });
             EventsManager.Instance.SendEvent(new UIEvent_KeyframeEligableJogBegan(jogTargets));
 
             lastInputedTextFloat = GetValueForLastInput(isY);
         }, () =>
         {
-            // The undo state is always taken from the internal Y track's keyframe, whichever field
-            // is edited.
-            MovementKeyframe movementKeyframe = (animationTrack as DimensionalAnimationTrack).internalTrackY.GetKeyframeFromFrame(AnimationManager.Instance.SelectedFrame) as MovementKeyframe;
+            // The undo state is taken from the keyframe of the internal track matching the edited
+            // field.
+            DimensionalAnimationTrack dimensionalTrack = animationTrack as DimensionalAnimationTrack;
+            MovementKeyframe movementKeyframe = (isY ? dimensionalTrack.internalTrackY : dimensionalTrack.internalTrackX).GetKeyframeFromFrame(AnimationManager.Instance.SelectedFrame) as MovementKeyframe;
             if (movementKeyframe != null)
             {
                 return new MovementKeyframeEditedCommandState(movementKeyframe);
