@@ -125,7 +125,7 @@ public class AudioMovementCurve : IMovementCurve
 
         // Example: a curve from 8 s to 12 s trimmed to 5 s to 10 s starts at 3 s and is cut to 2 s
         // long.
-        if(thisEndTime - trimStartTime > trimEndTime)
+        if(thisEndTime > trimEndTime)
         {
             newDuration = originalDuration - newStartTime;
         }
