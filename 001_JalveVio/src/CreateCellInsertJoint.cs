@@ -42,6 +42,7 @@ public class CreateCellInsertJoint : CreateCell
         }
 
         Part parent = null;
+        bool parentSet = false;
         foreach (var part in selectedParts)
         {
             if (part.Locked)
@@ -50,9 +51,10 @@ public class CreateCellInsertJoint : CreateCell
                 return;
             }
             Part currentParent = PartDepot.Instance.GetPartParent(part);
-            if (parent == null)
+            if (!parentSet)
             {
                 parent = currentParent;
+                parentSet = true;
             }
             else if (parent != currentParent)
             {
@@ -85,6 +87,7 @@ public class CreateCellInsertJoint : CreateCell
 
         List<Vector3> newPositions = new List<Vector3>();
         Part parent = null;
+        bool parentSet = false;
 
         foreach (var part in parts)
         {
@@ -94,9 +97,10 @@ public class CreateCellInsertJoint : CreateCell
                 return;
             }
             Part currentParent = PartDepot.Instance.GetPartParent(part);
-            if (parent == null)
+            if (!parentSet)
             {
                 parent = currentParent;
+                parentSet = true;
             }
             else if (parent != currentParent)
             {
