@@ -61,7 +61,7 @@ public class JointOffsetGizmo : ObjectTransformGizmo
     /// </summary>
     public override void OnGizmoDragEnd(int handleId)
     {
-        base.OnGizmoDragBegin(handleId);
+        base.OnGizmoDragEnd(handleId);
 
         if (draggedChain != null)
         {
@@ -336,11 +336,12 @@ public class PartTransformGizmo : ObjectTransformGizmo
             for (int i = 0; i < allChildren.Count; i++)
             {
                 Vector3 positionOld = allChildren[i].HomeLocalPosition;
+                Quaternion rotationOld = allChildren[i].HomeLocalRotation;
                 allChildren[i].partView.transform.position = childPositions[i];
                 allChildren[i].partView.transform.rotation = childRotations[i];
                 allChildren[i].HomeLocalPosition = allChildren[i].partView.transform.localPosition;
                 allChildren[i].HomeLocalRotation = allChildren[i].partView.transform.localRotation;
-                EventsManager.Instance.SendEvent(new UIEvent_PartHomeLocalTransformChanged(part, part.HomeLocalRotation, positionOld));
+                EventsManager.Instance.SendEvent(new UIEvent_PartHomeLocalTransformChanged(allChildren[i], rotationOld, positionOld));
             }
         }
     }
@@ -395,7 +396,7 @@ public class PartTransformGizmo : ObjectTransformGizmo
                 allChildren[i].partView.transform.rotation = childRotations[i];
                 allChildren[i].HomeLocalPosition = allChildren[i].partView.transform.localPosition;
                 allChildren[i].HomeLocalRotation = allChildren[i].partView.transform.localRotation;
-                EventsManager.Instance.SendEvent(new UIEvent_PartHomeLocalTransformChanged(part, rotationOld, positionOld));
+                EventsManager.Instance.SendEvent(new UIEvent_PartHomeLocalTransformChanged(allChildren[i], rotationOld, positionOld));
             }
         }
     }
