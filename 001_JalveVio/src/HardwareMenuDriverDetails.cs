@@ -149,8 +149,11 @@ public class HardwareMenuDriverDetails : MonoBehaviour, IEventResponder, IAnimat
     private void OnEnable()
     {
         // On the first enable selectedController may not be set yet, and Configure indexes
-        // controllerMetaData with it.
-        Configure(selectedController);
+        // controllerMetaData with it, so it waits for a selection in that case.
+        if (selectedController != null)
+        {
+            Configure(selectedController);
+        }
         shouldRefresh = false;
     }
 
@@ -233,12 +236,14 @@ public class HardwareMenuDriverDetails : MonoBehaviour, IEventResponder, IAnimat
         {
             if (selectedController != newSelectedEvent.controller)
             {
+                if (selectedMetaData != null) { selectedMetaData.Paused = false; }
                 selectedController = newSelectedEvent.controller;
                 selectedMetaData = SerialCommsManager.Instance.controllerMetaData[selectedController];
                 // The fields stay paused until the refresh animation event rebinds them, so an
                 // edit in progress cannot write to the new driver's metadata.
                 nameInputField.paused = true;
                 baudRateInputField.paused = true;
+                queryInput.paused = true;
                 shouldRefresh = true;
                 refreshAnimation.Play();
             }
@@ -433,6 +438,7 @@ public class HardwareMenuDriverDetails : MonoBehaviour, IEventResponder, IAnimat
                 Configure(selectedController);
                 nameInputField.paused = false;
                 baudRateInputField.paused = false;
+                queryInput.paused = false;
                 shouldRefresh = false;
             }
         }
