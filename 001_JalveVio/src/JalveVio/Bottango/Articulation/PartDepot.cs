@@ -348,13 +348,13 @@ namespace JalveVio.Bottango.Articulation
                     var oldRoot = (part as IKChain).rootJoint;
                     if (oldRoot != null && cloneMap.ContainsKey(oldRoot))
                     {
-                        (part as IKChain).rootJoint = cloneMap[oldRoot] as ArticulationJoint;
+                        (cloneMap[part] as IKChain).rootJoint = cloneMap[oldRoot] as ArticulationJoint;
                     }
 
                     var oldTip = (part as IKChain).TipPoint;
                     if (oldTip != null && cloneMap.ContainsKey(oldTip))
                     {
-                        (part as IKChain).TipPoint = cloneMap[oldTip] as Structure;
+                        (cloneMap[part] as IKChain).TipPoint = cloneMap[oldTip] as Structure;
                     }
                 }
             }
