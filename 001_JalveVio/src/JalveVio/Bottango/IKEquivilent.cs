@@ -185,13 +185,17 @@ namespace JalveVio.Bottango
 
         /// <summary>
         /// Destroying the outermost holder also removes the whole sim hierarchy below it. With no
-        /// parent parts, topLevelParent is null and nothing is destroyed here.
+        /// parent parts, topLevelParent is null and the root sim object is destroyed instead.
         /// </summary>
         public void Destroy()
         {
             if (topLevelParent != null)
             {
                 GameObject.Destroy(topLevelParent.gameObject);
+            }
+            else if (rootObject != null)
+            {
+                GameObject.Destroy(rootObject);
             }
         }
 
