@@ -164,7 +164,7 @@ namespace JalveVio.Bottango.UI
             if (target is IKChain ikChain)
             {
                 // The IK animation lock shows the icon only in Animate mode. The general Locked
-                // check below then decides the icon again, and its result is the one that stays.
+                // check below shows the icon when locked and otherwise keeps this IK result.
                 lockedImage.SetActive(ikChain.animLocked && EventsDispatcherManager.Instance.GetCurrentMode() == EventsDispatcherManager.Mode.Animate);           
             }
 
@@ -177,7 +177,7 @@ namespace JalveVio.Bottango.UI
             }
             else
             {
-                lockedImage.SetActive(false);
+                lockedImage.SetActive(target is IKChain animLockChain && animLockChain.animLocked && EventsDispatcherManager.Instance.GetCurrentMode() == EventsDispatcherManager.Mode.Animate);
                 itemNameLabel.color = normalTextColor;
                 if (TargetShouldShowSubjointView())
                 {
