@@ -17,7 +17,7 @@ namespace JalveVio.Bottango.UI
 
     private bool scrubLockInProgress;
     /// <summary>
-    /// Screen x at pointer down. The scrub lock offset is measured from this point.
+    /// Screen x of the last unlocked scrub, less the current offset. The scrub lock offset is measured from this point.
     /// </summary>
     private float scrubLockStartMousePos;
     /// <summary>
@@ -87,6 +87,7 @@ namespace JalveVio.Bottango.UI
         // Removes the motion made while locked, so the playhead resumes from where the lock left
         // it instead of jumping to the cursor.
         adjustedScreenPosition.x += (scrubLockMouseOffset * -1);
+        scrubLockStartMousePos = adjustedScreenPosition.x;
 
         // A null camera is what Unity expects for a Screen Space Overlay canvas.
         RectTransformUtility.ScreenPointToLocalPointInRectangle(this.transform as RectTransform, adjustedScreenPosition, null, out localPosition);
@@ -95,8 +96,8 @@ namespace JalveVio.Bottango.UI
       }
       else
       {
-        // The offset is overwritten, not accumulated, and always measured from the pointer down
-        // position.
+        // The offset is overwritten, not accumulated, and always measured from the last unlocked
+        // scrub position.
         scrubLockMouseOffset = eventData.position.x - scrubLockStartMousePos;
       }
     }
