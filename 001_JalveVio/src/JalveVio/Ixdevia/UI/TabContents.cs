@@ -44,7 +44,7 @@ namespace JalveVio.Ixdevia.UI
                 }
 
                 // Only a different spawner swaps the tab; a repeat spawn from the active one
-                // leaves the current size and tween alone.
+                // leaves the current size and tween alone unless a collapse is running.
                 if (activeSpawner != spawned.spawnedMenu)
                 {
                     if (activeSpawner != null)
@@ -61,6 +61,10 @@ namespace JalveVio.Ixdevia.UI
 
                     activeSpawner = spawned.spawnedMenu;
 
+                    HandleShowTab(spawned.desiredSize);
+                }
+                else if (killTween != null)
+                {
                     HandleShowTab(spawned.desiredSize);
                 }
             }
