@@ -33,7 +33,7 @@ public class MotorConfigurationPanel : BaseMenu
     protected Motor motor;
 
     /// <summary>
-    /// Null until the first test. A test that would resend this same signal does nothing.
+    /// Null until the first test of the selected motor. A test that would resend this same signal does nothing.
     /// </summary>
     public int? lastTestedSignal;
 
@@ -50,6 +50,10 @@ public class MotorConfigurationPanel : BaseMenu
         ISelectable selectedItem = StudioSelectionManager.Instance.PartSelectionSet.GetSingleSelectedItemIfOnlySelected();
         if (selectedItem != null && selectedItem is Motor)
         {
+            if (motor != selectedItem)
+            {
+                lastTestedSignal = null;
+            }
             motor = selectedItem as Motor;
         }
         else
