@@ -259,6 +259,13 @@ public class MovementManager : MonoBehaviour, IEventResponder
                 if(!hasOverlap)
                 {
                     curvesToPlay.Add(danglingCurve);
+
+                    if (!driversToCurvesInOrder.ContainsKey(danglingCurve.GetAnimatableDriver()))
+                    {
+                        driversToCurvesInOrder.Add(danglingCurve.GetAnimatableDriver(), new List<IMovementCurve>());
+                    }
+
+                    driversToCurvesInOrder[danglingCurve.GetAnimatableDriver()].Add(danglingCurve);
                 }
             }
         }
