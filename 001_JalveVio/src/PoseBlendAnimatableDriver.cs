@@ -328,7 +328,7 @@ public class PoseBlendAnimatableDriver : IAnimatableDriver
         if(includeSubAnimatableHardwareEffectors){
             foreach (IAnimatable subAnimatable in GetAllSubAnimatables(false))
             {
-                effectors.AddRange(subAnimatable.GetAnimatableDriver().GetHardwareEffectors(true));
+                effectors.AddRange(subAnimatable.GetAnimatableDriver().GetHardwareEffectors(false));
             }
         }
 
