@@ -243,9 +243,8 @@ public class PoseBlendSubcellDataItem : ITreeViewItemData
 	public Dictionary<ISelectable, SelectionSet> GetSelectables()
 	{
 		Dictionary<ISelectable, SelectionSet> selectables = new Dictionary<ISelectable, SelectionSet>();
-		// The selection set used here is PartSelectionSet, not the blend-target set that the view
-		// registers with.
-		selectables.Add(weightPoint, StudioSelectionManager.Instance.PartSelectionSet);
+		// The selection set used here is the blend-target set that the view registers with.
+		selectables.Add(weightPoint, StudioSelectionManager.Instance.BlendTargetSelectionSet);
 		return selectables;
 	}
 
