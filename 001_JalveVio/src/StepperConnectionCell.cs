@@ -386,9 +386,9 @@ public class StepperConnectionCell : BaseMenu
 
     void ConfigI2CStepper()
     {
-        // The pin field and the address field both write to this one holder value, so a preview in
-        // one can become the value the other commits.
+        // The pin field and the address field each write to their own holder value.
         int holderValue = 0;
+        int holderValueAddress = 0;
         pinI2C.Configure(
             getInt: () => { return stepper.pins[0]; },
             setPreviewInt: (int i) => { holderValue = i; if (holderValue > 255) { holderValue = 255; } },
@@ -420,7 +420,7 @@ public class StepperConnectionCell : BaseMenu
         // neither way leaves the holder unchanged, and any result is held to at most 255.
         addressI2C.Configure(
             getString: () => { return "0x" + (stepper.serializedMotorHardwareConfiguration as SerializedI2CStepperHardwareConfiguration).I2CAddress.ToString("X", CultureInfo.InvariantCulture); },
-            setPreviewString: (s) => { int a = 0; if (int.TryParse(s, out a)) { holderValue = a; if (holderValue > 255) { holderValue = 255; } } else { try { int b = Convert.ToInt32(s, 16); holderValue = b; if (holderValue > 255) { holderValue = 255; } } catch { } } },
+            setPreviewString: (s) => { int a = 0; if (int.TryParse(s, out a)) { holderValueAddress = a; if (holderValueAddress > 255) { holderValueAddress = 255; } } else { try { int b = Convert.ToInt32(s, 16); holderValueAddress = b; if (holderValueAddress > 255) { holderValueAddress = 255; } } catch { } } },
             getStateToUndo: () => { return null; },
             applyUndoValueToInputOrEvent: (command, s) => { });
 
@@ -429,10 +429,10 @@ public class StepperConnectionCell : BaseMenu
         {
             if (addressI2C.inputField.wasCanceled) return;
             SerializedI2CStepperHardwareConfiguration serilizedI2C = stepper.serializedMotorHardwareConfiguration as SerializedI2CStepperHardwareConfiguration;
-            if (serilizedI2C.I2CAddress != holderValue)
+            if (serilizedI2C.I2CAddress != holderValueAddress)
             {
                 bool wasLive = stepper.live;
-                serilizedI2C.I2CAddress = holderValue;
+                serilizedI2C.I2CAddress = holderValueAddress;
                 stepper.SetLive(false);
                 EventsManager.Instance.SendEvent(new UIEvent_EffectorLiveChanged(stepper, false));
                 if (wasLive && !stepper.live)
