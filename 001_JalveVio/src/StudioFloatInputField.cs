@@ -56,6 +56,11 @@ public class StudioFloatInputField : MonoBehaviour
 		GetCommandState = null;
 		UpdateCommandState = null;
 		GetTargetColor = null;
+		if (commandState != null)
+		{
+			StudioUndo.Instance.RegisterCommandState(commandState);
+			commandState = null;
+		}
 		initialized = false;
 		OnFocusStart = null;
 		OnFocusEnd = null;

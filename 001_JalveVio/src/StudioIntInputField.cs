@@ -52,6 +52,11 @@ public class StudioIntInputField : MonoBehaviour
 		GetCommandState = null;
 		UpdateCommandState = null;
 		GetTargetColor = null;
+		if (commandState != null)
+		{
+			StudioUndo.Instance.RegisterCommandState(commandState);
+			commandState = null;
+		}
 		initialized = false;
 		OnFocusStart = null;
 		// Unlike the float field, Clear leaves paused and focusStarted unchanged.

@@ -49,6 +49,11 @@ public class StudioStringInputField : MonoBehaviour
 		GetCommandState = null;
 		UpdateCommandState = null;
 		GetTargetColor = null;
+		if (commandState != null)
+		{
+			StudioUndo.Instance.RegisterCommandState(commandState);
+			commandState = null;
+		}
 		initialized = false;
 		OnFocusStart = null;
 		OnFocusEnd = null;
