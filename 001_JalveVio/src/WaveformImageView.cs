@@ -221,6 +221,8 @@ public class WaveformImageView : MonoBehaviour {
         // A new texture is made only when the width changes. Otherwise the existing one is
         // overwritten in place.
         if(texture == null || texture.width != totalSamples) {
+            if(texture != null)
+                Destroy(texture);
             texture = new Texture2D(totalSamples, PIXELS_Y, TextureFormat.RGBA32, false);
             // Point filtering keeps the one-pixel columns sharp when the image is stretched to the
             // widget.
