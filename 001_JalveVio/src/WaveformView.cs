@@ -53,7 +53,7 @@ public class WaveformView : MaskableGraphic {
 
         // The resolution must stay at least 2. OnPopulateMesh draws nothing below that, and the x
         // spacing divides by resolution - 1.
-        resolution = Mathf.RoundToInt(resolution * percentToRender);
+        resolution = Mathf.Max(2, Mathf.RoundToInt(resolution * percentToRender));
 
         int sampleCount = Mathf.CeilToInt(audioClip.samples * audioClip.channels * percentToRender);
         if (sampleCount % 2 != 0) {
