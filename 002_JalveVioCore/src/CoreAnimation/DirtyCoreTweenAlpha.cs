@@ -47,6 +47,7 @@ namespace JalveVio.Core.CoreAnimation
                 }
             }
             float targetAlpha = forward ? endAlpha : startAlpha;
+            currentTweener = null;
             if (canvasGroup != null)
             {
                 currentTweener = (canvasGroup.DOFade(targetAlpha, duration)).SetEase(ease);

@@ -48,13 +48,17 @@ namespace JalveVio.Core.CoreAnimation
                 }
                 // currentTweener is cleared after the caller's callback, so IsPlaying is still
                 // true inside onComplete.
+                Tweener startedTweener = currentTweener;
                 Action modifiedOnComplete = () =>
                 {
                     if (onComplete != null)
                     {
                         onComplete();
                     }
-                    currentTweener = null;
+                    if (currentTweener == startedTweener)
+                    {
+                        currentTweener = null;
+                    }
                 };
                 currentTweener.OnComplete(() =>
                 {
