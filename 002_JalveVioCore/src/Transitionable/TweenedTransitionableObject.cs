@@ -164,7 +164,7 @@ namespace JalveVio.Core.Transitionable
                         }
                         else
                         {
-                            introTweeners[i].Play(false, null, true);
+                            introTweeners[i].Play(false, null, false);
                         }
                     }
                 }
