@@ -141,6 +141,9 @@ namespace JalveVio.Tests
             Assert.Equal((0, 10), (m[0].frame, m[1].frame));
             v[1].OnEndDrag(PlayRig.At(X(0)));
             Assert.Contains(m[2], a.clip.markers);
+            a.undo.Undo();
+            a.undo.Redo();
+            Assert.Contains(m[2], a.clip.markers);
             v[2].Configure(m[2]);
             v[0].OnBeginDrag(PlayRig.At(X(0)));
             v[0].OnDrag(PlayRig.At(X(30)));

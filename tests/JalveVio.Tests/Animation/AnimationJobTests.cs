@@ -227,6 +227,15 @@ namespace JalveVio.Tests
             Assert.Equal(new[] { 10, 14 }, Anim.Frames(track));
             a.undo.Redo();
             Assert.Equal(new[] { 10, 14, 100, 104 }, Anim.Frames(track));
+
+            // Keys copied from two tracks keep their spacing: the earliest of all lands on the playhead.
+            Servo other = a.scene.Spawn(new Servo());
+            MovementKeyframe k20 = a.Key(other, 20, 0.7f);
+            a.Select(k10, k20);
+            tools.Copy();
+            a.Go(200);
+            tools.Paste();
+            Assert.Equal(new[] { 20, 210 }, Anim.Frames(a.Track(other)));
         }
 
         [Fact]

@@ -142,6 +142,18 @@ namespace JalveVio.Tests
             BotAnimationClip clip = AnimationManager.Instance.selectedAnimationClip;
             Assert.Equal(2, ((DimensionalAnimationTrack)clip.GetAnimationTrackForAnimatable(blend)).internalTrackY.GetAllKeyframes().Count);
             Assert.Null(clip.GetAnimationTrackForAnimatable(j));
+            // Typing a Y value in the blend's track row jogs Y and keeps X where it is.
+            AnimationTrackCellBlend trackCell = new GameObject().AddComponent<AnimationTrackCellBlend>();
+            Fields.Set(trackCell, "animationTrack", clip.GetAnimationTrackForAnimatable(blend));
+            Fields.Set(trackCell, "poseBlend", blend);
+            StudioFloatInputField yField = trackCell.gameObject.AddComponent<StudioFloatInputField>();
+            yField.inputField = trackCell.gameObject.AddComponent<TMPro.TMP_InputField>();
+            yField.inputField.textComponent = trackCell.gameObject.AddComponent<TMPro.TextMeshProUGUI>();
+            Anim.Call(trackCell, "ConfigureInputField", yField, true);
+            scene.Type(yField.inputField, "0.25");
+            Assert.True(scene.FramesUntil(() => Mathf.Abs(TestScene.Movement(j) - 0.25f) < 1e-3f, 5));
+            Assert.Equal(0.5f, ((DimensionalMovementDriverTarget)blend.GetAnimatableDriver().GetCurrentTarget()).targetMovementX);
+            StudioUndo.Instance.Undo();
 
             Playhead(scene, 0);
             Assert.True(scene.FramesUntil(() => TestScene.Movement(j) < 0.01f, 5));

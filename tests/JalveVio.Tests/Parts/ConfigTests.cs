@@ -62,6 +62,14 @@ namespace JalveVio.Tests
             PartsKit.Redo(scene);
             Assert.Equal(2400, servo.MaximumPWM);
             Assert.Equal(2100, servo.HomePWM);
+
+            // A jog of another motor merged into a running jog still brings the first to its end.
+            Servo other = scene.Spawn(new Servo());
+            Jogger.SendJog(new List<IAnimatableDriverTarget> { new MovementDriverTarget(servo.GetAnimatableDriver(), 0f) });
+            scene.Frames(2);
+            Jogger.SendJog(new List<IAnimatableDriverTarget> { new MovementDriverTarget(other.GetAnimatableDriver(), 1f) });
+            Assert.True(scene.FramesUntil(() => MovementManager.Instance.inProgressSequence == null, 5));
+            Assert.Equal(0f, TestScene.Movement(servo), 3);
         }
     
         [Fact]
@@ -104,6 +112,19 @@ namespace JalveVio.Tests
                 PartsKit.Redo(scene);
             }
             Assert.Equal("9", stepper.GetSerialIdentifier());
+
+            // Going straight from the I2C pin field to the address field keeps each value apart.
+            cell.ChangeConnectionType(2);
+            SerializedI2CStepperHardwareConfiguration i2c = (SerializedI2CStepperHardwareConfiguration)stepper.serializedMotorHardwareConfiguration;
+            cell.pinI2C.inputField.ActivateInputField();
+            scene.Frames(1);
+            cell.pinI2C.inputField.text = "5";
+            scene.Frames(2);
+            cell.pinI2C.inputField.DeactivateInputField();
+            cell.addressI2C.inputField.ActivateInputField();
+            scene.Frames(2);
+            Assert.Equal(5, i2c.Pin);
+            Assert.Equal(0x60, i2c.I2CAddress);
         }
     
         [Fact]

@@ -95,6 +95,20 @@ namespace JalveVio.Tests
             Assert.Equal(new List<Part> { copy }, PartsKit.Selected());
             Assert.Contains(servoCopy, SerialCommsManager.Instance.controllerMetaData[driver].Effectors);
             Assert.Contains(eventCopy, SerialCommsManager.Instance.controllerMetaData[driver].Effectors);
+
+            // A duplicated IK chain points at the copied parts and leaves the original's as they were.
+            StructureSphere tip = scene.Spawn(new StructureSphere(), joint);
+            IKChain ik = scene.Spawn(new IKChain());
+            ik.rootJoint = joint;
+            ik.TipPoint = tip;
+            StudioSelectionManager.Instance.PartSelectionSet.SetSelection(new List<ISelectable> { cube, ik });
+            tools.HandleDuplicate();
+            scene.Frames(1);
+            Assert.Same(joint, ik.rootJoint);
+            Assert.Same(tip, ik.TipPoint);
+            IKChain ikCopy = PartDepot.Instance.GetParts<IKChain>().Find(c => c != ik);
+            Assert.NotSame(joint, ikCopy.rootJoint);
+            Assert.NotSame(tip, ikCopy.TipPoint);
         }
 
         [Fact]

@@ -41,6 +41,15 @@ namespace JalveVio.Tests
             Assert.Equal(new List<Part> { first, joint }, PartDepot.Instance.GetTopLevelParts());
             Assert.Equal(new List<Part> { a, b }, PartDepot.Instance.GetAllChildParts(joint));
             PartsKit.Near(new Vector3(1, 0, 2), b.HomeLocalPosition);
+
+            // A top-level part with a part under another parent is no valid selection.
+            Part c = scene.Spawn(new StructureCube(), first);
+            StudioSelectionManager.Instance.PartSelectionSet.SetSelection(new List<ISelectable> { joint, c });
+            Assert.False(Fields.Get<JalveVio.Core.UI.JalveVioButton>(cell, "spawnButton").desiredInteractableState);
+            cell.DoCreate(false);
+            scene.Frames(1);
+            Assert.Single(PartDepot.Instance.GetParts<ArticulationJoint>());
+            Assert.Null(PartDepot.Instance.GetPartParent(joint));
         }
 
         [Fact]
