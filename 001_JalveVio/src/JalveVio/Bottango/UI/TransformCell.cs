@@ -415,13 +415,13 @@ namespace JalveVio.Bottango.UI
                 LockInteractivity(false);
             }
 
-            // A lock change on this part only ever tries to unlock; the target.Locked check inside
-            // LockInteractivity keeps a part that became locked still locked.
+            // A lock change on this part locks the cell when the part became locked and otherwise
+            // tries to unlock it.
             if(baseEvent is Articulation.UIEvent_PartLockChanged partLockChanged)
             {
                 if(partLockChanged.part == target)
                 {
-                    LockInteractivity(false);
+                    LockInteractivity(target.Locked);
                 }
             }
         }
