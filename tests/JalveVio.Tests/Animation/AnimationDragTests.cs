@@ -26,7 +26,7 @@ namespace JalveVio.Tests
         }
 
         [Fact]
-        public void A8_DraggedKeyframesMoveInTimeAndValueHonouringAxisLocks()
+        public void DraggedKeyframesMoveInTimeAndValueHonouringAxisLocks()
         {
             using Anim a = new Anim();
             MovementKeyframe k30 = a.Key(a.servo, 30, 0.2f);
@@ -72,7 +72,7 @@ namespace JalveVio.Tests
         }
 
         [Fact]
-        public void A11_HandleTypesAndDraggedTangentsShapeTheCurve()
+        public void HandleTypesAndDraggedTangentsShapeTheCurve()
         {
             using Anim a = new Anim();
             a.Key(a.servo, 0, 0f);
@@ -112,7 +112,7 @@ namespace JalveVio.Tests
         }
 
         [Fact]
-        public void A12_DraggedMarkersMoveTogetherAndCoverOthersUntilUndone()
+        public void DraggedMarkersMoveTogetherAndCoverOthersUntilUndone()
         {
             using Anim a = new Anim();
             AnimationToolsPanel tools = a.Tools();

@@ -10,7 +10,7 @@ namespace JalveVio.Tests
     public class AnimationJobTests
     {
         [Fact]
-        public void A1_ClipsAreCreatedDuplicatedReorderedAndDeletedWithUndo()
+        public void ClipsAreCreatedDuplicatedReorderedAndDeletedWithUndo()
         {
             using Anim a = new Anim();
             BotAnimationClip first = a.clip;
@@ -48,7 +48,7 @@ namespace JalveVio.Tests
         }
 
         [Fact]
-        public void A2_ClipNameDurationAndLoopEditsUndo()
+        public void ClipNameDurationAndLoopEditsUndo()
         {
             using Anim a = new Anim();
             BotAnimationClip clip = a.clip;
@@ -78,7 +78,7 @@ namespace JalveVio.Tests
         }
 
         [Fact]
-        public void A3_TrackForAPartIsAddedSelectedSoloedAndUndone()
+        public void TrackForAPartIsAddedSelectedSoloedAndUndone()
         {
             using Anim a = new Anim();
             BotAnimationTrack track = a.servo.CreateNewTrack(a.clip);
@@ -98,7 +98,7 @@ namespace JalveVio.Tests
         }
 
         [Fact]
-        public void A4_TracksAreDeletedWithDeleteAndReorderedWithUndo()
+        public void TracksAreDeletedWithDeleteAndReorderedWithUndo()
         {
             using Anim a = new Anim();
             Servo other = a.scene.Spawn(new Servo());
@@ -124,7 +124,7 @@ namespace JalveVio.Tests
         }
 
         [Fact]
-        public void A5_RetargetMovesTheTrackToThePickedPart()
+        public void RetargetMovesTheTrackToThePickedPart()
         {
             using Anim a = new Anim();
             Servo other = a.scene.Spawn(new Servo());
@@ -144,7 +144,7 @@ namespace JalveVio.Tests
         }
 
         [Fact]
-        public void A6_SlidingAServoInAnimateModeKeysItAndMovesIt()
+        public void SlidingAServoInAnimateModeKeysItAndMovesIt()
         {
             using Anim a = new Anim();
             MotorSliderViewCanvas slider = a.servo.partView.GetComponentInChildren<MotorSliderViewCanvas>(true);
@@ -167,7 +167,7 @@ namespace JalveVio.Tests
         }
 
         [Fact]
-        public void A7_AddKeyframeButtonKeysTheCurrentPose()
+        public void AddKeyframeButtonKeysTheCurrentPose()
         {
             using Anim a = new Anim();
             a.Key(a.servo, 0, 0.2f);
@@ -186,7 +186,7 @@ namespace JalveVio.Tests
         }
 
         [Fact]
-        public void A9_DeleteRemovesSelectedKeyframesAndRebalancesNeighbours()
+        public void DeleteRemovesSelectedKeyframesAndRebalancesNeighbours()
         {
             using Anim a = new Anim();
             MovementKeyframe k0 = a.Key(a.servo, 0, 0f);
@@ -208,7 +208,7 @@ namespace JalveVio.Tests
         }
 
         [Fact]
-        public void A10_CopiedKeyframesPasteAtThePlayhead()
+        public void CopiedKeyframesPasteAtThePlayhead()
         {
             using Anim a = new Anim();
             MovementKeyframe k10 = a.Key(a.servo, 10, 0.2f);
@@ -239,7 +239,7 @@ namespace JalveVio.Tests
         }
 
         [Fact]
-        public void A12_MarkersAreAddedOnTheClipOrTrackAndDeleted()
+        public void MarkersAreAddedOnTheClipOrTrackAndDeleted()
         {
             using Anim a = new Anim();
             AnimationToolsPanel tools = a.Tools();

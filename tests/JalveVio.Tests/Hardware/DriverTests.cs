@@ -34,7 +34,7 @@ namespace JalveVio.Tests
         static string[] Texts(Component c) => c.GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text).ToArray();
 
         [Fact]
-        public void H2_AddDriverDeleteMovesEffectorsToDefaultUndoAndLastDriverStays()
+        public void AddDriverDeleteMovesEffectorsToDefaultUndoAndLastDriverStays()
         {
             using TestScene scene = new TestScene();
             SerialController first = NewProject(scene);
@@ -68,7 +68,7 @@ namespace JalveVio.Tests
         }
 
         [Fact]
-        public void H4_DriverLiveToggleAndLiveOnLaunchFlagsAreSavedAndHonouredOnOpen()
+        public void DriverLiveToggleAndLiveOnLaunchFlagsAreSavedAndHonouredOnOpen()
         {
             using TestScene scene = new TestScene();
             SerialController c = NewProject(scene);
@@ -105,7 +105,7 @@ namespace JalveVio.Tests
         }
 
         [Fact]
-        public void H5_StatusMenuListsDriversWithMotorsAndJumpsToThem()
+        public void StatusMenuListsDriversWithMotorsAndJumpsToThem()
         {
             using TestScene scene = new TestScene();
             SerialController c = NewProject(scene);
@@ -131,7 +131,7 @@ namespace JalveVio.Tests
         }
 
         [Fact]
-        public void H9_LogShowsDriverMessagesAndSavesThem()
+        public void LogShowsDriverMessagesAndSavesThem()
         {
             using TestScene scene = new TestScene();
             NewProject(scene);

@@ -25,7 +25,7 @@ namespace JalveVio.Tests
             return scene.FramesUntil(() => driver.Got(command).Length > 0, 10);
         }
 
-        /// <summary>H6: the effector goes live through the status panel of the selected part.</summary>
+        /// <summary>The effector goes live through the status panel of the selected part.</summary>
         static MotorStatusPanel GoLive(EffectorPart part)
         {
             StudioSelectionManager.Instance.PartSelectionSet.SetSelection(part);
@@ -36,7 +36,7 @@ namespace JalveVio.Tests
         }
 
         [Fact]
-        public void H1_GoLiveConnectsDefaultDriverOfflineStopsAndLostPortGivesNoPort()
+        public void GoLiveConnectsDefaultDriverOfflineStopsAndLostPortGivesNoPort()
         {
             using TestScene scene = new TestScene();
             using DriverStandIn driver = new DriverStandIn();
@@ -62,7 +62,7 @@ namespace JalveVio.Tests
         }
 
         [Fact]
-        public void H3_RenamingAndQueryEditReconnectOnTheQueriedPort()
+        public void RenamingAndQueryEditReconnectOnTheQueriedPort()
         {
             using TestScene scene = new TestScene();
             scene.NewProject();
@@ -90,7 +90,7 @@ namespace JalveVio.Tests
         }
 
         [Fact]
-        public void H6_LiveServoRegistersOnDriverAndPinCollisionIsRefused()
+        public void LiveServoRegistersOnDriverAndPinCollisionIsRefused()
         {
             using TestScene scene = new TestScene();
             using DriverStandIn driver = new DriverStandIn();
@@ -112,7 +112,7 @@ namespace JalveVio.Tests
         }
 
         [Fact]
-        public void H7_JogSliderSendsCurveToDriver()
+        public void JogSliderSendsCurveToDriver()
         {
             using TestScene scene = new TestScene();
             using DriverStandIn driver = new DriverStandIn();
@@ -131,7 +131,7 @@ namespace JalveVio.Tests
         }
 
         [Fact]
-        public void H8_SynchronizeStepperSendsSyncAndMarksSynced()
+        public void SynchronizeStepperSendsSyncAndMarksSynced()
         {
             using TestScene scene = new TestScene();
             using DriverStandIn driver = new DriverStandIn();

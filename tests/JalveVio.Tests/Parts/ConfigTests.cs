@@ -25,7 +25,7 @@ namespace JalveVio.Tests
         }
 
         [Fact]
-        public void R11_ServoSignalRangeHomeAndTest()
+        public void ServoSignalRangeHomeAndTest()
         {
             using TestScene scene = new TestScene();
             scene.NewProject();
@@ -73,7 +73,7 @@ namespace JalveVio.Tests
         }
     
         [Fact]
-        public void R12_StepperConnectionPinsAndTypeUndoRedo()
+        public void StepperConnectionPinsAndTypeUndoRedo()
         {
             using TestScene scene = new TestScene();
             scene.NewProject();
@@ -128,7 +128,7 @@ namespace JalveVio.Tests
         }
     
         [Fact]
-        public void R13_JointAxisAndMotorLinkReballanceUndoRedo()
+        public void JointAxisAndMotorLinkReballanceUndoRedo()
         {
             using TestScene scene = new TestScene();
             scene.NewProject();
@@ -188,7 +188,7 @@ namespace JalveVio.Tests
         }
 
         [Fact]
-        public void R14_EventHomeAndSpeedUndoRedo()
+        public void EventHomeAndSpeedUndoRedo()
         {
             using TestScene scene = new TestScene();
             scene.NewProject();

@@ -45,7 +45,7 @@ namespace JalveVio.Tests
         }
 
         [Fact]
-        public void R1_MotorCreatedOnDefaultDriverUndoRedo()
+        public void MotorCreatedOnDefaultDriverUndoRedo()
         {
             using TestScene scene = new TestScene();
             scene.NewProject();
@@ -62,7 +62,7 @@ namespace JalveVio.Tests
         }
 
         [Fact]
-        public void R2_StructureCreatedUndoRedo()
+        public void StructureCreatedUndoRedo()
         {
             using TestScene scene = new TestScene();
             scene.NewProject();
@@ -75,7 +75,7 @@ namespace JalveVio.Tests
         }
 
         [Fact]
-        public void R3_EventCreatedOnDefaultDriverUndoRedo()
+        public void EventCreatedOnDefaultDriverUndoRedo()
         {
             using TestScene scene = new TestScene();
             scene.NewProject();

@@ -11,7 +11,7 @@ namespace JalveVio.Tests
     public class EditTests
     {
         [Fact]
-        public void R6_GizmoMoveRotateResizeUndoRedo()
+        public void GizmoMoveRotateResizeUndoRedo()
         {
             using TestScene scene = new TestScene();
             scene.NewProject();
@@ -57,7 +57,7 @@ namespace JalveVio.Tests
         }
 
         [Fact]
-        public void R8_DuplicateSelectionWithChildrenUndoRedo()
+        public void DuplicateSelectionWithChildrenUndoRedo()
         {
             using TestScene scene = new TestScene();
             scene.NewProject();
@@ -112,7 +112,7 @@ namespace JalveVio.Tests
         }
 
         [Fact]
-        public void R9_DeleteSelectedAfterConfirmUndoRedo()
+        public void DeleteSelectedAfterConfirmUndoRedo()
         {
             using TestScene scene = new TestScene();
             scene.NewProject();
@@ -147,7 +147,7 @@ namespace JalveVio.Tests
         }
 
         [Fact]
-        public void R10_RenameRecolorHideThroughUndo()
+        public void RenameRecolorHideThroughUndo()
         {
             using TestScene scene = new TestScene();
             scene.NewProject();

@@ -9,7 +9,7 @@ namespace JalveVio.Tests
     public class HierarchyTests
     {
         [Fact]
-        public void R4_InsertJointAboveSelectedParts()
+        public void InsertJointAboveSelectedParts()
         {
             using TestScene scene = new TestScene();
             scene.NewProject();
@@ -53,7 +53,7 @@ namespace JalveVio.Tests
         }
 
         [Fact]
-        public void R5_SelectRowsInHierarchyUndoRestoresEarlierSelection()
+        public void SelectRowsInHierarchyUndoRestoresEarlierSelection()
         {
             using TestScene scene = new TestScene();
             scene.NewProject();
@@ -81,7 +81,7 @@ namespace JalveVio.Tests
         }
 
         [Fact]
-        public void R7_ReparentInTreeKeepsWorldPoseUndoRedo()
+        public void ReparentInTreeKeepsWorldPoseUndoRedo()
         {
             using TestScene scene = new TestScene();
             scene.NewProject();
