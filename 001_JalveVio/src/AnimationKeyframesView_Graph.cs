@@ -526,9 +526,9 @@ public class AnimationKeyframesView_Graph : AnimationKeyframesView
                 {
                     // The handle is positioned once before it is stored so it never shows at a
                     // stale place.
-                    GraphHandleView gfv = new GraphHandleView(keyframe as MovementKeyframe, this, timeStampView, handleLineRendererTemplate, handleTemplate);
-                    gfv.Update();
-                    handleViews.Add(keyframe, gfv);
+                    GraphHandleView handleView = new GraphHandleView(keyframe as MovementKeyframe, this, timeStampView, handleLineRendererTemplate, handleTemplate);
+                    handleView.Update();
+                    handleViews.Add(keyframe, handleView);
                 }
             }
         }
@@ -768,9 +768,9 @@ public class AnimationKeyframesView_Graph : AnimationKeyframesView
             // A track already drawn keeps its view; use RedrawTrackLines to refresh it.
             if (!graphLines.ContainsKey(track))
             {
-                GraphTrackLinesView gfv = new GraphTrackLinesView(this, timeStampView, track, lineTemplate, colors);
-                gfv.Draw();
-                graphLines.Add(track, gfv);
+                GraphTrackLinesView linesView = new GraphTrackLinesView(this, timeStampView, track, lineTemplate, colors);
+                linesView.Draw();
+                graphLines.Add(track, linesView);
             }
         }
     }

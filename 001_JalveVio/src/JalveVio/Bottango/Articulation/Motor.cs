@@ -115,8 +115,8 @@ namespace JalveVio.Bottango.Articulation
         public override CouldGoLiveResult GetCouldGoLiveResult()
         {
             // Any pin listed twice on this motor blocks going live.
-            int coutOfPinsNotContingnuous = pins.Distinct().Count();
-            if (coutOfPinsNotContingnuous != pins.Count)
+            int distinctPinCount = pins.Distinct().Count();
+            if (distinctPinCount != pins.Count)
                 return new CouldGoLiveResult(CouldGoLiveResult.Result.SelfCollision);
             return base.GetCouldGoLiveResult();
         }

@@ -136,9 +136,9 @@ namespace JalveVio.Bottango.Articulation
                     //let's call it highAbsolutePos
                     float maxUnSigned = posLimitMin / percentOfMovementInNegative;
 
-                    float hiagPosNegPercentage = 1 - percentOfMovementInNegative;
+                    float maxPosNegPercent = 1 - percentOfMovementInNegative;
 
-                    float maxUnSignedWithAddedMovement = maxUnSigned * hiagPosNegPercentage;
+                    float maxUnSignedWithAddedMovement = maxUnSigned * maxPosNegPercent;
 
                     //now determine if we should keep the sign of the offset direction the same, or go the opposite direction
                     if(articulationJoint.offsetMax < 0)
