@@ -23,14 +23,14 @@ public class AnimationMarkerView : MonoBehaviour, IBeginDragHandler, IDragHandle
         {
             titleText.text = marker.title;
         }
-        StudioSelectionManager.Instance.AnimationMakerSelectionSet.RegisterSelectableView(marker, this);
+        StudioSelectionManager.Instance.AnimationMarkerSelectionSet.RegisterSelectableView(marker, this);
     }
 
     public void OnDestroy()
     {
         if (StudioSelectionManager.Instance != null)
         {
-            StudioSelectionManager.Instance.AnimationMakerSelectionSet.DeregisterSelectableView(this);
+            StudioSelectionManager.Instance.AnimationMarkerSelectionSet.DeregisterSelectableView(this);
         }
     }
 
@@ -55,7 +55,7 @@ public class AnimationMarkerView : MonoBehaviour, IBeginDragHandler, IDragHandle
     /// </summary>
     public void OnPointerDown(PointerEventData eventData)
     {
-        SelectionSet markers = StudioSelectionManager.Instance.AnimationMakerSelectionSet;
+        SelectionSet markers = StudioSelectionManager.Instance.AnimationMarkerSelectionSet;
         if (Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift))
         {
             markers.AddToSelection(marker);

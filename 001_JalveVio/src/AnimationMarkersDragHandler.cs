@@ -27,7 +27,7 @@ public class AnimationMarkersDragHandler : MonoBehaviour {
     AnimationMarkersDeletedCommandState finalDeletedCommandState;
 
     //used to make dragged markers into single edit commands for undo/redo
-    List<AnimationMakerEditedCommandState> finalEditedCommandStates;
+    List<AnimationMarkerEditedCommandState> finalEditedCommandStates;
 
     public void HandleDragStart(Vector2 mousePositionInContainer, int startFrame) {
         // Recreated for each drag so that hidden markers from an earlier drag are not restored
@@ -41,17 +41,17 @@ public class AnimationMarkersDragHandler : MonoBehaviour {
             AnimationManager.Instance.selectedAnimationClip);
 
         List<AnimationMarker> markersToDrag = new List<AnimationMarker>();
-        foreach(var selectable  in StudioSelectionManager.Instance.AnimationMakerSelectionSet.currentSelection) {
+        foreach(var selectable  in StudioSelectionManager.Instance.AnimationMarkerSelectionSet.currentSelection) {
             markersToDrag.Add(selectable as AnimationMarker);
         }
 
         //capture commands for all markers that have been dragged
-        finalEditedCommandStates = new List<AnimationMakerEditedCommandState>();
+        finalEditedCommandStates = new List<AnimationMarkerEditedCommandState>();
         foreach(var marker in markersToDrag) {
             if(marker.parentTrack == null) {
-                finalEditedCommandStates.Add(new AnimationMakerEditedCommandState(marker,AnimationManager.Instance.selectedAnimationClip));
+                finalEditedCommandStates.Add(new AnimationMarkerEditedCommandState(marker,AnimationManager.Instance.selectedAnimationClip));
             } else {
-                finalEditedCommandStates.Add(new AnimationMakerEditedCommandState(marker));
+                finalEditedCommandStates.Add(new AnimationMarkerEditedCommandState(marker));
             }
         }
 
@@ -81,12 +81,12 @@ public class AnimationMarkersDragHandler : MonoBehaviour {
 
     public void HandleDrag(Vector2 mousePositionInContainer) {
         List<AnimationMarker> selectedMarkers = new List<AnimationMarker>();
-        foreach(var selectable in StudioSelectionManager.Instance.AnimationMakerSelectionSet.currentSelection) {
+        foreach(var selectable in StudioSelectionManager.Instance.AnimationMarkerSelectionSet.currentSelection) {
             selectedMarkers.Add(selectable as AnimationMarker);
         }
 
         List<AnimationMarker> unselectedMarkers = new List<AnimationMarker>();
-        foreach(var selectable in StudioSelectionManager.Instance.AnimationMakerSelectionSet.GetUnselectedSelectables()) {
+        foreach(var selectable in StudioSelectionManager.Instance.AnimationMarkerSelectionSet.GetUnselectedSelectables()) {
             unselectedMarkers.Add(selectable as AnimationMarker);
         }
 

@@ -83,7 +83,7 @@ public class AnimationToolsPanel : MonoBehaviour, IEventResponder
     {
         StudioSelectionManager.Instance.KeyframeSelectionSet.onSelectionChanged += OnKeyframeSelectionChanged;
         StudioSelectionManager.Instance.AnimationTrackSelectionSet.onSelectionChanged += OnTrackSelectionChanged;
-        StudioSelectionManager.Instance.AnimationMakerSelectionSet.onSelectionChanged += OnMarkerSelectionChanged;
+        StudioSelectionManager.Instance.AnimationMarkerSelectionSet.onSelectionChanged += OnMarkerSelectionChanged;
         StudioSelectionManager.Instance.PartSelectionSet.onSingleItemSelectionChanged += onSingleItemSelectionChanged;
 
         EventsManager.Instance.RegisterResponder(this, true);
@@ -102,7 +102,7 @@ public class AnimationToolsPanel : MonoBehaviour, IEventResponder
         {
             StudioSelectionManager.Instance.KeyframeSelectionSet.onSelectionChanged -= OnKeyframeSelectionChanged;
             StudioSelectionManager.Instance.AnimationTrackSelectionSet.onSelectionChanged -= OnTrackSelectionChanged;
-            StudioSelectionManager.Instance.AnimationMakerSelectionSet.onSelectionChanged -= OnMarkerSelectionChanged;
+            StudioSelectionManager.Instance.AnimationMarkerSelectionSet.onSelectionChanged -= OnMarkerSelectionChanged;
             StudioSelectionManager.Instance.PartSelectionSet.onSingleItemSelectionChanged -= onSingleItemSelectionChanged;
         }
 
@@ -603,7 +603,7 @@ public class AnimationToolsPanel : MonoBehaviour, IEventResponder
         // anything selected, so one Delete press never removes a track together with its selected
         // contents.
         if (StudioSelectionManager.Instance.KeyframeSelectionSet.currentSelection.Count > 0 ||
-            StudioSelectionManager.Instance.AnimationMakerSelectionSet.currentSelection.Count > 0)
+            StudioSelectionManager.Instance.AnimationMarkerSelectionSet.currentSelection.Count > 0)
         {
             if (StudioSelectionManager.Instance.KeyframeSelectionSet.currentSelection.Count > 0)
             {
@@ -684,10 +684,10 @@ public class AnimationToolsPanel : MonoBehaviour, IEventResponder
                 }
             }
 
-            if (StudioSelectionManager.Instance.AnimationMakerSelectionSet.currentSelection.Count > 0)
+            if (StudioSelectionManager.Instance.AnimationMarkerSelectionSet.currentSelection.Count > 0)
             {
                 List<AnimationMarker> markers = new();
-                foreach (ISelectable selectable in StudioSelectionManager.Instance.AnimationMakerSelectionSet.currentSelection)
+                foreach (ISelectable selectable in StudioSelectionManager.Instance.AnimationMarkerSelectionSet.currentSelection)
                 {
                     markers.Add(selectable as AnimationMarker);
                 }
@@ -926,7 +926,7 @@ public class AnimationToolsPanel : MonoBehaviour, IEventResponder
     public void DeleteMarkers()
     {
         List<AnimationMarker> animationMarkers = new List<AnimationMarker>();
-        foreach(ISelectable selected in StudioSelectionManager.Instance.AnimationMakerSelectionSet.currentSelection)
+        foreach(ISelectable selected in StudioSelectionManager.Instance.AnimationMarkerSelectionSet.currentSelection)
         {
             animationMarkers.Add(selected as AnimationMarker);
         }
@@ -995,7 +995,7 @@ public class AnimationToolsPanel : MonoBehaviour, IEventResponder
 
     void UpdateDeleteMarkersButtonState()
     {
-        if (StudioSelectionManager.Instance.AnimationMakerSelectionSet.currentSelection.Count > 0)
+        if (StudioSelectionManager.Instance.AnimationMarkerSelectionSet.currentSelection.Count > 0)
         {
             deleteMarkersButton.desiredInteractableState = true;
         }

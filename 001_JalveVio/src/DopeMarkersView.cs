@@ -155,7 +155,7 @@ public class DopeMarkersView : MonoBehaviour, IEventResponder {
             case JalveVio.Bottango.UI.UIEvent_UndoStackChanged e: {
                     // As with keyframes, only undo or redo of a marker edit needs a redraw here.
                     // The edit itself was already reported.
-                    if (StudioUndo.CommandStateIsOrContainsType<AnimationMakerEditedCommandState>(e.commandState)) {
+                    if (StudioUndo.CommandStateIsOrContainsType<AnimationMarkerEditedCommandState>(e.commandState)) {
                         if (e.stackChangeType != JalveVio.Bottango.UI.UIEvent_UndoStackChanged.StackChangeType.Register) {
                             UpdateAllMarkerPositions();
                         }

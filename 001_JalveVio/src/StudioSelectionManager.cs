@@ -31,14 +31,14 @@ public class StudioSelectionManager : MonoBehaviour
     /// <summary>
     /// The animation markers (the name is misspelt).
     /// </summary>
-    public SelectionSet AnimationMakerSelectionSet { get; } = new SelectionSet();
+    public SelectionSet AnimationMarkerSelectionSet { get; } = new SelectionSet();
 
     /// <summary>
     /// Cancels any running indication and empties every selection.
     /// </summary>
     public void Clear()
     {
-        foreach (SelectionSet set in new[] { PartSelectionSet, KeyframeSelectionSet, BlendTargetSelectionSet, AnimationTrackSelectionSet, AnimationMakerSelectionSet })
+        foreach (SelectionSet set in new[] { PartSelectionSet, KeyframeSelectionSet, BlendTargetSelectionSet, AnimationTrackSelectionSet, AnimationMarkerSelectionSet })
         {
             set.CancelIndication();
             set.ClearSelection();

@@ -130,8 +130,8 @@ namespace JalveVio.Tests
                 v[i].Configure(m[i]);
             }
             v[1].OnPointerDown(PlayRig.At(X(20)));
-            Assert.Same(m[1], Assert.Single(a.sel.AnimationMakerSelectionSet.currentSelection));
-            a.sel.AnimationMakerSelectionSet.SetSelection(new List<ISelectable> { m[0], m[1] });
+            Assert.Same(m[1], Assert.Single(a.sel.AnimationMarkerSelectionSet.currentSelection));
+            a.sel.AnimationMarkerSelectionSet.SetSelection(new List<ISelectable> { m[0], m[1] });
             v[1].OnPointerDown(PlayRig.At(X(20)));
             v[1].OnBeginDrag(PlayRig.At(X(20)));
             v[1].OnDrag(PlayRig.At(X(40)));

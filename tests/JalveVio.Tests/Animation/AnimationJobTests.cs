@@ -267,7 +267,7 @@ namespace JalveVio.Tests
             tools.AddMarker();
             Assert.Equal(70, Assert.Single(track.markers).frame);
 
-            a.sel.AnimationMakerSelectionSet.SetSelection(new List<ISelectable> { marker, track.markers[0] });
+            a.sel.AnimationMarkerSelectionSet.SetSelection(new List<ISelectable> { marker, track.markers[0] });
             Anim.Call(tools, "HandleDelete");
             Assert.Empty(a.clip.markers);
             Assert.Empty(track.markers);

@@ -463,8 +463,8 @@ namespace JalveVio.Bottango.Articulation
             }
 
             // Selection is cleared before deregistering so no removed marker stays selected.
-            StudioSelectionManager.Instance.AnimationMakerSelectionSet.RemoveFromSelection(selectablesToDeregister);
-            StudioSelectionManager.Instance.AnimationMakerSelectionSet.DeregisterSelectables(selectablesToDeregister);
+            StudioSelectionManager.Instance.AnimationMarkerSelectionSet.RemoveFromSelection(selectablesToDeregister);
+            StudioSelectionManager.Instance.AnimationMarkerSelectionSet.DeregisterSelectables(selectablesToDeregister);
 
             EventsManager.Instance.SendEvent(new UIEvent_AnimationMarkersRemoved(markersToDelete));
         }

@@ -530,8 +530,8 @@ namespace JalveVio.Bottango.Articulation
                     markers.Remove(marker);
                 selectables.Add(marker);
             }
-            StudioSelectionManager.Instance.AnimationMakerSelectionSet.RemoveFromSelection(selectables);
-            StudioSelectionManager.Instance.AnimationMakerSelectionSet.DeregisterSelectables(selectables);
+            StudioSelectionManager.Instance.AnimationMarkerSelectionSet.RemoveFromSelection(selectables);
+            StudioSelectionManager.Instance.AnimationMarkerSelectionSet.DeregisterSelectables(selectables);
             EventsManager.Instance.SendEvent(new UIEvent_AnimationMarkersRemoved(markersToDelete));
         }
 

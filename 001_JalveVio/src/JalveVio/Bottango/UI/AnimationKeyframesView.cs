@@ -279,7 +279,7 @@ namespace JalveVio.Bottango.UI
 			StudioSelectionManager.Instance.KeyframeSelectionSet.ClearSelection();
 			StudioSelectionManager.Instance.PartSelectionSet.ClearSelection();
 			StudioSelectionManager.Instance.AnimationTrackSelectionSet.ClearSelection();
-			StudioSelectionManager.Instance.AnimationMakerSelectionSet.ClearSelection();
+			StudioSelectionManager.Instance.AnimationMarkerSelectionSet.ClearSelection();
 			// Clicking the empty area also clears the solo choice, not just the selections.
 			AnimationManager.Instance.soloTracks.Clear();
 		}

@@ -5,7 +5,7 @@ using JalveVio.Bottango;
 /// <summary>
 /// Undo record for moving a marker; clip is stored but Apply and Revert do not use it.
 /// </summary>
-public class AnimationMakerEditedCommandState : AnimationCommandState
+public class AnimationMarkerEditedCommandState : AnimationCommandState
 {
     public AnimationMarker marker;
 
@@ -37,13 +37,13 @@ public class AnimationMakerEditedCommandState : AnimationCommandState
         newFrame = marker.frame;
     }
 
-    public AnimationMakerEditedCommandState(AnimationMarker marker) : base()
+    public AnimationMarkerEditedCommandState(AnimationMarker marker) : base()
     {
         this.marker = marker;
         this.oldFrame = marker.frame;
     }
 
-    public AnimationMakerEditedCommandState(AnimationMarker marker, BotAnimationClip clip) : base()
+    public AnimationMarkerEditedCommandState(AnimationMarker marker, BotAnimationClip clip) : base()
     {
         this.marker = marker;
         this.clip = clip;
