@@ -93,7 +93,7 @@ public class HardwareMenuDriverDetails : MonoBehaviour, IEventResponder, IAnimat
         // Ending the edit stops the controller so a new connection can use the new baud rate.
         baudRateInputField.OnFocusEnd += () => SerialCommsManager.Instance.StopController(selectedController);
 
-        versionText.text = "0.4.0a";
+        versionText.text = SerialCommsManager.DRIVER_VERSION;
 
         // Dropdown index 0 means name search and 1 means exact path, the same mapping
         // HandleConnectionTypeDropdownChanged reads back.

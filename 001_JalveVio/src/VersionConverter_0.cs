@@ -10,7 +10,7 @@ public class VersionConverter_0 : BaseVersionConverter
 
     public override void ConvertToNext(JObject jObject)
     {
-        jObject["saveVersion"] = VersionConverter_1.VERSION;
+        jObject[StudioSaveLoad.SAVE_VERSION_KEY] = VersionConverter_1.VERSION;
     }
 
     public override IVersonConverter GetNextConverter()

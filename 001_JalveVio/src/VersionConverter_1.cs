@@ -10,7 +10,7 @@ public class VersionConverter_1 : BaseVersionConverter
 
     public override void ConvertToNext(JObject jObject)
     {
-        jObject["saveVersion"] = VersionConverter_2.VERSION;
+        jObject[StudioSaveLoad.SAVE_VERSION_KEY] = VersionConverter_2.VERSION;
     }
 
     public override IVersonConverter GetNextConverter()

@@ -10,7 +10,7 @@ public class VersionConverter_2 : BaseVersionConverter
 
     public override void ConvertToNext(JObject jObject)
     {
-        jObject["saveVersion"] = VersionConverter_3.VERSION;
+        jObject[StudioSaveLoad.SAVE_VERSION_KEY] = VersionConverter_3.VERSION;
     }
 
     public override IVersonConverter GetNextConverter()

@@ -10,7 +10,7 @@ public class VersionConverter_3 : BaseVersionConverter
 
     public override void ConvertToNext(JObject jObject)
     {
-        jObject["saveVersion"] = VersionConverter_4.VERSION;
+        jObject[StudioSaveLoad.SAVE_VERSION_KEY] = VersionConverter_4.VERSION;
     }
 
     public override IVersonConverter GetNextConverter()

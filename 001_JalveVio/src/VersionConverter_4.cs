@@ -10,7 +10,7 @@ public class VersionConverter_4 : BaseVersionConverter
 
     public override void ConvertToNext(JObject jObject)
     {
-        jObject["saveVersion"] = VersionConverter_5.VERSION;
+        jObject[StudioSaveLoad.SAVE_VERSION_KEY] = VersionConverter_5.VERSION;
     }
 
     public override IVersonConverter GetNextConverter()

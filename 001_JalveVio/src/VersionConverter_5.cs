@@ -10,7 +10,7 @@ public class VersionConverter_5 : BaseVersionConverter
 
     public override void ConvertToNext(JObject jObject)
     {
-        jObject["saveVersion"] = VersionConverter_6.VERSION;
+        jObject[StudioSaveLoad.SAVE_VERSION_KEY] = VersionConverter_6.VERSION;
     }
 
     public override IVersonConverter GetNextConverter()

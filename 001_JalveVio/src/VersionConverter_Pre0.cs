@@ -10,7 +10,7 @@ public class VersionConverter_Pre0 : BaseVersionConverter
 
     public override void ConvertToNext(JObject jObject)
     {
-        jObject["saveVersion"] = VersionConverter_0.VERSION;
+        jObject[StudioSaveLoad.SAVE_VERSION_KEY] = VersionConverter_0.VERSION;
     }
 
     public override IVersonConverter GetNextConverter()
