@@ -484,7 +484,7 @@ public class APIManager : MonoBehaviour, IEventResponder
         {
             if (selectedAnimationIndex >= AnimationManager.Instance.animationClips.Count || selectedAnimationIndex < 0)
             {
-                SendResponse(context, null, (int)422, "Invalid animation index.");
+                SendResponse(context, null, 422, "Invalid animation index.");
                 return null;
             }
             instruction.targetClip = AnimationManager.Instance.animationClips[(int)selectedAnimationIndex];
@@ -500,7 +500,7 @@ public class APIManager : MonoBehaviour, IEventResponder
                     // arbitrary clip.
                     if(foundClip != null)
                     {
-                        SendResponse(context, null, (int)422, "More than one animation has that name. Use an index or change an animation's name.");
+                        SendResponse(context, null, 422, "More than one animation has that name. Use an index or change an animation's name.");
                         return null;
                     }
                     foundClip = clip; 
@@ -508,7 +508,7 @@ public class APIManager : MonoBehaviour, IEventResponder
             }
             if (foundClip == null)
             {
-                SendResponse(context, null, (int)422, "No matching animation for that name");
+                SendResponse(context, null, 422, "No matching animation for that name");
                 return null;
             }
 

@@ -129,7 +129,7 @@ public class PoseBlendViewPrefab : MonoBehaviour, IEventResponder
     {
         if (baseEvent is UIEvent_PoseBlendTargetPoseAdded poseBlendTargetPoseAddedEvent)
         {
-            if ((PoseBlend)poseBlendTargetPoseAddedEvent.poseBlend == poseBlend)
+            if (poseBlendTargetPoseAddedEvent.poseBlend == poseBlend)
             {
                 Dictionary<TargetPose, float> poseWeights = (poseBlend.GetAnimatableDriver() as PoseBlendAnimatableDriver).GetWeightsOfTargetPosesForDriverTarget(poseBlend.GetAnimatableDriver().GetCurrentTarget() as DimensionalMovementDriverTarget);
                 AddTargetView(poseBlendTargetPoseAddedEvent.weightPoint, poseWeights[poseBlendTargetPoseAddedEvent.weightPoint.targetPose]);
@@ -143,7 +143,7 @@ public class PoseBlendViewPrefab : MonoBehaviour, IEventResponder
         }
         else if (baseEvent is UIEvent_PoseBlendWeightPointChanged weightPointChangedEvent)
         {
-            if ((PoseBlend)weightPointChangedEvent.poseBlend == poseBlend)
+            if (weightPointChangedEvent.poseBlend == poseBlend)
             {
                 foreach (PoseBlend.PoseBlendWeightPoint changedPoint in weightPointChangedEvent.weightPoints)
                 {
@@ -162,7 +162,7 @@ public class PoseBlendViewPrefab : MonoBehaviour, IEventResponder
         }
         else if (baseEvent is UIEvent_PoseBlendChangedDimensions changedDimensionEvent)
         {
-            if ((PoseBlend)changedDimensionEvent.poseBlend == poseBlend)
+            if (changedDimensionEvent.poseBlend == poseBlend)
             {
                 oneDParent.SetActive(poseBlend.blendDimensions == PoseBlend.BlendDimensions.OneDimension);
                 twoDParent.SetActive(poseBlend.blendDimensions == PoseBlend.BlendDimensions.TwoDimension);
@@ -189,7 +189,7 @@ public class PoseBlendViewPrefab : MonoBehaviour, IEventResponder
         }
         else if (baseEvent is UIEvent_PoseBlendTargetPoseRemoved poseBlendTargetPoseRemovedEvent)
         {
-            if ((PoseBlend)poseBlendTargetPoseRemovedEvent.poseBlend == poseBlend)
+            if (poseBlendTargetPoseRemovedEvent.poseBlend == poseBlend)
             {
                 foreach (PoseBlend.PoseBlendWeightPoint weightPoint in poseBlendTargetPoseRemovedEvent.weightPoints)
                 {

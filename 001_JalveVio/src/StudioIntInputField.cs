@@ -163,8 +163,6 @@ public class StudioIntInputField : MonoBehaviour
 
 	private string StripString(string s)
 	{
-		bool useOverride = useOverrideString;
-
 		StringBuilder newValidString = new StringBuilder();
 		char[] validChars = "0123456789-.,".ToCharArray();
 

@@ -344,7 +344,6 @@ public class WaveformImageView : MonoBehaviour {
             audioClipTimeEnd <= currentPosition.y) {
 
             //the left edge is off the leftside
-            Vector2 currentPos = (transform as RectTransform).GetPosition(CoordinateSystem.WorldSpace);
             Vector2 viewPortPos = viewPortRect.GetPosition(CoordinateSystem.WorldSpace);
             (transform as RectTransform).SetPositionX(viewPortPos.x, CoordinateSystem.WorldSpace);
             (transform as RectTransform).anchoredPosition = new Vector2((transform as RectTransform).anchoredPosition.x, 0);

@@ -110,7 +110,7 @@ namespace JalveVio.Bottango.Articulation
 
                 // Times are in milliseconds. Example: frame 45 at 30 FPS starts at 1500 ms.
                 Int64 startMS = System.Convert.ToInt64(  ((float)keyframe.Frame / (float)parentClip.FPS) * 1000.0f  );
-                Int64 playTimeMS = System.Convert.ToInt64( ((float)(animatable as BotAudioEffector).length * 1000.0f) );
+                Int64 playTimeMS = System.Convert.ToInt64( ((animatable as BotAudioEffector).length * 1000.0f) );
 
                 if(keyframeAfter != null)
                 {
