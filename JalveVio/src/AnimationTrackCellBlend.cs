@@ -104,9 +104,8 @@ public class AnimationTrackCellBlend : AnimationTrackCell
                 : new DimensionalMovementDriverTarget(poseBlend.GetAnimatableDriver(), newMovement, null, null));
             // The jog keeps the other axis where the blend is now.
             DimensionalMovementDriverTarget current = poseBlend.GetAnimatableDriver().GetCurrentTarget() as DimensionalMovementDriverTarget;
-            Jogger.SendJog(new List<IAnimatableDriverTarget> { isY
-                ? new DimensionalMovementDriverTarget(poseBlend.GetAnimatableDriver(), current.targetMovementX, newMovement, null)
-                : new DimensionalMovementDriverTarget(poseBlend.GetAnimatableDriver(), newMovement, current.targetMovementY, null) });
+            Jogger.SendJog(new List<IAnimatableDriverTarget> { new DimensionalMovementDriverTarget(poseBlend.GetAnimatableDriver(),
+                isY ? current.targetMovementX : newMovement, isY ? newMovement : current.targetMovementY, null) });
             EventsManager.Instance.SendEvent(new UIEvent_KeyframeEligableJogBegan(jogTargets));
 
             lastInputedTextFloat = GetValueForLastInput(isY);

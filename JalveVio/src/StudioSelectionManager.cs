@@ -29,7 +29,7 @@ public class StudioSelectionManager : MonoBehaviour
     public SelectionSet AnimationTrackSelectionSet { get; } = new SelectionSet();
 
     /// <summary>
-    /// The animation markers (the name is misspelt).
+    /// The animation markers.
     /// </summary>
     public SelectionSet AnimationMarkerSelectionSet { get; } = new SelectionSet();
 
