@@ -78,13 +78,12 @@ public class ExportAnimationStage_Export : MonoBehaviour
 
         openedFilePath = FileBrowser.OpenSingleFolder("Choose a folder to export generated code", currentPath);
 
-        // An empty result means the user cancelled, so nothing is written and the closed event is
-        // not sent.
-        if (openedFilePath == string.Empty)
-            return;
-
         // The closed event is deferred one frame, after the browser call has returned.
         DelayedCallManager.Instance.NextFrameCall(() => EventsManager.Instance.SendEvent(new UIEvent_FileBrowswerClosed()));
+
+        // An empty result means the user cancelled, so nothing is written.
+        if (openedFilePath == string.Empty)
+            return;
 
         bool filesAlreadyExist = false;
         // With several drivers each one gets its own subfolder, so the check looks in every

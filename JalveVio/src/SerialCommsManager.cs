@@ -200,8 +200,8 @@ public class SerialCommsManager : MonoBehaviour, IEventResponder, ISerialControl
     }
 
     /// <summary>
-    /// Moves the deleted controller's effectors to the default controller. If the default is the
-    /// controller being deleted, they are registered back onto it before it is removed.
+    /// Moves the deleted controller's effectors to the default controller. The controller leaves
+    /// the list first, so deleting the default moves them to the next one.
     /// </summary>
     public List<IHardwareEffector> DeleteController(SerialController controller)
     {
@@ -211,12 +211,12 @@ public class SerialCommsManager : MonoBehaviour, IEventResponder, ISerialControl
         // while it is being iterated.
         var effectorsToReassign = new List<IHardwareEffector>();
         effectorsToReassign.AddRange(controllerMetaData[controller].Effectors);
+        serialCoordinator.RemoveController(controller);
         foreach (var effector in effectorsToReassign)
         {
             effector.DeregisterWithSerialController();
             effector.RegisterWithSerialController(GetDefaultController());
         }
-        serialCoordinator.RemoveController(controller);
         controllerMetaData.Remove(controller);
 
         EventsManager.Instance.SendEvent(new UIEvent_ControllerDestroyed(controller));

@@ -125,9 +125,11 @@ public class TargetPose : Part
         {
             PoseData clone = new PoseData();
             List<PoseDataPoint> newPoseDataPoints = new List<PoseDataPoint>();
-            // Copies the list but shares the point objects, so changing a point's target in the
-            // clone also changes the original.
-            newPoseDataPoints.AddRange(poseDataPoints);
+            // Each point is copied, so changing a point's target in the clone leaves the original.
+            foreach (PoseDataPoint dataPoint in poseDataPoints)
+            {
+                newPoseDataPoints.Add(new PoseDataPoint(dataPoint.animatable, dataPoint.driverTarget));
+            }
             clone.poseDataPoints = newPoseDataPoints;
             return clone;
         }
@@ -293,8 +295,7 @@ public class TargetPose : Part
         jogParams.targets.AddRange(targets);
         jogParams.mergeWithExistingMovementIfIncomplete = false;
 
-        // Only the targets are sent; the jogParams built above are not passed on.
-        Jogger.SendJog(targets);
+        Jogger.SendJog(jogParams);
     }
 
     public void DeleteAnimatable(List<IAnimatable> animatables, bool onlyInNew)

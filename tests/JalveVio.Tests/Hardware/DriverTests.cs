@@ -59,6 +59,17 @@ namespace JalveVio.Tests
 
             StudioUndo.Instance.Undo();
             Assert.Equal(new[] { first, added }, Comms.GetAllControllers());
+
+            // Deleting the default driver moves its parts to the driver that becomes the default.
+            servo.RegisterWithSerialController(first);
+            EventsManager.Instance.SendEvent(new UIEvent_ControllerSelected(first));
+            details.HandleDelete();
+            events.Of<UIEvent_ShowGenericModal>().Last().modalData.onButtonRightAction();
+            Assert.Equal(added, servo.serialController);
+            Assert.Contains(servo, Meta(added).Effectors);
+            StudioUndo.Instance.Undo();
+            Assert.Equal(new[] { first, added }, Comms.GetAllControllers());
+            Assert.Contains(servo, Meta(first).Effectors);
             StudioUndo.Instance.Undo();
             Assert.Equal(new[] { first }, Comms.GetAllControllers());
 

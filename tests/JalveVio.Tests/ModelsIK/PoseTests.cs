@@ -34,6 +34,7 @@ namespace JalveVio.Tests
             StructureCube b = Spawn(new StructureCube(), null, Vector3.zero);
             ArticulationJoint j = Joint(b, Vector3.zero);
             Servo s = Spawn(new Servo(), null, Vector3.zero);
+            Servo other = Spawn(new Servo(), null, Vector3.zero);
             TargetPose pose = Spawn(new TargetPose(), null, Vector3.zero);
             MotorSliderViewCanvas slider = s.partView.GetComponentInChildren<MotorSliderViewCanvas>(true);
             TargetPoseCell cell = Record(scene, pose, () =>
@@ -46,11 +47,13 @@ namespace JalveVio.Tests
             Assert.Equal(0.8f, PoseMv(pose, j).Value, 3);
             Assert.Equal(0.3f, PoseMv(pose, s).Value, 3);
 
-            Jogger.SendJog(new Jogger.JogParams(new List<IAnimatableDriverTarget> { j.GetAnimatableDriver().GetHomeTarget(), s.GetAnimatableDriver().GetHomeTarget() }) { instant = true });
+            Jogger.SendJog(new Jogger.JogParams(new List<IAnimatableDriverTarget> { j.GetAnimatableDriver().GetHomeTarget(), s.GetAnimatableDriver().GetHomeTarget(), new MovementDriverTarget(other.GetAnimatableDriver(), 0.9f) }) { instant = true });
             scene.Frames(60);
             Assert.Equal(0.5f, TestScene.Movement(j), 3);
+            Assert.Equal(0.9f, TestScene.Movement(other), 3);
+            // A part outside the pose goes home when the pose is expressed.
             pose.ExpressPose();
-            Assert.True(scene.FramesUntil(() => Mathf.Abs(TestScene.Movement(j) - 0.8f) < 1e-3f && Mathf.Abs(TestScene.Movement(s) - 0.3f) < 1e-3f, 5));
+            Assert.True(scene.FramesUntil(() => Mathf.Abs(TestScene.Movement(j) - 0.8f) < 1e-3f && Mathf.Abs(TestScene.Movement(s) - 0.3f) < 1e-3f && Mathf.Abs(TestScene.Movement(other) - 0.5f) < 1e-3f, 5));
 
             StudioUndo.Instance.Undo();
             Assert.False(pose.PoseHasTargets(true));

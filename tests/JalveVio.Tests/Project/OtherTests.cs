@@ -79,6 +79,12 @@ namespace JalveVio.Tests
             Assert.Equal("old", File.ReadAllText(Path.Combine(folder, "GeneratedCommandStreams.cpp")));
             rec.Last<UIEvent_ShowGenericModal>().modalData.onButtonRightAction();
             Assert.Equal(cpp, File.ReadAllText(Path.Combine(folder, "GeneratedCommandStreams.cpp")));
+
+            // Cancelling the folder browser closes it too.
+            TestScene.Answer("");
+            stage.Export();
+            p.scene.Frames(2);
+            Assert.Equal(rec.Count<UIEvent_FileBrowswerOpened>(), rec.Count<UIEvent_FileBrowswerClosed>());
         }
 
         [Fact]
